@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Generic;
+
+namespace Gallanix.ServerComms
+{
+  public class DBCountry
+  {
+    /// <summary>
+    /// Structure for country in DB
+    /// </summary>
+    public DBCountry(int countryId, string defaultName, bool status, DateTime registrationTime, List<DBTown> townList)
+    {
+      CountryId = countryId;
+      Name = defaultName;
+      Status = status;
+      RegistrationTime = registrationTime;
+      Towns = townList;
+    }
+
+    public int CountryId { get; private set; }
+    public string Name { get; private set; }
+    public string LocalizationKey { get; private set; }
+    public bool Status { get; private set; }
+    public DateTime RegistrationTime { get; private set; }
+    public List<DBTown> Towns { get; private set; }
+  }
+}

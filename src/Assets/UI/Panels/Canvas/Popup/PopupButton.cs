@@ -1,0 +1,12 @@
+using TelneRen.Extensions;
+using UnityEngine;
+
+public class PopupButton : MonoBehaviour
+{
+    public System.Action OnClickAction;
+
+    public void ExecuteClickAction()
+    {
+        OnClickAction.SafeInvoke();
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+    public class LevelChunk : MonoBehaviour
+    {
+        public Transform entrance;
+
+        public int levelChunkId = -1;
+    }

@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class DrawingCanvas : MonoBehaviour
+{
+    //Cached references
+    public Image image;
+}
