@@ -13,9 +13,10 @@ namespace UnityEngine
     {
         internal static bool inFixedStep;
         static float dt;
-        public static float time { get; internal set; }
+        internal static double timeD, unscaledD;
+        public static float time { get => (float)timeD; internal set => timeD = value; }
         public static float deltaTime { get => inFixedStep ? fixedDeltaTime : dt; internal set => dt = value; }
-        public static float unscaledTime { get; internal set; }
+        public static float unscaledTime { get => (float)unscaledD; internal set => unscaledD = value; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float fixedTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -63,9 +64,9 @@ namespace UnityEngine.StandIn
             Time.frameCount++;
             Input.NextFrame();
             Time.unscaledDeltaTime = FrameStep;
-            Time.unscaledTime += FrameStep;
+            Time.unscaledD += FrameStep;
             Time.deltaTime = FrameStep * Time.timeScale;
-            Time.time += Time.deltaTime;
+            Time.timeD += Time.deltaTime;
             beforeEndOfFrame = true;
             SceneManager.ProcessPending();
             RunStarts();
@@ -154,6 +155,7 @@ namespace UnityEngine.StandIn
             fixedAccumulator = 0f; QuitRequested = false;
             SceneManager.ResetScenes();
             Input.ResetState();
+            Resources.ClearCache();
             OnReset?.Invoke();
         }
     }

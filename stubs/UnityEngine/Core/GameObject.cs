@@ -156,7 +156,7 @@ namespace UnityEngine
             {
                 var parts = name.TrimStart('/').Split('/', 2);
                 foreach (var g in Live())
-                    if (g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy)
+                    if (g.name == parts[0] && g.activeInHierarchy && (!name.StartsWith("/") || g.transform.parent == null))
                     {
                         var t = parts.Length > 1 ? g.transform.Find(parts[1]) : g.transform;
                         if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;

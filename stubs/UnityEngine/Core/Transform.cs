@@ -108,6 +108,7 @@ namespace UnityEngine
             if (p == parentInternal) return;
             for (var a = p; a != null; a = a.parentInternal) if (a == this) return;
             Vector3 wp = position, ws = lossyScale;
+            var anchored = (this as RectTransform)?.anchoredPosition;
             Quaternion wr = rotation;
             if (parentInternal == null) go.sceneData ??= SceneManagement.SceneManager.ActiveData;
             else go.sceneData = root.go.sceneData;
@@ -119,6 +120,7 @@ namespace UnityEngine
                 position = wp; rotation = wr;
                 localScale = p == null ? ws : new Vector3(Div(ws.x, p.lossyScale.x), Div(ws.y, p.lossyScale.y), Div(ws.z, p.lossyScale.z));
             }
+            else if (anchored != null) ((RectTransform)this).anchoredPosition = anchored.Value;
             Lifecycle.Refresh(go);
         }
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
