@@ -128,7 +128,13 @@ namespace UnityEngine.StandIn
                 if (!moved)
                 {
                     co.stack.Pop();
-                    if (co.stack.Count == 0) { co.Stop(); return; }
+                    if (co.stack.Count == 0)
+                    {
+                        co.Stop();
+                        foreach (var parent in running.ToArray())
+                            if (parent.wait == Wait.Coroutine && parent.waitingOn == co && !parent.done) Advance(parent);
+                        return;
+                    }
                     continue;
                 }
                 var y = top.Current;

@@ -27,7 +27,7 @@ namespace UnityEngine
             if (obj == null) return "";
             using var ms = new MemoryStream();
             using (var w = new Utf8JsonWriter(ms, new JsonWriterOptions { Indented = prettyPrint, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
-                Write(w, obj, 0);
+                Write(w, obj, 0, true);
             return Encoding.UTF8.GetString(ms.ToArray());
         }
 
@@ -40,14 +40,14 @@ namespace UnityEngine
             using var doc = JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip });
             if (doc.RootElement.ValueKind != JsonValueKind.Object && Serial.ElementType(type) == null)
                 throw new ArgumentException("JSON must represent an object type.");
-            return Read(doc.RootElement, type, null, 0);
+            return Read(doc.RootElement, type, null, 0, true);
         }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
             if (string.IsNullOrWhiteSpace(json) || objectToOverwrite == null) return;
             using var doc = JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip });
-            Read(doc.RootElement, objectToOverwrite.GetType(), objectToOverwrite, 0);
+            Read(doc.RootElement, objectToOverwrite.GetType(), objectToOverwrite, 0, true);
         }
 
         // A ScriptableObject's JSON may name its concrete class in "$type".
@@ -64,11 +64,11 @@ namespace UnityEngine
             return null;
         }
 
-        static void Write(Utf8JsonWriter w, object v, int depth)
+        static void Write(Utf8JsonWriter w, object v, int depth, bool top = false)
         {
-            switch (v)
+            switch (top ? null : v)
             {
-                case null: w.WriteNullValue(); return;
+                case null when !top: w.WriteNullValue(); return;
                 case string s: w.WriteStringValue(s); return;
                 case bool b: w.WriteBooleanValue(b); return;
                 case Enum e: w.WriteNumberValue(Convert.ToInt64(e)); return;
@@ -95,7 +95,7 @@ namespace UnityEngine
             w.WriteEndObject();
         }
 
-        static object Read(JsonElement e, Type type, object existing, int depth)
+        static object Read(JsonElement e, Type type, object existing, int depth, bool top = false)
         {
             try
             {
@@ -104,7 +104,7 @@ namespace UnityEngine
                 if (type.IsEnum) return e.ValueKind == JsonValueKind.String ? Enum.Parse(type, e.GetString(), true) : Enum.ToObject(type, e.GetInt64());
                 if (type.IsPrimitive || type == typeof(decimal))
                     return Convert.ChangeType(e.ValueKind == JsonValueKind.String ? e.GetString() : (object)e.GetDouble(), type, CultureInfo.InvariantCulture);
-                if (typeof(Object).IsAssignableFrom(type))
+                if (typeof(Object).IsAssignableFrom(type) && !top)
                     return e.ValueKind == JsonValueKind.String ? Resources.Load(e.GetString(), type) : null;
                 var elem = Serial.ElementType(type);
                 if (elem != null)
