@@ -86,7 +86,8 @@ namespace UnityEngine.TestTools
     }
 
     // Put on the test assembly: before a fixture's first test, runs IPrebuildSetup.Setup() on a fresh instance of the
-    // fixture (its objects stay in the scene, its fields do not carry over, as in Unity); fails a test during which the
+    // fixture (its objects stay in the scene, its fields do not carry over, as in Unity), then one engine frame, so that
+    // what Setup() and [OneTimeSetUp] made has started and been rendered once; fails a test during which the
     // engine logged an exception; points Application.persistentDataPath at a temporary folder unless GAME_DATA_PATH is set.
     [AttributeUsage(AttributeTargets.Assembly)]
     public class PlayModeTestsAttribute : NUnitAttribute, ITestAction
@@ -99,10 +100,11 @@ namespace UnityEngine.TestTools
         {
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_DATA_PATH")))
                 Environment.SetEnvironmentVariable("GAME_DATA_PATH", Directory.CreateTempSubdirectory("game-tests-").FullName);
-            var type = test.TypeInfo?.Type;
-            if (type != null && typeof(IPrebuildSetup).IsAssignableFrom(type) && prepared.Add(type))
-                ((IPrebuildSetup)Activator.CreateInstance(type)).Setup();
             exceptionsBefore = EngineLoop.LoggedExceptions;
+            var type = test.TypeInfo?.Type;
+            if (type == null || !prepared.Add(type)) return;
+            if (typeof(IPrebuildSetup).IsAssignableFrom(type)) ((IPrebuildSetup)Activator.CreateInstance(type)).Setup();
+            EngineLoop.Step();
         }
 
         public void AfterTest(ITest test)

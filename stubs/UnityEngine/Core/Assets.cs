@@ -169,10 +169,11 @@ namespace UnityEngine
 
     public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
-    // No rendering: projections are plain (orthographic about the camera's position, or a 60° perspective).
+    // No pixels: each frame the enabled cameras cull renderers by their bounding spheres and send Unity's camera and
+    // visibility messages (OnPreCull, OnWillRenderObject, OnPreRender, OnPostRender, OnBecameVisible/Invisible).
     public partial class Camera : Behaviour
     {
-        public bool orthographic = true;
+        public bool orthographic;
         public float orthographicSize = 5f, fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, depth;
         public Color backgroundColor = Color.black;
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
@@ -202,6 +203,43 @@ namespace UnityEngine
         public Vector3 ScreenToViewportPoint(Vector3 s) => new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z);
         public Vector3 ViewportToScreenPoint(Vector3 v) => new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
         public void Render() { }
+
+        bool Sees(Renderer r)
+        {
+            if ((cullingMask & (1 << r.gameObject.layer)) == 0) return false;
+            var s = r.transform.lossyScale;
+            float radius = 0.5f * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
+            var p = transform.InverseTransformPoint(r.transform.position);
+            if (p.z + radius < nearClipPlane || p.z - radius > farClipPlane) return false;
+            float h = HalfHeight(Mathf.Max(p.z, nearClipPlane)), w = h * aspect;
+            return Mathf.Abs(p.x) - radius <= w && Mathf.Abs(p.y) - radius <= h;
+        }
+
+        static void Send(GameObject g, string message)
+        {
+            foreach (var b in g.GetComponents<MonoBehaviour>()) if (b.onEnabled) Messages.Send(b, message);
+        }
+
+        internal static void RenderFrame()
+        {
+            var renderers = Object.FindObjectsOfType<Renderer>().Where(r => r.enabled).ToArray();
+            var seen = new System.Collections.Generic.HashSet<Renderer>();
+            foreach (var cam in allCameras.OrderBy(c => c.depth))
+            {
+                Send(cam.gameObject, "OnPreCull");
+                foreach (var r in renderers)
+                    if (r && cam.Sees(r)) { seen.Add(r); Send(r.gameObject, "OnWillRenderObject"); }
+                Send(cam.gameObject, "OnPreRender");
+                Send(cam.gameObject, "OnPostRender");
+            }
+            foreach (var r in Object.FindObjectsOfType<Renderer>())
+            {
+                bool now = seen.Contains(r);
+                if (now == r.visible) continue;
+                r.visible = now;
+                Send(r.gameObject, now ? "OnBecameVisible" : "OnBecameInvisible");
+            }
+        }
     }
 
     public partial class Renderer : Component
@@ -213,7 +251,8 @@ namespace UnityEngine
         public Material[] materials = new Material[0], sharedMaterials = new Material[0];
         public int sortingOrder, sortingLayerID;
         public string sortingLayerName = "Default";
-        public bool isVisible => enabledSelf && gameObject.activeInHierarchy;
+        internal bool visible;
+        public bool isVisible => visible;
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
     }
 

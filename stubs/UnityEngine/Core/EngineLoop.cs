@@ -34,7 +34,7 @@ namespace UnityEngine
 namespace UnityEngine.StandIn
 {
     // One frame = starts, fixed steps (FixedUpdate, AfterFixedStep hook, WaitForFixedUpdate), Update, Invoke and
-    // coroutines, LateUpdate, EndOfFrame hook, WaitForEndOfFrame, deferred Destroy, AfterFrame hook.
+    // coroutines, LateUpdate, camera and visibility messages, EndOfFrame hook, WaitForEndOfFrame, deferred Destroy, AfterFrame hook.
     public static class EngineLoop
     {
         public static float FrameStep = 1f / 60f;
@@ -90,6 +90,7 @@ namespace UnityEngine.StandIn
             Invokes.Run();
             Coroutines.Resume(Coroutines.Wait.Frame);
             Call("LateUpdate", b => b.started);
+            Camera.RenderFrame();
             EndOfFrame?.Invoke();
             beforeEndOfFrame = false;
             Coroutines.Resume(Coroutines.Wait.EndOfFrame);

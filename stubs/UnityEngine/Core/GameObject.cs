@@ -7,6 +7,8 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+
     public sealed partial class GameObject : Object
     {
         static readonly List<GameObject> all = new List<GameObject>();
@@ -149,6 +151,16 @@ namespace UnityEngine
             if (!any && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError($"SendMessage {method} has no receiver!");
         }
+
+        // A named object with a MeshRenderer; its collider comes from the physics part (AddPrimitiveCollider).
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshRenderer>();
+            AddPrimitiveCollider(go, type);
+            return go;
+        }
+        static partial void AddPrimitiveCollider(GameObject go, PrimitiveType type);
 
         public static GameObject Find(string name)
         {
