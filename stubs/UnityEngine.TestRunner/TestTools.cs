@@ -96,10 +96,14 @@ namespace UnityEngine.TestTools
         static int exceptionsBefore;
         public ActionTargets Targets => ActionTargets.Test;
 
-        public void BeforeTest(ITest test)
+        static PlayModeTestsAttribute()
         {
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_DATA_PATH")))
                 Environment.SetEnvironmentVariable("GAME_DATA_PATH", Directory.CreateTempSubdirectory("game-tests-").FullName);
+        }
+
+        public void BeforeTest(ITest test)
+        {
             exceptionsBefore = EngineLoop.LoggedExceptions;
             var type = test.TypeInfo?.Type;
             if (type == null || !prepared.Add(type)) return;
