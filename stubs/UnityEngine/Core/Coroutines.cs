@@ -81,7 +81,7 @@ namespace UnityEngine
     {
         internal bool done;
         public virtual bool isDone => done;
-        public virtual float progress => isDone ? 1f : 0f;
+        public virtual float progress => isDone ? 1f : allowSceneActivation ? 0f : 0.9f;
         public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
         public event Action<AsyncOperation> completed;

@@ -147,10 +147,10 @@ namespace UnityEngine.SceneManagement
             sceneUnloaded?.Invoke(new Scene(s));
         }
 
-        // Loads requested at the start of the next frame (as Unity does).
+        // Loads requested before this frame, at its start (as Unity does); one asked for during a load waits a frame.
         internal static void ProcessPending()
         {
-            while (pending.Count > 0)
+            for (int n = pending.Count; n > 0 && pending.Count > 0; n--)
             {
                 var p = pending[0];
                 if (p.op != null && !p.op.allowSceneActivation) return;
