@@ -52,7 +52,9 @@ static class Program
                 break;
             case "show":
                 var roots = rest.Length == 0 ? Object.FindObjectsOfType<Transform>().Where(x => x.parent == null).Select(x => x.gameObject) : new[] { Target(rest) };
-                foreach (var r in roots) Show(r, 0);
+                int shown = 0;
+                foreach (var r in roots) shown += Show(r, 0);
+                if (shown == 0) Console.WriteLine("(nothing active)");
                 break;
             case "click": case "type": case "choose": case "drag":
                 if (rest.Length == 0) throw new ArgumentException($"usage: {verb} NAME ...");
@@ -92,12 +94,14 @@ static class Program
 
     static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;
 
-    static void Show(GameObject g, int depth)
+    static int Show(GameObject g, int depth)
     {
-        if (!g.activeInHierarchy) return;
+        if (!g.activeInHierarchy) return 0;
         var extra = PlayerHooks.Describers.Select(d => d(g)).Where(s => !string.IsNullOrEmpty(s));
         Console.WriteLine(new string(' ', depth * 2) + g.name + string.Concat(extra.Select(s => "  " + s)));
-        foreach (Transform c in g.transform) Show(c.gameObject, depth + 1);
+        int n = 1;
+        foreach (Transform c in g.transform) n += Show(c.gameObject, depth + 1);
+        return n;
     }
 
     static float Float(string s) => float.Parse(s.Trim(), CultureInfo.InvariantCulture);
