@@ -102,6 +102,8 @@ namespace UnityEngine
                 if (type == typeof(string)) return e.ValueKind == JsonValueKind.String ? e.GetString() : e.ValueKind == JsonValueKind.Null ? null : e.GetRawText();
                 if (type == typeof(bool)) return e.ValueKind == JsonValueKind.True || (e.ValueKind == JsonValueKind.Number && e.GetDouble() != 0);
                 if (type.IsEnum) return e.ValueKind == JsonValueKind.String ? Enum.Parse(type, e.GetString(), true) : Enum.ToObject(type, e.GetInt64());
+                if (type.IsPrimitive && type != typeof(float) && type != typeof(double) && type != typeof(char) && e.ValueKind == JsonValueKind.Number && e.TryGetInt64(out var whole))
+                    return Convert.ChangeType(whole, type, CultureInfo.InvariantCulture);
                 if (type.IsPrimitive || type == typeof(decimal))
                     return Convert.ChangeType(e.ValueKind == JsonValueKind.String ? e.GetString() : (object)e.GetDouble(), type, CultureInfo.InvariantCulture);
                 if (typeof(Object).IsAssignableFrom(type) && !top)
