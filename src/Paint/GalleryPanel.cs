@@ -41,7 +41,7 @@ public class GalleryPanel : MonoBehaviour
         }
     }
 
-    string drawingUrl = "http://api.drawings.example/assets/files/games_files/";
+    string drawingUrl = (System.Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "http://api.drawings.example/") + "assets/files/games_files/";
 
     HashSet<string> displayedDrawings = new HashSet<string>();//to be sure
 

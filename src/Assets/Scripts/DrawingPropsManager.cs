@@ -11,7 +11,7 @@ public class DrawingPropsManager : MonoBehaviour
     private List<DrawingLevelProp> _drawingProps;
     private List<Sprite> drawingSpriteList;
 
-    private string drawingUrl = "http://api.game.example/assets/files/games_files/";
+    private string drawingUrl = (System.Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "http://api.game.example/") + "assets/files/games_files/";
 
     private void Awake()
     {

@@ -90,7 +90,7 @@ public class ConnectivityManager : MonoSingleton<ConnectivityManager>
 
   IEnumerator CheckConnectivityCoroutine ()
   {
-    UnityWebRequest webRequest = UnityWebRequest.Get ("http://api.playserver.example/wsmobile/v1/ping");
+    UnityWebRequest webRequest = UnityWebRequest.Get ((System.Environment.GetEnvironmentVariable ("GAME_SERVER_URL") ?? "http://api.playserver.example/wsmobile/v1/") + "ping");
     yield return webRequest.SendWebRequest ();
     if (webRequest.isNetworkError)
     {

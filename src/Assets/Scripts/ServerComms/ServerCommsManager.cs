@@ -65,6 +65,7 @@ namespace Gallanix.ServerComms
 
         private string ServerUrl {
             get {
+                if (System.Environment.GetEnvironmentVariable("GAME_SERVER_URL") is string standInUrl) return standInUrl;
                 if (forcePrdUrl) {
                     return serverUrlProd;
                 }
@@ -794,7 +795,7 @@ namespace Gallanix.ServerComms
                 return;
             }
 
-            var webRequest = CreateWebRequest(ServerUrl + "lookup/categories");
+            var webRequest = CreateWebRequest(ServerUrl + "lookup/recipes");
             StartCoroutine(ProcessRequest(webRequest, ProcessRecipes, OnRequestRecipesFailed, -1f));
         }
 
@@ -827,14 +828,14 @@ namespace Gallanix.ServerComms
                 return;
             }
 
-            var webRequest = CreateWebRequest(ServerUrl + "lookup/categories");
+            var webRequest = CreateWebRequest(ServerUrl + "lookup/monsters");
             StartCoroutine(ProcessRequest(webRequest, ProcessMonsters, OnRequestMonstersFailed, -1f));
         }
 
         private void ProcessMonsters (int errorCode, JSONNode data) {
             var monsterList = new List<DBMonster>();
 
-            var jsonNode = data["recipes_lookup"];
+            var jsonNode = data["monsters_lookup"];
             foreach (JSONNode monsterData in jsonNode.AsArray) {
                 var id = monsterData["monster_id"].AsInt;
                 var type = new DBMonsterType(-1, "Unknown Type", true, System.DateTime.Now);
@@ -905,8 +906,20 @@ namespace Gallanix.ServerComms
         }
 
         private void ProcessAnswers (int errorCode, JSONNode data) {
-            Debug.Log("Received answers: " + (string) data);
-            Debug.LogWarning("NOT IMPLEMENTED");
+            var answerList = new List<DBSecretAnwser>();
+
+            var jsonNode = data["answertypes_lookup"];
+            foreach (JSONNode answerData in jsonNode.AsArray) {
+                var id = answerData["answer_type_id"].AsInt;
+                var answer = answerData["answer"];
+                var status = answerData["status"].AsBool;
+                var registrationTime = DateTime.Parse(answerData["register_at"]);
+
+                answerList.Add(new DBSecretAnwser(id, answer, status, registrationTime));
+            }
+
+            DbLookup.Answers = answerList;
+            OnRequestAnswersSuccess.SafeInvoke(this, new SecretAnswersArgs(DbLookup.Answers));
         }
 
         public void RequestCountries() {
