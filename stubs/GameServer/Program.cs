@@ -36,7 +36,16 @@ void Api(string path, Func<IFormCollection, JsonObject> handle) => app.MapPost("
 {
     if (ctx.Request.Headers["X-Gallanix-App-Token"] != token)
         return Results.Json(Err(-1, "invalid app token"), Store.Json, statusCode: 401);
-    var form = ctx.Request.HasFormContentType ? await ctx.Request.ReadFormAsync() : FormCollection.Empty;
+    IFormCollection form = FormCollection.Empty;
+    try
+    {
+        if (ctx.Request.HasFormContentType)
+            form = await ctx.Request.ReadFormAsync();
+    }
+    catch (InvalidDataException)
+    {
+        // a form without fields (an empty multipart body) reads as no fields, as a lenient server reads it
+    }
     JsonObject reply;
     lock (gate)
         reply = handle(form);
