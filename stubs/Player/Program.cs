@@ -95,6 +95,7 @@ static class Program
     static void Show(GameObject g, int depth)
     {
         if (!g.activeInHierarchy) return;
+        if (PlayerHooks.Hidden(g)) { Console.WriteLine(new string(' ', depth * 2) + g.name + "  (hidden)"); return; }
         var extra = PlayerHooks.Describers.Select(d => d(g)).Where(s => !string.IsNullOrEmpty(s));
         Console.WriteLine(new string(' ', depth * 2) + g.name + string.Concat(extra.Select(s => "  " + s)));
         foreach (Transform c in g.transform) Show(c.gameObject, depth + 1);

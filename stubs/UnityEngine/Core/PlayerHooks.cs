@@ -12,6 +12,9 @@ namespace UnityEngine.StandIn
         // Verbs `click`, `type`, `choose`, `drag`: handler(target, arguments after NAME) returns the reply line.
         public static readonly Dictionary<string, Func<GameObject, string[], string>> Commands = new Dictionary<string, Func<GameObject, string[], string>>();
 
+        // True for an object the player cannot see with its subtree (a faded-out CanvasGroup, a disabled Canvas).
+        public static Func<GameObject, bool> Hidden = g => false;
+
         static PlayerHooks() { RegisterUI(); }
         static partial void RegisterUI();
     }
