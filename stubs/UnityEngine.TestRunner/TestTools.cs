@@ -96,8 +96,10 @@ namespace UnityEngine.TestTools
         static int exceptionsBefore;
         public ActionTargets Targets => ActionTargets.Test;
 
+        // Play-mode tests run uncapped in the editor: frames of 10 ms keep short waits (WaitForSeconds(0.01f)) near their length.
         static PlayModeTestsAttribute()
         {
+            EngineLoop.FrameStep = 0.01f;
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_DATA_PATH")))
                 Environment.SetEnvironmentVariable("GAME_DATA_PATH", Directory.CreateTempSubdirectory("game-tests-").FullName);
         }

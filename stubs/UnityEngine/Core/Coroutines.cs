@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.StandIn;
 
 namespace UnityEngine
@@ -151,7 +152,7 @@ namespace UnityEngine.StandIn
                     case Coroutine _: co.wait = Wait.Coroutine; return;
                     case AsyncOperation _: co.wait = Wait.Async; return;
                     case IEnumerator nested: co.stack.Push(nested); continue;
-                    default: co.wait = Wait.Frame; return;
+                    default: co.wait = Wait.Frame; co.until = Time.time; return;
                 }
             }
         }
@@ -170,9 +171,11 @@ namespace UnityEngine.StandIn
             return false;
         }
 
+        // As in Unity, coroutines due at the same frame resume in the order of their due times
+        // (a `yield return null` before a WaitForSeconds that ends in that frame).
         internal static void Resume(Wait phase)
         {
-            foreach (var co in running.ToArray())
+            foreach (var co in running.OrderBy(c => c.wait == Wait.Frame || c.wait == Wait.Seconds ? c.until : float.MinValue).ToArray())
             {
                 if (co.done) continue;
                 if (co.owner != null && (co.owner.destroyed || !co.owner.go.activeInHierarchy)) { co.Stop(); continue; }
