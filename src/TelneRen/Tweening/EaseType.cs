@@ -1,0 +1,8 @@
+namespace TelneRen.Tweening
+{
+    public enum EaseType
+    {
+        Linear,
+        CubicOut
+    }
+}
