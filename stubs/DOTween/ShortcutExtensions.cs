@@ -56,7 +56,7 @@ namespace DG.Tweening
             return (wave < 0f ? wave * elasticity : wave) * (1f - k);
         }
 
-        // Shake: vibrato random offsets a second, up to strength in x and y, dying out when fadeOut.
+        // Shake: vibrato random offsets a second, up to strength in x and y, dying out when fadeOut (randomness not modelled).
         public static Tween DOShakePosition(this Transform t, float duration, float strength = 1f, int vibrato = 10, float randomness = 90f, bool snapping = false, bool fadeOut = true)
         {
             int step = -1;
