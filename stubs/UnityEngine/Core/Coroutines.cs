@@ -81,7 +81,7 @@ namespace UnityEngine
     {
         internal bool done;
         public virtual bool isDone => done;
-        public virtual float progress => isDone ? 1f : 0f;
+        public virtual float progress => isDone ? 1f : allowSceneActivation ? 0f : 0.9f;
         public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
         public event Action<AsyncOperation> completed;
@@ -128,7 +128,13 @@ namespace UnityEngine.StandIn
                 if (!moved)
                 {
                     co.stack.Pop();
-                    if (co.stack.Count == 0) { co.Stop(); return; }
+                    if (co.stack.Count == 0)
+                    {
+                        co.Stop();
+                        foreach (var parent in running.ToArray())
+                            if (parent.wait == Wait.Coroutine && parent.waitingOn == co && !parent.done) Advance(parent);
+                        return;
+                    }
                     continue;
                 }
                 var y = top.Current;

@@ -13,9 +13,10 @@ namespace UnityEngine
     {
         internal static bool inFixedStep;
         static float dt;
-        public static float time { get; internal set; }
+        internal static double timeD, unscaledD;
+        public static float time { get => (float)timeD; internal set => timeD = value; }
         public static float deltaTime { get => inFixedStep ? fixedDeltaTime : dt; internal set => dt = value; }
-        public static float unscaledTime { get; internal set; }
+        public static float unscaledTime { get => (float)unscaledD; internal set => unscaledD = value; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float fixedTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -33,7 +34,7 @@ namespace UnityEngine
 namespace UnityEngine.StandIn
 {
     // One frame = starts, fixed steps (FixedUpdate, AfterFixedStep hook, WaitForFixedUpdate), Update, Invoke and
-    // coroutines, LateUpdate, EndOfFrame hook, WaitForEndOfFrame, deferred Destroy, AfterFrame hook.
+    // coroutines, LateUpdate, camera and visibility messages, EndOfFrame hook, WaitForEndOfFrame, deferred Destroy, AfterFrame hook.
     public static class EngineLoop
     {
         public static float FrameStep = 1f / 60f;
@@ -63,9 +64,9 @@ namespace UnityEngine.StandIn
             Time.frameCount++;
             Input.NextFrame();
             Time.unscaledDeltaTime = FrameStep;
-            Time.unscaledTime += FrameStep;
+            Time.unscaledD += FrameStep;
             Time.deltaTime = FrameStep * Time.timeScale;
-            Time.time += Time.deltaTime;
+            Time.timeD += Time.deltaTime;
             beforeEndOfFrame = true;
             SceneManager.ProcessPending();
             RunStarts();
@@ -89,6 +90,7 @@ namespace UnityEngine.StandIn
             Invokes.Run();
             Coroutines.Resume(Coroutines.Wait.Frame);
             Call("LateUpdate", b => b.started);
+            Camera.RenderFrame();
             EndOfFrame?.Invoke();
             beforeEndOfFrame = false;
             Coroutines.Resume(Coroutines.Wait.EndOfFrame);
@@ -154,6 +156,7 @@ namespace UnityEngine.StandIn
             fixedAccumulator = 0f; QuitRequested = false;
             SceneManager.ResetScenes();
             Input.ResetState();
+            Resources.ClearCache();
             OnReset?.Invoke();
         }
     }

@@ -7,6 +7,8 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+
     public sealed partial class GameObject : Object
     {
         static readonly List<GameObject> all = new List<GameObject>();
@@ -150,13 +152,23 @@ namespace UnityEngine
                 Debug.LogError($"SendMessage {method} has no receiver!");
         }
 
+        // A named object with a MeshRenderer; its collider comes from the physics part (AddPrimitiveCollider).
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshRenderer>();
+            AddPrimitiveCollider(go, type);
+            return go;
+        }
+        static partial void AddPrimitiveCollider(GameObject go, PrimitiveType type);
+
         public static GameObject Find(string name)
         {
             if (name.Contains('/'))
             {
                 var parts = name.TrimStart('/').Split('/', 2);
                 foreach (var g in Live())
-                    if (g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy)
+                    if (g.name == parts[0] && g.activeInHierarchy && (!name.StartsWith("/") || g.transform.parent == null))
                     {
                         var t = parts.Length > 1 ? g.transform.Find(parts[1]) : g.transform;
                         if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
