@@ -5,7 +5,7 @@ using UnityEngine;
 namespace TelneRen.UserInput
 {
     // Player input, one controller per player, read from the keyboard: the horizontal axis moves,
-    // button A ("Jump", Space) and button B ("Fire1", X) call the delegates set for them.
+    // button A (the "Jump" button: Space) and button B (the X key) call the delegates set for them.
     public class StackedControllers : MonoBehaviour
     {
         [Serializable]
@@ -50,7 +50,7 @@ namespace TelneRen.UserInput
             {
                 aButtonDown();
             }
-            if (Input.GetButtonDown("Fire1") && bButtonDown != null)
+            if (Input.GetKeyDown(KeyCode.X) && bButtonDown != null)
             {
                 bButtonDown();
             }

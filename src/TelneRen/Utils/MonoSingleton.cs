@@ -47,7 +47,7 @@ namespace TelneRen.Utils
         {
         }
 
-        protected virtual void Awake()
+        private void Awake()
         {
             if (instance == null)
             {
@@ -59,7 +59,7 @@ namespace TelneRen.Utils
             }
         }
 
-        protected virtual void OnApplicationQuit()
+        private void OnApplicationQuit()
         {
             if (instance == this)
             {
@@ -68,7 +68,7 @@ namespace TelneRen.Utils
             }
         }
 
-        protected virtual void OnDestroy()
+        private void OnDestroy()
         {
             if (instance == this)
             {
