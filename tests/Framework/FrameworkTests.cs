@@ -1,9 +1,11 @@
 using System.Collections;
 using System.Linq;
 using NUnit.Framework;
+using Spine.Unity;
 using TelneRen.Audio;
 using TelneRen.Collections;
 using TelneRen.Gameplay;
+using TelneRen.Spine;
 using TelneRen.UserInput;
 using TelneRen.Utils;
 using UnityEngine;
@@ -107,6 +109,22 @@ namespace Game.Tests.Framework
             Assert.That(second, Is.Not.SameAs(first));
             EngineLoop.Run(1.5f);
             Assert.That(AudioManager.Instance.PlayAudioClip(clip), Is.SameAs(first));
+        }
+        [Test]
+        public void SpineAnimationPlayerPlaysOnItsSkeletonAndTellsWhenAOneShotIsDone()
+        {
+            var data = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+            data.animations.Add(new Spine.Animation("Land", 0.5f));
+            var character = new GameObject("Character");
+            new GameObject("Skeleton").transform.SetParent(character.transform);
+            character.transform.GetChild(0).gameObject.AddComponent<SkeletonAnimation>().skeletonDataAsset = data;
+            var player = character.AddComponent<SpineAnimationPlayer>();
+            Assert.That((player.HasAnimation("Land"), player.HasAnimation("Fly"), player.GetAninmationDuration("Land")), Is.EqualTo((true, false, 0.5f)));
+            player.Play(0, "Land");
+            EngineLoop.Run(0.4f);
+            Assert.That((player.currentAnimationName, player.currentAnimationTime < 1f), Is.EqualTo(("Land", true)));
+            EngineLoop.Run(0.2f);
+            Assert.That(player.currentAnimationTime, Is.GreaterThan(1f));
         }
     }
 }
