@@ -110,6 +110,7 @@ namespace Game.Tests.Framework
             EngineLoop.Run(1.5f);
             Assert.That(AudioManager.Instance.PlayAudioClip(clip), Is.SameAs(first));
         }
+
         [Test]
         public void SpineAnimationPlayerPlaysOnItsSkeletonAndTellsWhenAOneShotIsDone()
         {
