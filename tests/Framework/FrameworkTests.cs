@@ -6,6 +6,7 @@ using TelneRen.Audio;
 using TelneRen.Collections;
 using TelneRen.Gameplay;
 using TelneRen.Spine;
+using TelneRen.UI;
 using TelneRen.UserInput;
 using TelneRen.Utils;
 using UnityEngine;
@@ -20,6 +21,13 @@ namespace Game.Tests.Framework
         {
             public static int inits;
             public override void Init() { base.Init(); inits++; }
+        }
+
+        class Screen : PanelBase
+        {
+            public int inits, updates;
+            protected override void Init() => inits++;
+            protected override void UpdateInfo() => updates++;
         }
 
         [System.Serializable]
@@ -126,6 +134,24 @@ namespace Game.Tests.Framework
             Assert.That((player.currentAnimationName, player.currentAnimationTime < 1f), Is.EqualTo(("Land", true)));
             EngineLoop.Run(0.2f);
             Assert.That(player.currentAnimationTime, Is.GreaterThan(1f));
+        }
+
+        [UnityTest]
+        public IEnumerator PanelFadesInAndOutStayingActiveAndSaysWhenHidden()
+        {
+            var panel = new GameObject("Panel").AddComponent<Screen>();
+            int hidden = 0;
+            panel.OnHideEnded += () => hidden++;
+            panel.Hide(false);
+            Assert.That((panel.inits, hidden, panel.CachedCanvasGroup.alpha), Is.EqualTo((1, 1, 0f)));
+            panel.Show();
+            yield return new WaitForSeconds(0.5f);
+            Assert.That((panel.updates, panel.CachedCanvasGroup.alpha, panel.CachedCanvasGroup.blocksRaycasts), Is.EqualTo((1, 1f, true)));
+            panel.Hide();
+            Assert.That(hidden, Is.EqualTo(1));
+            yield return new WaitForSeconds(0.5f);
+            Assert.That((hidden, panel.CachedCanvasGroup.alpha, panel.CachedCanvasGroup.interactable), Is.EqualTo((2, 0f, false)));
+            Assert.That(panel.gameObject.activeInHierarchy, Is.True);
         }
     }
 }
