@@ -188,7 +188,7 @@ namespace Gallanix.BattleSystem
         {
             yield return CheckAndRemoveSpecialStatus(enemyToBattle);
 
-            if (enemyToBattle.currentStatus == Character.Status.NONE)
+            if (enemyToBattle.currentStatus == Character.Status.NORMAL)
             {
                 loggerSpecialEffect = "None";
                 loggerFinalVal = -1;
@@ -320,7 +320,7 @@ namespace Gallanix.BattleSystem
         {
             yield return CheckAndRemoveSpecialStatus(player);
 
-            if (player.currentStatus == Character.Status.NONE)
+            if (player.currentStatus == Character.Status.NORMAL)
             {
                 loggerSpecialEffect = "None";
                 loggerFinalVal = -1;
@@ -561,7 +561,7 @@ namespace Gallanix.BattleSystem
             else
             {
                 DecisionTreeManager.TreeNode.PlayerMoveCategory moveCategory = DecisionTreeManager.TreeNode.PlayerProductToMoveCategory(playerMoveHistory[0]);
-                if (moveCategory == DecisionTreeManager.TreeNode.PlayerMoveCategory.LIKE ||
+                if (moveCategory == DecisionTreeManager.TreeNode.PlayerMoveCategory.ACC_SAL ||
                     moveCategory == DecisionTreeManager.TreeNode.PlayerMoveCategory.DUD ||
                     moveCategory == DecisionTreeManager.TreeNode.PlayerMoveCategory.EMP_LLO)
                 {
@@ -624,7 +624,7 @@ namespace Gallanix.BattleSystem
 
         private IEnumerator CheckAndRemoveSpecialStatus(Character character)
         {
-            if (character.currentStatus != Character.Status.NONE)
+            if (character.currentStatus != Character.Status.NORMAL)
             {
                 if (character.currentStatusRemainingTurns <= 0)
                 {

@@ -11,10 +11,6 @@ using DG.Tweening;
 using Gallanix.BattleSystem;
 using Gallanix.PlatformSystem;
 using Gallanix.LabSystem;
-using Gallanix.BestiarySystem;
-using Gallanix.BestiarySystem.UI;
-using Gallanix.OnboardingSystem;
-using Gallanix.ComicSystem;
 
 namespace Gallanix
 {

@@ -1,4 +1,3 @@
-using Gallanix.ShopSystem;
 using TelneRen.Utils;
 using System.Collections;
 using System.Collections.Generic;
