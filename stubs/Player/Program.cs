@@ -97,6 +97,7 @@ static class Program
     static int Show(GameObject g, int depth)
     {
         if (!g.activeInHierarchy) return 0;
+        if (PlayerHooks.Hidden(g)) { Console.WriteLine(new string(' ', depth * 2) + g.name + "  (hidden)"); return 1; }
         var extra = PlayerHooks.Describers.Select(d => d(g)).Where(s => !string.IsNullOrEmpty(s));
         Console.WriteLine(new string(' ', depth * 2) + g.name + string.Concat(extra.Select(s => "  " + s)));
         int n = 1;

@@ -1,6 +1,7 @@
-// Stand-in for the Unity engine (UnityEngine.Events): UnityAction delegates and UnityEvent (runtime listeners only).
+// Stand-in for the Unity engine (UnityEngine.Events): UnityAction delegates and UnityEvent (wired and runtime listeners).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -10,15 +11,46 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-    // Listeners added at run time are not copied by Instantiate, as in Unity.
+    // A listener that is a method of a UnityEngine.Object is kept as target + method name, so Instantiate points it at
+    // the clone's counterpart, as Unity does for calls wired in the inspector (scene builders wire with AddListener);
+    // other delegates (lambdas, static methods) are runtime listeners, not copied by Instantiate, as in Unity.
     [Serializable]
     public abstract class UnityEventBase
     {
-        [NonSerialized] internal List<Delegate> listeners = new List<Delegate>();
-        protected void Add(Delegate d) => (listeners ??= new List<Delegate>()).Add(d);
-        protected void Remove(Delegate d) => listeners?.Remove(d);
-        public void RemoveAllListeners() => listeners?.Clear();
-        public int GetListenerCount() => listeners?.Count ?? 0;
+        internal class Call { public Object target; public string method; [NonSerialized] public Delegate action; }
+        internal List<Call> calls = new List<Call>();
+
+        protected void Add(Delegate d)
+        {
+            if (d == null) return;
+            var owner = d.Target as Object;
+            (calls ??= new List<Call>()).Add(new Call { target = owner, method = owner is null ? null : d.Method.Name, action = d });
+        }
+        protected void Remove(Delegate d) => calls?.RemoveAll(c => Equals(c.action, d) || (c.target is object && c.target == (d.Target as Object) && c.method == d.Method.Name));
+        public void RemoveAllListeners() => calls?.Clear();
+        public int GetListenerCount() => calls?.Count ?? 0;
+
+        // Live listeners in order; a copied call is bound to its (new) target on first use; calls on destroyed targets are skipped.
+        protected IEnumerable<T> Listeners<T>(params Type[] args) where T : Delegate
+        {
+            if (calls == null) yield break;
+            foreach (var c in calls.ToArray())
+            {
+                if (c.target is object && c.target == null) continue;
+                if (c.action == null && c.target is object) c.action = Bind(c, typeof(T), args);
+                if (c.action is T d) yield return d;
+            }
+        }
+
+        static Delegate Bind(Call c, Type type, Type[] args)
+        {
+            for (var t = c.target.GetType(); t != null; t = t.BaseType)
+            {
+                var m = t.GetMethod(c.method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, args, null);
+                if (m != null) return m.CreateDelegate(type, c.target);
+            }
+            return null;
+        }
     }
 
     [Serializable]
@@ -26,7 +58,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => Add(call);
         public void RemoveListener(UnityAction call) => Remove(call);
-        public void Invoke() { if (listeners != null) foreach (UnityAction d in listeners.ToArray()) d(); }
+        public void Invoke() { foreach (var d in Listeners<UnityAction>()) d(); }
     }
 
     [Serializable]
@@ -34,7 +66,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
         public void RemoveListener(UnityAction<T0> call) => Remove(call);
-        public void Invoke(T0 arg0) { if (listeners != null) foreach (UnityAction<T0> d in listeners.ToArray()) d(arg0); }
+        public void Invoke(T0 arg0) { foreach (var d in Listeners<UnityAction<T0>>(typeof(T0))) d(arg0); }
     }
 
     [Serializable]
@@ -42,7 +74,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
-        public void Invoke(T0 arg0, T1 arg1) { if (listeners != null) foreach (UnityAction<T0, T1> d in listeners.ToArray()) d(arg0, arg1); }
+        public void Invoke(T0 arg0, T1 arg1) { foreach (var d in Listeners<UnityAction<T0, T1>>(typeof(T0), typeof(T1))) d(arg0, arg1); }
     }
 }
 
