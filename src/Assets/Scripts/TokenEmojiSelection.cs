@@ -33,7 +33,6 @@ public class TokenEmojiSelection : MonoBehaviour
             EmojiButton emojiButton = Instantiate(emojiButtonPrefab, buttonsRoot);
             emojiButton.name = "Emoji " + token.Key;
             emojiButton.GetComponent<Image>().sprite = token.Value;
-            emojiButton.GetComponent<Button>().onClick.AddListener(emojiButton.OnClicked);
             emojiButton.SetInfo(token.Key, token.Value);
         }
     }
