@@ -247,8 +247,8 @@ public class LocalAccountManager : MonoSingleton<LocalAccountManager>
             {
                 string[] pathArr = drawingPathList[i].Split(Path.DirectorySeparatorChar);
 
-                int drawingUserId = int.Parse(pathArr[2]);
-                string drawingName = pathArr[3];
+                int drawingUserId = int.Parse(pathArr[pathArr.Length - 2]);
+                string drawingName = pathArr[pathArr.Length - 1];
 
                 byte[] fileData = File.ReadAllBytes(drawingPathList[i]);
 

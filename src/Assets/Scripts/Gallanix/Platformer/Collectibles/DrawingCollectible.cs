@@ -53,7 +53,7 @@ namespace Gallanix.PlatformSystem
 
                 MonoSingleton<SaveStateManager>.Instance.PlayerSessionData.levelPicturesEnabled = stringBuilder.ToString();
 
-                TelneRen.Gameplay.Drawing drawing = FindObjectOfType<TelneRen.Gameplay.Drawing>();
+                Drawing drawing = FindObjectOfType<Drawing>();
 
                 if (drawing != null)
                 {
@@ -64,7 +64,7 @@ namespace Gallanix.PlatformSystem
                 if (MonoSingleton<ConnectivityManager>.Instance.IsConnected())
                 {
                     MonoSingleton<SaveStateManager>.Instance.SaveToServer();
-                    MonoSingleton<SaveStateManager>.Instance.SaveLocally();
+                    MonoSingleton<SaveStateManager>.Instance.SaveLocally(false);
                 }
                 else
                 {

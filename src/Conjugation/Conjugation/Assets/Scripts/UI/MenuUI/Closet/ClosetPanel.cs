@@ -71,7 +71,7 @@ public class ClosetPanel : PanelBase
         {
             //Save the data (if there are no changes needed they are not overwriten)
             MonoSingleton<SaveStateManager>.Instance.SaveToServer();
-            MonoSingleton<SaveStateManager>.Instance.SaveLocally();
+            MonoSingleton<SaveStateManager>.Instance.SaveLocally(false);
         } else
         {
             MonoSingleton<SaveStateManager>.Instance.SaveLocally(true); //Save locally, but mark it as yet to sync
