@@ -25,7 +25,7 @@ public class PaintTexture : MonoBehaviour, IPointerDownHandler, IDragHandler, IP
 
     public Texture2D MainTex { get; set; }
 
-    public bool UseCustomBrushColor { get; set; }
+    public bool UseCustomBrushColor { get; set; } = true;
 
     public bool AllowDirectInput { get; set; }
 
