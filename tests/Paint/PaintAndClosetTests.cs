@@ -56,6 +56,43 @@ namespace Game.Tests.Paint
             Assert.That((Color32)picture.GetPixel(800, 384), Is.EqualTo(new Color32(200, 0, 0, 255)));
         }
 
+        // Level drawing pad: size, swatch colour and pen chosen, a drag inks the 800x600 picture; SaveMesh hands back
+        // an independent copy (and gives it to SaveStateManager.SaveDrawing); clearing blanks the pad only.
+        [Test]
+        public void DrawingPadInksADragAndSavesAnIndependentPicture()
+        {
+            var canvas = new GameObject("Canvas", typeof(RectTransform));
+            canvas.AddComponent<Canvas>();
+            var padObject = UI("Pad", canvas.transform, 800, 600);
+            var shown = padObject.AddComponent<RawImage>();
+            var pad = padObject.AddComponent<EP_DrawPadRT>();
+            var swatch = new GameObject("Red");
+            swatch.AddComponent<Image>().color = Color.red;
+            var pen = (RectTransform)UI("Pen", canvas.transform, 40, 40).transform;
+            var eraser = (RectTransform)UI("Eraser", canvas.transform, 40, 40).transform;
+            pad.toolButtons = new List<RectTransform> { pen, eraser };
+            pad.eraserTool = eraser;
+
+            pad.OnClickSize(1);
+            pad.OnClickColor(swatch);
+            pad.OnClickPen(pen);
+            pad.OnClickTool(Resources.Load<Texture2D>("Drawing/Brushes/Round"));
+            pad.ClearCanvasHistory();
+            Assert.That(pad.HasDrawing(), Is.False);
+            PlayerHooks.Commands["drag"](padObject, new[] { "340", "360", "940", "360" });
+
+            Assert.That(pad.HasDrawing(), Is.True);
+            Assert.That((pen.localScale.x, eraser.localScale.x), Is.EqualTo((1.2f, 1f)));
+            var picture = pad.SaveMesh();
+            pad.ClearCanvasHistory();
+
+            Assert.That(pad.HasDrawing(), Is.False);
+            Assert.That((picture.width, picture.height), Is.EqualTo((800, 600)));
+            Assert.That((Color32)picture.GetPixel(400, 300), Is.EqualTo(new Color32(255, 0, 0, 255)));
+            Assert.That((Color32)picture.GetPixel(400, 330), Is.EqualTo(new Color32(255, 255, 255, 255)));
+            Assert.That((Color32)((Texture2D)shown.texture).GetPixel(400, 300), Is.EqualTo(new Color32(255, 255, 255, 255)));
+        }
+
         // Closet: choosing the next variation of a feature pays its price once, pages its scroll and is kept as the
         // feature's 1-based "w" in the player's avatar features; one too dear is refused.
         [Test]
