@@ -67,7 +67,7 @@ namespace UnityEngine.TestTools
         }
     }
 
-    // Runs the test only on the listed platforms (the stand-in is a desktop Linux player).
+    // Runs the test only on the listed platforms (the stand-in is a mobile Android player).
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Class)]
     public class UnityPlatformAttribute : NUnitAttribute, IApplyToTest
     {

@@ -41,9 +41,9 @@ namespace UnityEngine
         public static string productName => "Game";
         public static string companyName => "Gallanix";
         public static string identifier => "com.gallanix.game";
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static RuntimePlatform platform => RuntimePlatform.Android;
         public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
+        public static bool isMobilePlatform => true;
         public static bool isPlaying => true;
         public static bool isFocused => true;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
