@@ -97,11 +97,26 @@ static class Program
     static int Show(GameObject g, int depth)
     {
         if (!g.activeInHierarchy) return 0;
-        if (PlayerHooks.Hidden(g)) { Console.WriteLine(new string(' ', depth * 2) + g.name + "  (hidden)"); return 1; }
+        if (PlayerHooks.Hidden(g)) { Console.WriteLine(new string(' ', depth * 2) + g.name + "  (hidden)"); return 1 + (CanvasOff(g) ? NestedCanvases(g, depth + 1) : 0); }
         var extra = PlayerHooks.Describers.Select(d => d(g)).Where(s => !string.IsNullOrEmpty(s));
         Console.WriteLine(new string(' ', depth * 2) + g.name + string.Concat(extra.Select(s => "  " + s)));
         int n = 1;
         foreach (Transform c in g.transform) n += Show(c.gameObject, depth + 1);
+        return n;
+    }
+
+    // A Canvas disabled on its own still lets the enabled canvases nested in it draw, as in Unity.
+    static bool CanvasOff(GameObject g) => g.GetComponents<Canvas>().Any(c => !c.enabled);
+
+    static int NestedCanvases(GameObject g, int depth)
+    {
+        int n = 0;
+        foreach (Transform c in g.transform)
+        {
+            if (!c.gameObject.activeInHierarchy) continue;
+            if (c.GetComponents<Canvas>().Any(k => k.enabled)) n += Show(c.gameObject, depth);
+            else if (!PlayerHooks.Hidden(c.gameObject) || CanvasOff(c.gameObject)) n += NestedCanvases(c.gameObject, depth);
+        }
         return n;
     }
 

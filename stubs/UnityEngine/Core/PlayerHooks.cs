@@ -15,7 +15,8 @@ namespace UnityEngine.StandIn
         // True for an object the player cannot see with its subtree (a faded-out CanvasGroup, a disabled Canvas).
         public static Func<GameObject, bool> Hidden = g => false;
 
-        static PlayerHooks() { RegisterUI(); }
+        static PlayerHooks() { RegisterUI(); RegisterSenses(); }
         static partial void RegisterUI();
+        static partial void RegisterSenses();
     }
 }

@@ -47,6 +47,9 @@ namespace UnityEngine.UI
         }
     }
 
+    // Clips its children to its rect: the player does not see what lies wholly outside it.
+    public class RectMask2D : UIBehaviour { }
+
     public class LayoutElement : UIBehaviour
     {
         public float preferredHeight = -1f;

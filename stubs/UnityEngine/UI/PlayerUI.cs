@@ -17,7 +17,18 @@ namespace UnityEngine.StandIn
             Commands["choose"] = Choose;
             Commands["drag"] = Drag;
             Describers.Add(Describe);
-            Hidden = g => g.GetComponents<CanvasGroup>().Any(c => c.enabled && c.alpha <= 0.01f) || g.GetComponents<Canvas>().Any(c => !c.enabled);
+            Hidden = g => g.GetComponents<CanvasGroup>().Any(c => c.enabled && c.alpha <= 0.01f) || g.GetComponents<Canvas>().Any(c => !c.enabled) || OffScreen(g);
+        }
+
+        // A panel slid off the screen (its rect in a canvas lies wholly outside the 1280x720 screen), or a page scrolled
+        // out of the RectMask2D above it.
+        static bool OffScreen(GameObject g)
+        {
+            if (!(g.transform is RectTransform rt) || g.GetComponentInParent<Canvas>() == null) return false;
+            var r = ScreenSpace.ScreenRect(rt);
+            var mask = rt.parent != null ? rt.parent.GetComponentInParent<RectMask2D>() : null;
+            var view = mask != null ? ScreenSpace.ScreenRect((RectTransform)mask.transform) : new Rect(0f, 0f, Screen.width, Screen.height);
+            return r.width > 0f && r.height > 0f && (r.xMin >= view.xMax || r.xMax <= view.xMin || r.yMin >= view.yMax || r.yMax <= view.yMin);
         }
 
         // Under an enabled CanvasGroup that does not block raycasts, the pointer goes through.
@@ -39,6 +50,8 @@ namespace UnityEngine.StandIn
             var clicked = PointerEvents.HandlerOf<IPointerClickHandler>(target);
             var press = PointerEvents.HandlerOf<IPointerDownHandler>(target) ?? clicked;
             if (press == null) return $"nothing to click on {target.name}";
+            var s = clicked != null ? clicked.GetComponent<Selectable>() : null;
+            bool refused = s != null && !s.IsInteractable();
             var e = new PointerEventData { position = ScreenPoint(target) };
             e.pressPosition = e.position;
             PointerEvents.ExecuteUp<IPointerEnterHandler>(target, h => h.OnPointerEnter(e));
@@ -46,8 +59,7 @@ namespace UnityEngine.StandIn
             PointerEvents.Execute<IPointerUpHandler>(press, h => h.OnPointerUp(e));
             PointerEvents.Execute<IPointerClickHandler>(clicked, h => h.OnPointerClick(e));
             PointerEvents.ExecuteUp<IPointerExitHandler>(target, h => h.OnPointerExit(e));
-            var s = clicked != null ? clicked.GetComponent<Selectable>() : null;
-            return s != null && !s.IsInteractable() ? $"{clicked.name} is not interactable" : $"clicked {(clicked ?? press).name}";
+            return refused ? $"{clicked.name} is not interactable" : $"clicked {(clicked ?? press).name}";
         }
 
         static string TypeText(GameObject target, string[] args)
