@@ -88,9 +88,11 @@ public class PaintTexture : MonoBehaviour, IPointerDownHandler, IDragHandler, IP
         }
     }
 
+    // Choosing a brush paints with it (leaves the eraser)
     public void ChangeCurrentBrush(int index)
     {
         _brushIndex = index;
+        _drawMode = DrawMode.Brush;
     }
 
     public void SetCustomBrush(int index)
@@ -113,6 +115,12 @@ public class PaintTexture : MonoBehaviour, IPointerDownHandler, IDragHandler, IP
     public void SetDrawMode(DrawMode mode)
     {
         _drawMode = mode;
+    }
+
+    // The desk eraser's button: rub out until a colour is chosen
+    public void UseEraser()
+    {
+        SetDrawMode(DrawMode.Eraser);
     }
 
     public void OnPointerDown(PointerEventData eventData)
