@@ -176,10 +176,12 @@ namespace UnityEngine.SceneManagement
             if (builder == null) Debug.Log($"Scene '{name}' has no builder: loaded empty.");
             else
             {
+                // Roots the build made, also those it kept with DontDestroyOnLoad (a manager's Instance asked for).
+                var before = new HashSet<GameObject>(GameObject.Live().Where(g => g.transform.parent == null));
                 Lifecycle.Suspend();
                 try { builder.Invoke(null, BindingFlags.DoNotWrapExceptions, null, null, null); }
                 catch (Exception ex) { Debug.LogException(ex); }
-                finally { Lifecycle.Resume(new Scene(data).GetRootGameObjects()); }
+                finally { Lifecycle.Resume(GameObject.Live().Where(g => g.transform.parent == null && !before.Contains(g)).ToArray()); }
             }
             if (mode == LoadSceneMode.Additive && previous.loaded) ActiveData = previous;
             else if (previous != data) activeSceneChanged?.Invoke(new Scene(previous), new Scene(data));
