@@ -17,8 +17,15 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        internal class Call { public Object target; public string method; [NonSerialized] public Delegate action; }
+        internal class Call { public Object target; public string method; public bool noArgs; [NonSerialized] public Delegate action; }
         internal List<Call> calls = new List<Call>();
+
+        // A method without parameters wired on an event that has them, as the inspector allows: the arguments are dropped.
+        public void AddVoidListener(UnityAction call)
+        {
+            Add(call);
+            calls[calls.Count - 1].noArgs = true;
+        }
 
         protected void Add(Delegate d)
         {
@@ -37,8 +44,9 @@ namespace UnityEngine.Events
             foreach (var c in calls.ToArray())
             {
                 if (c.target is object && c.target == null) continue;
-                if (c.action == null && c.target is object) c.action = Bind(c, typeof(T), args);
+                if (c.action == null && c.target is object) c.action = c.noArgs ? Bind(c, typeof(UnityAction), Type.EmptyTypes) : Bind(c, typeof(T), args);
                 if (c.action is T d) yield return d;
+                else if (c.noArgs && c.action is UnityAction v) v();
             }
         }
 

@@ -111,7 +111,8 @@ namespace UnityEngine
                 var elem = Serial.ElementType(type);
                 if (elem != null)
                 {
-                    if (e.ValueKind != JsonValueKind.Array) return existing;
+                    // A list at the top is a plain object to Unity: what ToJson wrote for it ("{}") reads back as an empty list.
+                    if (e.ValueKind != JsonValueKind.Array) return existing ?? (top && !type.IsArray ? Activator.CreateInstance(type) : null);
                     var items = e.EnumerateArray().Select(x => Read(x, elem, null, depth + 1)).ToList();
                     if (type.IsArray) { var a = Array.CreateInstance(elem, items.Count); for (int i = 0; i < items.Count; i++) a.SetValue(items[i], i); return a; }
                     var list = (IList)Activator.CreateInstance(type);

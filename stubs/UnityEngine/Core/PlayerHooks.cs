@@ -15,7 +15,11 @@ namespace UnityEngine.StandIn
         // True for an object the player cannot see with its subtree (a faded-out CanvasGroup, a disabled Canvas).
         public static Func<GameObject, bool> Hidden = g => false;
 
-        static PlayerHooks() { RegisterUI(); }
+        static PlayerHooks()
+        {
+            RegisterUI();
+            Describers.Add(g => g.GetComponent<AudioSource>() is AudioSource a && a.enabled && a.isPlaying && a.clip != null ? $"[playing {a.clip.name}]" : null);
+        }
         static partial void RegisterUI();
     }
 }

@@ -39,6 +39,8 @@ namespace UnityEngine.StandIn
             var clicked = PointerEvents.HandlerOf<IPointerClickHandler>(target);
             var press = PointerEvents.HandlerOf<IPointerDownHandler>(target) ?? clicked;
             if (press == null) return $"nothing to click on {target.name}";
+            var s = clicked != null ? clicked.GetComponent<Selectable>() : null;
+            bool interactable = s == null || s.IsInteractable();
             var e = new PointerEventData { position = ScreenPoint(target) };
             e.pressPosition = e.position;
             PointerEvents.ExecuteUp<IPointerEnterHandler>(target, h => h.OnPointerEnter(e));
@@ -46,8 +48,7 @@ namespace UnityEngine.StandIn
             PointerEvents.Execute<IPointerUpHandler>(press, h => h.OnPointerUp(e));
             PointerEvents.Execute<IPointerClickHandler>(clicked, h => h.OnPointerClick(e));
             PointerEvents.ExecuteUp<IPointerExitHandler>(target, h => h.OnPointerExit(e));
-            var s = clicked != null ? clicked.GetComponent<Selectable>() : null;
-            return s != null && !s.IsInteractable() ? $"{clicked.name} is not interactable" : $"clicked {(clicked ?? press).name}";
+            return !interactable ? $"{clicked.name} is not interactable" : $"clicked {(clicked ?? press).name}";
         }
 
         static string TypeText(GameObject target, string[] args)
