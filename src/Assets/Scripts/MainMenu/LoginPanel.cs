@@ -31,7 +31,7 @@ public class LoginPanel : PanelBase
 
 		OnShowStarted += PlayMusic;
 
-		PlayerPrefs.SetInt("Volume", 1);
+		if (!PlayerPrefs.HasKey("Volume")) PlayerPrefs.SetInt("Volume", 1);
 		MonoSingleton<ConnectivityManager>.Instance.CheckConnectivity();
 	}
 

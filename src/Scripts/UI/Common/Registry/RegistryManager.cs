@@ -89,7 +89,7 @@ public class RegistryManager : MonoBehaviour
 
     public void RegisterUser()
     {
-        string cct = null;
+        string cct = _cct.GetCct();
         string languageCode = I2.Loc.LocalizationManager.CurrentLanguageCode;
 
         if (MonoSingleton<ConnectivityManager>.Instance.IsConnected())
