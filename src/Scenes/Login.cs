@@ -27,7 +27,8 @@ public static partial class SceneParts
         login.loginButton = Button("LoginButton", login.transform, "Entrar", login.Login, 0f, 0f);
         login.forgotPasswordPanel = forgot;
         Button("ForgotPasswordButton", login.transform, "Olvidé mi contraseña", login.ShowForgotPassword, 0f, -80f);
-        var open = Button("RegisterButton", login.transform, "Registrarme", registry.ResetRegistry, 0f, -160f);
+        var open = Button("RegisterButton", login.transform, "Registrarme", () => registry.gameObject.SetActive(true), 0f, -160f);
+        open.onClick.AddListener(registry.ResetRegistry);
         open.onClick.AddListener(() => login.Hide(true));
         var openOld = Button("RegisterPanelButton", login.transform, "Registro (formulario)", () => register.Show(true), 0f, -240f);
         openOld.onClick.AddListener(() => login.Hide(true));
@@ -38,6 +39,9 @@ public static partial class SceneParts
 
         RegistrySteps(registry, login);
         RegisterForm(register, login);
+        // The registration windows are closed until opened, so they hear no server replies meant for others.
+        Inactive(registry.gameObject);
+        Inactive(register.gameObject);
         ForgotPassword(forgot, login);
     }
 
@@ -73,7 +77,7 @@ public static partial class SceneParts
         Set(username, "_userTakenLKey", "REGISTRY/Registry/USERNAME_TAKEN");
         Set(username, "_nextButton", Button("Next", username.transform, "Siguiente", username.NextRegistryStep, 200f, -250f));
         var close = Button("Back", username.transform, "Atrás", () => login.Show(true), -200f, -250f);
-        close.onClick.AddListener(() => username.gameObject.SetActive(false));
+        close.onClick.AddListener(() => registry.gameObject.SetActive(false));
 
         Set(password, "_passwordField", TextField("NewPassword", password.transform, 0f, 100f));
         Set(password, "_confirmPasswordField", TextField("ConfirmPassword", password.transform, 0f, 0f));
@@ -284,6 +288,7 @@ public static partial class SceneParts
         forgot.confirmationPasswordError = Inactive(Label("ConfirmError", restore.transform, "Las contraseñas no coinciden", 350f, 80f).gameObject);
         forgot.recoverButton = Button("RecoverButton", restore.transform, "Cambiar contraseña", forgot.RecoverPassword, 0f, 0f);
 
+        forgot.loginPanel = login;
         var back = Button("RecoverBack", forgot.transform, "Atrás", () => login.Show(true), -500f, -300f);
         back.onClick.AddListener(() => forgot.Hide(true));
     }

@@ -584,7 +584,7 @@ public class RegisterPanel : PanelBase
 
     public void GoToSecondStep()
     {
-        InputField[] inputFields = FindObjectsOfType<InputField>();
+        InputField[] inputFields = firstStep.GetComponentsInChildren<InputField>();
         bool isEmpty = true;
         for(int i = 0; i < inputFields.Length; i++)
         {

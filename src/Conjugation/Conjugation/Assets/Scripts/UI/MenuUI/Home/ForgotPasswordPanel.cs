@@ -33,6 +33,7 @@ public class ForgotPasswordPanel : PanelBase
 
     public Image emojiTokenImage;
     public TokenEmojiSelection tokenEmojiSelection;
+    public LoginPanel loginPanel;
 
     private int questionId;
     private string userQuestionAnswer;
@@ -177,6 +178,7 @@ public class ForgotPasswordPanel : PanelBase
     {
         Debug.Log("Show a confirmation screen!");
         Hide();
+        loginPanel.Show(true);
     }
 
     public void StartProcess()
