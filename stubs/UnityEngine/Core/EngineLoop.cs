@@ -148,7 +148,9 @@ namespace UnityEngine.StandIn
         // Destroys every object and clears time, scenes, input and pending work: a clean start.
         public static void Reset()
         {
-            foreach (var g in GameObject.Live().Where(g => g.transform.parent == null)) g.DestroyNow();
+            // Objects made while others are destroyed (a singleton found again from OnDisable) go too.
+            for (int pass = 0; pass < 5 && GameObject.Live().Any(g => g.transform.parent == null); pass++)
+                foreach (var g in GameObject.Live().Where(g => g.transform.parent == null).ToArray()) g.DestroyNow();
             behaviours.Clear(); destroys.Clear();
             Coroutines.Clear(); Invokes.Clear();
             Time.time = Time.unscaledTime = Time.fixedTime = Time.levelLoadTime = 0f;
