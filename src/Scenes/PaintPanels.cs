@@ -37,25 +37,25 @@ public static partial class SceneParts
         rt.anchoredPosition = new Vector2(0f, 720f);
         var pause = rt.gameObject.AddComponent<PausePanel>();
         Image("Background", rt, 0f, 0f, 1280f, 720f, "Sprites/UI/PauseBackground");
-        var banner = Image("Banner", rt, 0f, 260f, 600f, 110f, "Sprites/UI/Banner").gameObject.AddComponent<Banner>();
+        var banner = Image("PauseBanner", rt, 0f, 260f, 600f, 110f, "Sprites/UI/Banner").gameObject.AddComponent<Banner>();
         banner.bannerOutline = Image("Outline", banner.transform, 0f, 0f, 620f, 130f, "Sprites/UI/BannerOutline");
         banner.bannerGlow = Image("Glow", banner.transform, 0f, 0f, 640f, 150f, "Sprites/UI/BannerGlow");
         banner.bannerText = Label("Text", banner.transform, "Pausa", 0f, 0f, 560f, 90f);
 
         var topBar = canvas.GetComponentInChildren<TopBarPanel>(true);
         Button("ResumeButton", rt, "Continuar", topBar != null ? topBar.DeactivatePause : null, 0f, 150f, 300f, 70f);
-        Button("BestiaryButton", rt, "Bestiario", pause.ActivateBestiary, -300f, 40f);
-        Button("MixerButton", rt, "MojiMix", pause.ActivateMixer, 0f, 40f);
-        Button("DrawingButton", rt, "Dibujar", pause.ActivateDrawing, 300f, 40f);
-        Button("ClosetButton", rt, "Armario", pause.ActivateCloset, -300f, -60f);
-        Button("InfoButton", rt, "Info", pause.ShowInfoPanel, 0f, -60f);
-        Button("SettingsButton", rt, "Ajustes", pause.ShowSettingsPanel, 300f, -60f);
+        Button("PauseBestiaryButton", rt, "Bestiario", pause.ActivateBestiary, -300f, 40f);
+        Button("PauseMixerButton", rt, "MojiMix", pause.ActivateMixer, 0f, 40f);
+        Button("PauseDrawingButton", rt, "Dibujar", pause.ActivateDrawing, 300f, 40f);
+        Button("PauseClosetButton", rt, "Armario", pause.ActivateCloset, -300f, -60f);
+        Button("PauseInfoButton", rt, "Info", pause.ShowInfoPanel, 0f, -60f);
+        Button("PauseSettingsButton", rt, "Ajustes", pause.ShowSettingsPanel, 300f, -60f);
         var credits = Button("CreditsButton", rt, "Créditos", null, -150f, -160f);
         credits.onClick.AddListener(credits.gameObject.AddComponent<OpenCredits>().OpenCreditsPanel);
         Button("MainMenuButton", rt, "Menú principal", pause.LoadMainMenu, 150f, -160f);
 
         var bar = Ui("BottomBarPanel", rt, 0f, -310f, 1280f, 100f).gameObject.AddComponent<BottomBarPanel>();
-        bar.soundToggle = Toggle("SoundToggle", bar.transform, null, false, 560f, 0f);
+        bar.soundToggle = Toggle("MuteToggle", bar.transform, null, false, 560f, 0f);
         Label("Label", bar.soundToggle.transform, "Silencio", -130f, 0f, 200f, 40f);
         bar.soundToggle.onValueChanged.AddListener(bar.ToggleMute, bar.soundToggle);
         return pause;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): what the player sees of pictures made at run time and hears of playing sounds, for `show`.
+// Stand-in for the Unity engine (UnityEngine): what the player sees of pictures made at run time, for `show`.
 using System.Linq;
 using UnityEngine.UI;
 
@@ -9,8 +9,6 @@ namespace UnityEngine.StandIn
         static partial void RegisterSenses()
         {
             Describers.Add(Picture);
-            Describers.Add(g => string.Join("  ", g.GetComponents<AudioSource>().Where(a => a.enabled && a.isPlaying && a.clip != null)
-                .Select(a => $"[plays {a.clip.name}{(a.loop ? ", looped" : "")}{(a.mute ? ", muted" : "")}]")));
         }
 
         // A texture drawn at run time (a painting; placeholder art is 2x2): its size and its colours after the most
