@@ -46,7 +46,27 @@ namespace UnityEngine
         public static bool isMobilePlatform => false;
         public static bool isPlaying => true;
         public static bool isFocused => true;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+        // The device's network: reachable, but while GAME_SERVER_URL is set only while that server takes connections
+        // (probed at most every half second of game time, again after EngineLoop.Reset). Setting it fixes the value.
+        static NetworkReachability? reachability;
+        static NetworkReachability probed;
+        static float probedAt = float.NaN;
+        static Application() => EngineLoop.OnReset += () => probedAt = float.NaN;
+        public static NetworkReachability internetReachability
+        {
+            get
+            {
+                if (reachability != null) return reachability.Value;
+                if (!Uri.TryCreate(Environment.GetEnvironmentVariable("GAME_SERVER_URL"), UriKind.Absolute, out var server)) return NetworkReachability.ReachableViaLocalAreaNetwork;
+                if (Math.Abs(Time.unscaledTime - probedAt) < 0.5f) return probed;
+                probedAt = Time.unscaledTime;
+                using var client = new System.Net.Sockets.TcpClient();
+                try { probed = client.ConnectAsync(server.Host, server.Port).Wait(1000) ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
+                catch (AggregateException) { probed = NetworkReachability.NotReachable; }
+                return probed;
+            }
+            set => reachability = value;
+        }
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
         public static SystemLanguage systemLanguage => SystemLanguage.Spanish;
