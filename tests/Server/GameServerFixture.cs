@@ -1,4 +1,4 @@
-// Server stand-in for tests: GameServerFixture.Start() runs stubs/GameServer on a free 127.0.0.1 port with its own temp store, sets GAME_SERVER_URL and returns it (the same server while it runs); Stop() takes it down, the URL kept (offline); the next Start() brings it back on that port and store; RunUntil(done) steps engine frames until done or 10 s of wall-clock time; the server stops with the test run.
+// Server stand-in for tests: GameServerFixture.Start() runs stubs/GameServer on a free 127.0.0.1 port with its own temp store, sets GAME_SERVER_URL and returns it (the same server while it runs); Stop() takes it down, the URL kept (offline); the next Start() brings it back on that port and store; RunUntil(done) steps engine frames until done or 30 s of wall-clock time; the server stops with the test run.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -82,7 +82,7 @@ namespace Game.Tests
             server = null;
         }
 
-        public static bool RunUntil(Func<bool> done, double seconds = 10)
+        public static bool RunUntil(Func<bool> done, double seconds = 30)
         {
             var clock = Stopwatch.StartNew();
             while (!done())

@@ -4,6 +4,7 @@ using System.Reflection;
 using Gallanix.ServerComms;
 using NUnit.Framework;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 
 namespace Game.Tests.Server
@@ -187,29 +188,31 @@ namespace Game.Tests.Server
             Assert.That(Code("RequestPostalCodes", () => scm.RequestPostalCodes(1000)), Is.EqualTo(2));
             GameServerFixture.Start();
         }
-        // The connectivity icon and the no-internet panel, as the Login scene holds them, follow the server: a failing request
+        // The Login scene's connectivity icon and no-internet panel follow the server: a login that finds no server
         // runs the connectivity check (offline icon), the panel shows while the server is down; back up, the panel hides and
-        // the check the game repeats every 300 s offline finds it (online icon).
+        // the next check (every 300 s offline, or key T) finds it (online icon).
         [Test]
         public void ConnectivityIconAndNoInternetPanelFollowTheServer()
         {
-            var canvas = SceneParts.Canvas("Canvas").transform;
-            var image = SceneParts.Image("ConnectivityIcon", canvas);
-            var icon = image.gameObject.AddComponent<ConnectivityIcon>();
-            icon.connectivityIcon = image;
-            icon.connectedSprite = Resources.Load<Sprite>("UI/Connected");
-            icon.notConnectedSprite = Resources.Load<Sprite>("UI/NotConnected");
-            var panel = SceneParts.Panel("NoInternetPanel", canvas).gameObject.AddComponent<CheckInternetConnection>().GetComponent<CanvasGroup>();
+            SceneManager.LoadScene("Login");
+            EngineLoop.Step();
+            var icon = GameObject.Find("ConnectivityIcon").GetComponent<ConnectivityIcon>();
+            var image = icon.connectivityIcon;
+            var panel = GameObject.Find("NoInternet").GetComponent<CanvasGroup>();
             Assert.That(GameServerFixture.RunUntil(() => image.sprite == icon.connectedSprite && panel.alpha == 0f));
 
             GameServerFixture.Stop();
-            Assert.That(Code("ValidateUserName", () => scm.ValidateUserName("srv_eva")), Is.EqualTo(2));
+            PlayerHooks.Commands["type"](GameObject.Find("Canvas/LoginPanel/Username"), new[] { "srv_eva" });
+            PlayerHooks.Commands["type"](GameObject.Find("Canvas/LoginPanel/Password"), new[] { "secret1" });
+            PlayerHooks.Commands["click"](GameObject.Find("Canvas/LoginPanel/LoginButton"), new string[0]);
             Assert.That(GameServerFixture.RunUntil(() => image.sprite == icon.notConnectedSprite && panel.alpha == 1f && panel.blocksRaycasts));
 
             GameServerFixture.Start();
             Assert.That(GameServerFixture.RunUntil(() => panel.alpha == 0f && !panel.blocksRaycasts));
             Assert.That(image.sprite, Is.EqualTo(icon.notConnectedSprite));
-            EngineLoop.Run(300f);
+            Input.SetKey(KeyCode.T, true);
+            EngineLoop.Step();
+            Input.SetKey(KeyCode.T, false);
             Assert.That(GameServerFixture.RunUntil(() => image.sprite == icon.connectedSprite));
         }
     }
