@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using Gallanix.BattleSystem;
-using Game.Tests.Server;
 using I2.Loc;
 using NUnit.Framework;
 using UnityEngine;
@@ -13,8 +12,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests.Account
 {
-    // The account flow from the Login scene, driven with the player's verbs: online against the server stand-in,
-    // offline against a loopback port where nothing listens.
+    // The account flow from the Login scene, driven with the player's verbs, online and offline.
     public class AccountFlowTests
     {
         string serverUrl;
@@ -35,9 +33,13 @@ namespace Game.Tests.Account
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", serverUrl);
         }
 
+        // Online: the shared server stand-in; offline: a loopback port where nothing listens.
         static void Start(bool online)
         {
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", online ? GameServerProcess.Url : GameServerProcess.DeadUrl());
+            if (online)
+                GameServerFixture.Start();
+            else
+                Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9/");
             SceneManager.LoadScene("Login");
             Assert.That(Until(() => online || !ConnectivityManager.Instance.IsConnected()), "connectivity checked");
             Wait(0.2f);
