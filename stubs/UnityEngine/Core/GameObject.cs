@@ -94,8 +94,8 @@ namespace UnityEngine
                 if (wasActive && c.onEnabled) { c.onEnabled = false; Messages.Send(c, "OnDisable"); }
                 if (c.awoken) Messages.Send(c, "OnDestroy");
                 (c as MonoBehaviour)?.StopAllCoroutines();
-                c.destroyed = true;
             }
+            foreach (var c in components) c.destroyed = true;   // siblings stay reachable from OnDestroy, as in Unity
             transform.parentInternal?.childList.Remove(transform);
             destroyed = true;
         }
