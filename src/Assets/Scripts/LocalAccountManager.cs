@@ -215,6 +215,7 @@ public class LocalAccountManager : MonoSingleton<LocalAccountManager>
             uploadToServerFail = false;
 
             SaveStateManager.SessionData localSession = JsonUtility.FromJson<SaveStateManager.SessionData>(PlayerPrefs.GetString(SAVE_STATE_KEY + userId));
+            localSession.RestoreFromSerializable();
             MonoSingleton<ServerCommsManager>.Instance.SaveAllData(localSession);
 
             while (!uploadToServerSuccess && !uploadToServerFail)

@@ -192,7 +192,11 @@ public class SaveStateManager : MonoSingleton<SaveStateManager>
             {
                 try
                 {
-                    checkPointList = JsonUtility.FromJson<List<CheckpointInfo>>(checkpointsJSON);
+                    checkPointList = new List<CheckpointInfo>();
+                    foreach (JSONNode checkpoint in JSONNode.Parse(checkpointsJSON))
+                    {
+                        checkPointList.Add(JsonUtility.FromJson<CheckpointInfo>(checkpoint.ToString()));
+                    }
                 }
                 catch (Exception e)
                 {

@@ -580,7 +580,7 @@ namespace Gallanix.ServerComms
             List<SaveStateManager.CheckpointInfo> checkPointData = new List<SaveStateManager.CheckpointInfo>(sessionData.checkPointDict.Values);
             if (checkPointData != null)
             {
-                userJSON["last_check_point"] = JsonUtility.ToJson(checkPointData);
+                userJSON["last_check_point"] = "[" + string.Join(",", checkPointData.Select(c => JsonUtility.ToJson(c))) + "]";
             }
 
             userJSON["session_time"] = sessionData.sessionTimeSeconds.ToString();
