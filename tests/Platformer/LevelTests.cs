@@ -1,5 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Gallanix;
 using Gallanix.BattleSystem;
+using Gallanix.LabSystem;
+using Gallanix.ServerComms;
 using Gallanix.PlatformSystem;
 using NUnit.Framework;
 using TelneRen.Spine;
@@ -23,6 +31,7 @@ namespace Game.Tests.Platformer
             serverUrl = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9/");   // nothing listens: offline
             EngineLoop.Reset();
+            PlayerDataManager.Instance.SchoolYear = "1";   // as a login leaves it (the lab's shelf reads it)
         }
 
         [TearDown]
@@ -147,6 +156,27 @@ namespace Game.Tests.Platformer
             var player = Load("Level-1");
             Hold(KeyCode.RightArrow, 2f);
             Assert.That(PlayerDataManager.Instance.CurrencyAmount, Is.EqualTo(5));
+            if (UnityEngine.Object.FindObjectOfType<TopBarPanel>() != null)   // the lab's top bar, once its panels are in
+            {
+                Assert.That(Find<Text>("TopBar/CurrencyLabel").text, Is.EqualTo("5"));
+            }
+        }
+
+        // The killed monster bursts into three bubbles over it; touching them sends their ingredients to the mixer.
+        [Test]
+        public void IngredientBubblesFromAKilledMonsterAreCollected()
+        {
+            var player = Load("Level-1");
+            Put(player, 12f);
+            Hold(KeyCode.X, 0.05f);
+            EngineLoop.Run(0.8f);
+            Assert.That(UnityEngine.Object.FindObjectsOfType<IngredientBubble>().Length, Is.EqualTo(3));
+            Assume.That(GameObject.FindWithTag("TopBar"), Is.Not.Null, "the ingredients fly to the lab's top bar");
+            Put(player, 13f, 3.1f);
+            EngineLoop.Run(1.5f);
+            var ingredients = new[] { "IN_01", "IN_02", "IN_03" }.Select(id => PlayerDataManager.Instance.GetIngredientCount(Resources.Load<IngredientData>("Ingredients/" + id)));
+            Assert.That(ingredients, Is.EqualTo(new[] { 1, 1, 1 }));
+            Assert.That(UnityEngine.Object.FindObjectsOfType<IngredientBubble>(), Is.Empty);
         }
 
         // The token enables the level's pictures ("01" for Level-1) and saves: offline, locally and pending.
@@ -190,6 +220,94 @@ namespace Game.Tests.Platformer
             player = Load("Level-1");
             EngineLoop.Run(1f);
             Assert.That((player.transform.position.x, player.transform.position.y), Is.EqualTo((61f, 1f)));
+        }
+
+        // What the server keeps of the checkpoints (user_data.last_check_point) reads back as the same checkpoints.
+        [Test]
+        public void CheckpointsGoToTheServerAndComeBack()
+        {
+            var data = new SaveStateManager.SessionData();
+            data.checkPointDict["Level-1"] = new SaveStateManager.CheckpointInfo("Level-1", 1, 2);
+            var loaded = new SaveStateManager.SessionData();
+            loaded.SetCheckpoints(ServerCommsManager.Instance.GetSessionJsonObject(data)["user_data"]["last_check_point"]);
+            Assert.That(loaded.checkPointDict["Level-1"], Is.EqualTo(data.checkPointDict["Level-1"]));
+        }
+
+        // Touching the monster starts the battle; lost, the player is back at the last checkpoint, the monster gone,
+        // and the state sent to the server.
+        [Test]
+        public void TouchingTheMonsterStartsABattleAndTheLevelGoesOnAfterIt()
+        {
+            var posts = new List<string>();
+            using var server = Serve(posts);
+            SaveStateManager.Instance.PlayerSessionData.userId = 1;
+            var player = Load("Level-1");
+            Assume.That(GameObject.Find("Battle"), Is.Not.Null, "the battle area's scene part");
+            var game = Find<GameManager>("GameManager");
+            Put(player, 60f);
+            Put(player, 69f);
+            EngineLoop.RunUntil(() => GameObject.Find("BattleCanvas") != null, 5f);
+            Assert.That((game.IsCurrentlyInBattle(), player.canControl), Is.EqualTo((true, false)));
+
+            var battle = Find<Battle>("Battle");
+            typeof(BattleManager).GetField("playerLost", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(battle.battleGameManager, true);
+            battle.TransitionToPlatforming();
+            EngineLoop.Run(6f);
+            Assert.That((game.IsCurrentlyInBattle(), player.canControl, GameObject.Find("BattleCanvas")), Is.EqualTo((false, true, (GameObject)null)));
+            Assert.That((player.transform.position.x, player.transform.position.y), Is.EqualTo((61f, 1f)));
+            Assert.That(Find<PlataformerEnemySpawner>("EnemySpawner").enemySpawned, Is.False);
+            lock (posts) Assert.That(posts.Any(p => p.StartsWith("/user/alldata") && p.Contains("Level-1")), Is.True);
+        }
+
+        // Leaving (quitting) offline keeps the state on the device, marked to go to the server later.
+        [Test]
+        public void LeavingTheLevelOfflineSavesOnTheDevice()
+        {
+            var player = Load("Level-1");
+            EngineLoop.RunUntil(() => !ConnectivityManager.Instance.IsConnected(), 5f);
+            Hold(KeyCode.RightArrow, 2f);
+            SaveStateManager.Instance.OnApplicationQuitCleanup();
+            var saved = JsonUtility.FromJson<SaveStateManager.SessionData>(PlayerPrefs.GetString("gallanix.savestate.-1"));
+            saved.RestoreFromSerializable();
+            Assert.That((saved.userData.totalMoney, saved.checkPointDict["Level-1"].checkPointId), Is.EqualTo((5, 1)));
+            Assert.That(LocalAccountManager.Instance.PendingToServerSet, Does.Contain(-1));
+        }
+
+        // The tutorial's end loads Level-1 behind the loading screen.
+        [Test]
+        public void TheTutorialEndLoadsLevel1()
+        {
+            var player = Load("Level-0");
+            GameObject.Find("Door").transform.position += Vector3.up * 8f;
+            Put(player, 26f);
+            EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Level-1" && Player.Instance != player, 5f);
+            EngineLoop.Run(1f);
+            Assert.That(Player.Instance.transform.position, Is.EqualTo(new Vector3(0f, 1f, 0f)));
+        }
+
+        // A loopback server answering every request as a success; it keeps each request's path and body.
+        static HttpListener Serve(List<string> posts)
+        {
+            var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            var url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
+            port.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    lock (posts) posts.Add(context.Request.Url.AbsolutePath + " " + new StreamReader(context.Request.InputStream).ReadToEnd());
+                    var reply = System.Text.Encoding.UTF8.GetBytes("{\"s\":0,\"products_lookup\":[]}");
+                    context.Response.OutputStream.Write(reply, 0, reply.Length);
+                    context.Response.Close();
+                }
+            });
+            return listener;
         }
 
         [Test]
