@@ -87,10 +87,25 @@ static class Program
     static GameObject Target(string name)
     {
         name = name.Trim().Trim('"');
+        var numbered = System.Text.RegularExpressions.Regex.Match(name, @"^(.+?)#(\d+)(?:/(.+))?$");
+        if (numbered.Success)
+        {
+            // NAME#N[/CHILD/PATH]: the Nth active object of that name or path, in the order `show` lists them
+            var first = numbered.Groups[1].Value;
+            var matches = Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).SelectMany(t => Tree(t.gameObject))
+                .Where(g => g.name == first || Path(g).EndsWith("/" + first)).ToList();
+            int nth = int.Parse(numbered.Groups[2].Value);
+            if (nth < 1 || nth > matches.Count) throw new ArgumentException($"no active object '{name}' ({matches.Count} named {first})");
+            var found = numbered.Groups[3].Success ? matches[nth - 1].transform.Find(numbered.Groups[3].Value) : matches[nth - 1].transform;
+            return found != null && found.gameObject.activeInHierarchy ? found.gameObject : throw new ArgumentException($"no active object '{name}'");
+        }
         var go = GameObject.Find(name)
             ?? Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name || Path(g).EndsWith("/" + name));
         return go ?? throw new ArgumentException($"no active object '{name}'");
     }
+
+    static IEnumerable<GameObject> Tree(GameObject g)
+        => g.activeInHierarchy ? new[] { g }.Concat(g.transform.Cast<Transform>().SelectMany(c => Tree(c.gameObject))) : Enumerable.Empty<GameObject>();
 
     static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;
 

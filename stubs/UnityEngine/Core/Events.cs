@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.Events): UnityAction delegates and UnityEvent (wired and runtime listeners).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 
 namespace UnityEngine.Events
@@ -17,8 +18,25 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        internal class Call { public Object target; public string method; [NonSerialized] public Delegate action; }
+        internal class Call { public Object target; public string method; public bool fixedCall, fixedArgument; public string argument; public Object objectArgument; [NonSerialized] public Delegate action; }
         internal List<Call> calls = new List<Call>();
+
+        // As the inspector wires them: a method without parameters on any event (its arguments are dropped), and a method
+        // with one fixed int, float, bool, string or Object argument (an Object inside the copied tree is remapped too).
+        public void AddVoidListener(UnityAction call) => AddFixed(call, call, false, null);
+        public void AddListener<T>(UnityAction<T> call, T argument) => AddFixed(call, () => call(argument), true, argument);
+
+        void AddFixed(Delegate call, UnityAction action, bool hasArgument, object argument)
+        {
+            Add(call);
+            if (calls.Count == 0 || calls[calls.Count - 1].action != (object)call) return;
+            var c = calls[calls.Count - 1];
+            c.action = action;
+            c.fixedCall = true;
+            c.fixedArgument = hasArgument;
+            c.objectArgument = argument as Object;
+            c.argument = argument is Object ? null : Convert.ToString(argument, CultureInfo.InvariantCulture);
+        }
 
         protected void Add(Delegate d)
         {
@@ -39,16 +57,32 @@ namespace UnityEngine.Events
                 if (c.target is object && c.target == null) continue;
                 if (c.action == null && c.target is object) c.action = Bind(c, typeof(T), args);
                 if (c.action is T d) yield return d;
+                else if (c.action is UnityAction fixedCall) fixedCall();
             }
         }
 
         static Delegate Bind(Call c, Type type, Type[] args)
         {
+            if (c.fixedCall) return BindFixed(c);
             for (var t = c.target.GetType(); t != null; t = t.BaseType)
             {
                 var m = t.GetMethod(c.method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, args, null);
                 if (m != null) return m.CreateDelegate(type, c.target);
             }
+            return null;
+        }
+
+        static Delegate BindFixed(Call c)
+        {
+            for (var t = c.target.GetType(); t != null; t = t.BaseType)
+                foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var ps = m.GetParameters();
+                    if (m.Name != c.method || ps.Length != (c.fixedArgument ? 1 : 0)) continue;
+                    var target = c.target;
+                    var value = !c.fixedArgument ? null : c.objectArgument is object ? c.objectArgument : Convert.ChangeType(c.argument, ps[0].ParameterType, CultureInfo.InvariantCulture);
+                    return (UnityAction)(() => m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, c.fixedArgument ? new[] { value } : null, null));
+                }
             return null;
         }
     }

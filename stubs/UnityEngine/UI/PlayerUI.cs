@@ -36,18 +36,20 @@ namespace UnityEngine.StandIn
         static string Click(GameObject target, string[] args)
         {
             if (PassesThrough(target)) return $"{target.name} does not take the pointer (CanvasGroup blocksRaycasts off)";
+            if (target.GetComponent<Graphic>() is Graphic own && !own.enabled) return $"{target.name} does not take the pointer (its graphic is off)";
             var clicked = PointerEvents.HandlerOf<IPointerClickHandler>(target);
             var press = PointerEvents.HandlerOf<IPointerDownHandler>(target) ?? clicked;
             if (press == null) return $"nothing to click on {target.name}";
             var e = new PointerEventData { position = ScreenPoint(target) };
             e.pressPosition = e.position;
+            var s = clicked != null ? clicked.GetComponent<Selectable>() : null;
+            bool refused = s != null && !s.IsInteractable();
             PointerEvents.ExecuteUp<IPointerEnterHandler>(target, h => h.OnPointerEnter(e));
             PointerEvents.Execute<IPointerDownHandler>(press, h => h.OnPointerDown(e));
             PointerEvents.Execute<IPointerUpHandler>(press, h => h.OnPointerUp(e));
             PointerEvents.Execute<IPointerClickHandler>(clicked, h => h.OnPointerClick(e));
             PointerEvents.ExecuteUp<IPointerExitHandler>(target, h => h.OnPointerExit(e));
-            var s = clicked != null ? clicked.GetComponent<Selectable>() : null;
-            return s != null && !s.IsInteractable() ? $"{clicked.name} is not interactable" : $"clicked {(clicked ?? press).name}";
+            return refused ? $"{clicked.name} is not interactable" : $"clicked {(clicked ?? press).name}";
         }
 
         static string TypeText(GameObject target, string[] args)
@@ -131,7 +133,7 @@ namespace UnityEngine.StandIn
                 {
                     case Graphic gr when !gr.enabled || gr.color.a * gr.drawnAlpha <= 0.01f: break;
                     case Text t: parts.Add(Quote(t.text)); break;
-                    case Image i when i.sprite != null: parts.Add($"[image {i.sprite.name}{(i.fillAmount < 1f ? $" {Mathf.RoundToInt(i.fillAmount * 100f)}%" : "")}]"); break;
+                    case Image i when i.sprite != null: parts.Add($"[image {i.sprite.name}{(i.fillAmount < 1f ? $" {Mathf.RoundToInt(i.fillAmount * 100f)}%" : "")}{Tint(i.color)}]"); break;
                     case Button b: parts.Add(b.IsInteractable() ? "[button]" : "[button, not interactable]"); break;
                     case Toggle t: parts.Add(t.isOn ? "[toggle on]" : "[toggle off]"); break;
                     case InputField f: parts.Add($"[input {Quote(f.text)}{(f.IsInteractable() ? "" : ", not interactable")}]"); break;
@@ -145,6 +147,10 @@ namespace UnityEngine.StandIn
             }
             return string.Join("  ", parts);
         }
+
+        // An image drawn in a colour other than white (a black silhouette shows " tint #000000").
+        static string Tint(Color c)
+            => c.r >= 1f && c.g >= 1f && c.b >= 1f ? "" : $" tint #{(int)(c.r * 255):X2}{(int)(c.g * 255):X2}{(int)(c.b * 255):X2}";
 
         static string Quote(string s) => "\"" + (s ?? "").Replace("\n", "\\n") + "\"";
     }
