@@ -105,7 +105,7 @@ public class MojiMixPanel : PanelBase
     {
         Debug.Log("HandleHide");
 
-        if (!GameManagerObj.IsCurrentlyInBattle())
+        if (GameManagerObj == null || !GameManagerObj.IsCurrentlyInBattle())
         {
             if(MonoSingleton<ConnectivityManager>.Instance.IsConnected())
             {
