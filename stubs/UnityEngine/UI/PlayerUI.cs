@@ -40,16 +40,16 @@ namespace UnityEngine.StandIn
             var clicked = PointerEvents.HandlerOf<IPointerClickHandler>(target);
             var press = PointerEvents.HandlerOf<IPointerDownHandler>(target) ?? clicked;
             if (press == null) return $"nothing to click on {target.name}";
+            var s = clicked != null ? clicked.GetComponent<Selectable>() : null;
+            bool interactable = s == null || s.IsInteractable();
             var e = new PointerEventData { position = ScreenPoint(target) };
             e.pressPosition = e.position;
-            var s = clicked != null ? clicked.GetComponent<Selectable>() : null;
-            bool refused = s != null && !s.IsInteractable();
             PointerEvents.ExecuteUp<IPointerEnterHandler>(target, h => h.OnPointerEnter(e));
             PointerEvents.Execute<IPointerDownHandler>(press, h => h.OnPointerDown(e));
             PointerEvents.Execute<IPointerUpHandler>(press, h => h.OnPointerUp(e));
             PointerEvents.Execute<IPointerClickHandler>(clicked, h => h.OnPointerClick(e));
             PointerEvents.ExecuteUp<IPointerExitHandler>(target, h => h.OnPointerExit(e));
-            return refused ? $"{clicked.name} is not interactable" : $"clicked {(clicked ?? press).name}";
+            return !interactable ? $"{clicked.name} is not interactable" : $"clicked {(clicked ?? press).name}";
         }
 
         static string TypeText(GameObject target, string[] args)
