@@ -123,7 +123,7 @@ Api("user/registry", f =>
     if (F(f, "json_data") != null && saved == null)
         return Err(303, "json_data is not a JSON object");
     var registerAt = DateTime.TryParseExact(F(f, "register_at"), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out _) ? F(f, "register_at") : Now();
-    var id = store.NextId("users", "user_id");
+    var id = store.Rows("users").Select(u => (int)u["user_data"]["user_id"]).DefaultIfEmpty(0).Max() + 1;
     var user = new JsonObject
     {
         ["user_data"] = new JsonObject
