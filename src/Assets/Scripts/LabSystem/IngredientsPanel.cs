@@ -120,7 +120,7 @@ namespace Gallanix.LabSystem
             else
             {
 
-                int currentLevel = int.Parse(MonoSingleton<PlayerDataManager>.Instance.SchoolYear);
+                int.TryParse(MonoSingleton<PlayerDataManager>.Instance.SchoolYear, out int currentLevel);
                 currentLevel = Mathf.Clamp(currentLevel, 1, 5);
                 if (forceLevel)
                 {
