@@ -135,7 +135,8 @@ namespace Game.Tests.Lab
             Assert.That(lab.trashcanButton.activeSelf, Is.False);
         }
 
-        // The drawer shows one emoji per owned unit and a counted holder for platforming products, never the plunger.
+        // The drawer shows one emoji per owned unit and a counted holder for platforming products, never the plunger;
+        // in a level also those infinite there (x99 for platforming ones).
         [Test]
         public void ProductsDrawerShowsTheOwnedProducts()
         {
@@ -147,6 +148,16 @@ namespace Game.Tests.Lab
             var holders = drawer.platformEmojiDisplay.GetComponentsInChildren<PlatformProductHolder>();
             Assert.That(holders.Select(h => (h.GetIngredientData().ID, h.counterLabel.text)), Is.EqualTo(new[] { ("PR_11", "x3") }));
             Assert.That(drawer.CachedRectTransform.anchoredPosition.y, Is.EqualTo(0f).Within(0.01f));
+
+            Click("CloseLabButton");
+            EngineLoop.Run(1.5f);
+            SceneManager.LoadScene("Level-1");
+            EngineLoop.Run(1f);
+            Click("TopBarMixerButton");
+            EngineLoop.Run(1.5f);
+            Assert.That(drawer.emojiDisplay.GetComponentsInChildren<Emoji>().Select(e => e.productData.ID), Is.EqualTo(new[] { "PR_48", "PR_47", "PR_47" }));
+            holders = drawer.platformEmojiDisplay.GetComponentsInChildren<PlatformProductHolder>();
+            Assert.That(holders.Select(h => (h.GetIngredientData().ID, h.counterLabel.text)), Is.EquivalentTo(new[] { ("PR_11", "x3"), ("PR_10", "x99") }));
         }
 
         // Page 1: the captured monster in colour, the other as a silhouette; its sheet; a reveal bought with coins.
