@@ -1,5 +1,6 @@
 // The start: the lab's part of the persistent UI (top bar, MojiMix lab with its shelf, slots, trash can, recipe book and
 // products drawer, bestiary, info carousel) and the prefabs these panels pool or instantiate.
+using System.Collections.Generic;
 using Gallanix.BattleSystem;
 using Gallanix.LabSystem;
 using TelneRen.Pooling;
@@ -158,7 +159,7 @@ public static partial class SceneParts
         book.coverPanel = cover;
         Label("Title", cover.transform, "Bestiary", -200f, 200f, 400f, 60f);
         book.usernameLabel = Label("UsernameLabel", cover.transform, "", -200f, 100f, 400f, 60f);
-        book.tokenEmojiImageList = new System.Collections.Generic.List<Image> { Image("TokenEmoji", cover.transform, -200f, -50f, 120f, 120f) };
+        book.tokenEmojiImageList = new List<Image> { Image("TokenEmoji", cover.transform, -200f, -50f, 120f, 120f) };
 
         var sheetRt = Panel("SheetPanel", rt);
         sheetRt.GetComponent<CanvasGroup>().alpha = 0f;
@@ -171,11 +172,11 @@ public static partial class SceneParts
         book.monsterName = Label("MonsterName", sheet.transform, "", -100f, -30f, 300f, 50f);
         book.attackRoot = Ui("AttackRoot", sheet.transform, -100f, -150f, 300f, 150f).gameObject.AddComponent<GridLayoutGroup>().transform;
         book.likesText = Label("LikesText", sheet.transform, "", 300f, 230f, 460f, 60f);
-        book.sheetElements = new System.Collections.Generic.List<GameObject> { book.monsterName.gameObject, book.likesText.gameObject };
+        book.sheetElements = new List<GameObject> { book.monsterName.gameObject, book.likesText.gameObject };
         var reveals = new[] { "Personality", "Secret", "Strength" };
         var texts = new Text[3];
         var prices = new Text[3];
-        book.purchaseButons = new System.Collections.Generic.List<GameObject>();
+        book.purchaseButons = new List<GameObject>();
         for (int i = 0; i < 3; i++)
         {
             var reveal = Ui(reveals[i], sheet.transform, 300f, 110f - i * 130f, 460f, 110f);
@@ -256,7 +257,7 @@ public static partial class SceneParts
         image.raycastTarget = false;
         var note = image.gameObject.AddComponent<MusicalNote>();
         note.image = image;
-        note.noteSprites = new System.Collections.Generic.List<Sprite> { Resources.Load<Sprite>("Sprites/Lab/Note1"), Resources.Load<Sprite>("Sprites/Lab/Note2") };
+        note.noteSprites = new List<Sprite> { Resources.Load<Sprite>("Sprites/Lab/Note1"), Resources.Load<Sprite>("Sprites/Lab/Note2") };
         return image.gameObject;
     }
 
