@@ -375,7 +375,8 @@ public static partial class SceneParts
         return image.gameObject;
     }
 
-    // `show` in a level: the player's place and state, a map's picture (the icons its camera sees), signs, dead monsters.
+    // `show` in a level: the player's place and state, a moving platform's place, a map's picture (the icons its camera
+    // sees), signs, dead monsters.
     static bool levelsDescribed;
 
     static void DescribeLevels()
@@ -406,6 +407,10 @@ public static partial class SceneParts
                     .Where(s => s.v.x >= 0f && s.v.x <= 1f && s.v.y >= 0f && s.v.y <= 1f)
                     .Select(s => Invariant($"{s.r.sprite.name}{(s.r.color == Color.black ? " (black)" : "")} at ({s.r.transform.position.x:0}, {s.r.transform.position.y:0})"));
                 return "[map: " + string.Join("; ", seen) + "]";
+            }
+            if (g.CompareTag("Platform"))
+            {
+                return Invariant($"at ({g.transform.position.x:0.0}, {g.transform.position.y:0.0})");
             }
             var sign = g.GetComponent<TextMesh>();
             if (sign != null)

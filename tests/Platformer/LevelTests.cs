@@ -319,7 +319,8 @@ namespace Game.Tests.Platformer
             Assert.That(player.transform.position.x, Is.EqualTo(63f).Within(0.5f));
         }
 
-        // The end door: shut while the wall's monster is not captured; captured, walking up to it opens it.
+        // The end door: shut while the wall's monster is not captured; captured, walking up to it opens it, and the cup
+        // behind it goes to the main menu.
         [Test]
         public void TheEndDoorOpensOnceItsMonsterIsCaptured()
         {
@@ -335,8 +336,10 @@ namespace Game.Tests.Platformer
             Put(player, 88f);
             EngineLoop.Run(2.5f);
             Assert.That(door.position.y, Is.EqualTo(12f));
-            Hold(KeyCode.RightArrow, 1.2f);
-            Assert.That(player.transform.position.x, Is.GreaterThan(93f));
+            Find<GameManager>("GameManager").BackToPlataforming();   // as 5 s after the battle that captured it
+            Assert.That(Find<TextMesh>("Sign").text, Does.StartWith("You captured all"));
+            Hold(KeyCode.RightArrow, 2.5f);
+            Assert.That(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 5f), Is.True, "the cup behind the door");
         }
 
         // The map shows the player's and the monster's icons (black: not captured yet); all chunks are on while open.
