@@ -129,7 +129,7 @@ public class PausePanel : PanelBase
 	{
 		if(_topBarPanel != null)
 		{
-			_topBarPanel.ActivatePause();
+			_topBarPanel.DeactivatePause();
 		}
 		
         MonoSingleton<LoadingManager>.Instance.LoadLevel("MainMenu");
