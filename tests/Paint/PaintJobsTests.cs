@@ -50,11 +50,12 @@ namespace Game.Tests.Paint
             GameServerFixture.Start();
         }
 
-        // The level with the player logged in (as the login leaves it) and the persistent UI up.
+        // The level with the player logged in (as the login leaves it: id, seven avatar features) and the persistent UI up.
         void Play()
         {
             MonoSingleton<SaveStateManager>.Instance.PlayerSessionData.userId = user;
             MonoSingleton<PlayerDataManager>.Instance.userId = user;
+            MonoSingleton<PlayerDataManager>.Instance.AvatarSerializedFeatures = "{\"skinFeatures\":[" + string.Join(",", Enumerable.Repeat("{\"x\":0,\"y\":0,\"z\":0,\"w\":1}", 7)) + "]}";
             SceneManager.LoadScene("Level-8");
             Assert.That(Until(() => Object.FindObjectOfType<Drawing>() is Drawing d && !d.drawingContainer.activeSelf));
         }
@@ -66,6 +67,7 @@ namespace Game.Tests.Paint
         static bool Shown(string name) => Find(name) is GameObject g && g.GetComponentsInParent<CanvasGroup>().All(c => c.alpha > 0.99f);
         static string Do(string verb, string name, params string[] args)
         {
+            Assert.That(Find(name), Is.Not.Null, name);
             var reply = PlayerHooks.Commands[verb](Find(name), args);
             EngineLoop.Step();
             return reply;
@@ -164,7 +166,6 @@ namespace Game.Tests.Paint
         public void TheClosetSavesTheAvatarOnCloseAndTheMuteIsKept()
         {
             var player = MonoSingleton<PlayerDataManager>.Instance;
-            player.AvatarSerializedFeatures = "{\"skinFeatures\":[" + string.Join(",", Enumerable.Repeat("{\"x\":0,\"y\":0,\"z\":0,\"w\":1}", 7)) + "]}";
             player.CurrencyAmount = 50;
             var music = MusicManager.Instance.transform;
             Play();
@@ -204,6 +205,41 @@ namespace Game.Tests.Paint
             Click("SuccessButton");
             Wait(0.6f);
             Assert.That((answer, Shown("Popup")), Is.EqualTo(("no+yes", false)));
+        }
+        // Pause hub: the top bar's pause button stops the player and slides the hub down; its buttons raise the panels'
+        // events and open the credits; resume lets the player go; the main menu button leaves with the hub closed.
+        [Test]
+        public void ThePauseHubOpensEachPanelAndGoesBackToTheMainMenu()
+        {
+            Play();
+            var pause = Object.FindObjectOfType<PausePanel>();
+            var raised = "";
+            pause.OnShowBestiary += () => raised += "B";
+            pause.OnShowMixer += () => raised += "M";
+            pause.OnShowInfo += () => raised += "I";
+            pause.OnShowSettings += () => raised += "S";
+            pause.OnShowCloset += () => raised += "C";
+            pause.OnShowDrawing += () => raised += "D";
+            Click("TopBarPauseButton");
+            Wait(0.6f);
+            Assert.That((pause.transform.localPosition.y, Get<CharacterController>("Player").enabled), Is.EqualTo((0f, false)));
+            Click("PauseBestiaryButton", "PauseMixerButton", "PauseInfoButton", "PauseSettingsButton", "PauseClosetButton", "PauseDrawingButton", "CreditsButton");
+            Wait(1.5f);
+            Assert.That((raised, Shown("CreditsPanel")), Is.EqualTo(("BMISCD", true)));
+
+            EngineLoop.Reset();
+            Play();
+            Click("TopBarPauseButton");
+            Wait(0.6f);
+            Click("ResumeButton");
+            Wait(0.6f);
+            Assert.That((PlayerHooks.Hidden(Find("PausePanel")), Get<CharacterController>("Player").enabled), Is.EqualTo((true, true)));
+            Click("TopBarPauseButton");
+            Wait(0.6f);
+            Click("MainMenuButton");
+            Assert.That(Until(() => SceneManager.GetActiveScene().name == "MainMenu"));
+            Wait(0.6f);
+            Assert.That(PlayerHooks.Hidden(Find("PausePanel")));
         }
     }
 }
