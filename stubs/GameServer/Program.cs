@@ -95,6 +95,7 @@ Api("user/session", f =>
         return Err(204, "wrong password");
     var id = (int)user["user_data"]["user_id"];
     var mine = (string table) => store.Rows(table).Where(r => (int)r["user_id"] == id);
+    // Paintings newest first: the game shows the first five as the player's and puts a new one in front.
     return new JsonObject
     {
         ["s"] = 200,
@@ -104,7 +105,7 @@ Api("user/session", f =>
             ["assets"] = user["assets"].DeepClone(),
             ["items"] = user["items"].DeepClone(),
             ["monsters"] = user["monsters"].DeepClone(),
-            ["paints"] = ArrayOf(mine("paints").Select(p => new JsonObject { ["paint_id"] = p["paint_id"].DeepClone(), ["paint_url"] = p["paint_url"].DeepClone() })),
+            ["paints"] = ArrayOf(mine("paints").Reverse().Select(p => new JsonObject { ["paint_id"] = p["paint_id"].DeepClone(), ["paint_url"] = p["paint_url"].DeepClone() })),
             ["products"] = user["products"].DeepClone(),
             ["recipes"] = user["recipes"].DeepClone(),
             ["battless"] = ArrayOf(mine("battles")),
