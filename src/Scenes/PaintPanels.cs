@@ -1,5 +1,6 @@
-// The start: the painting and UI part of the persistent UI (pause hub with its bottom bar, credits, the drawing screen
-// with its gallery and the freestyle desk, the closet) and the gallery frame prefab the gallery pools.
+// The start: the painting and UI part of the persistent UI (its canvas's camera setter, pause hub with its bottom bar,
+// credits, the drawing screen with its gallery and the freestyle desk, the closet, a fade-in hidden after 0.5 s) and the
+// gallery frame prefab the gallery pools.
 using System.Collections.Generic;
 using Spine.Unity;
 using TelneRen.Gameplay;
@@ -19,6 +20,7 @@ public static partial class SceneParts
 
     static partial void AddPaintPanels(Transform canvas)
     {
+        canvas.gameObject.AddComponent<PersisnstanUICameraSetter>();
         var pause = PauseHub(canvas);
         Credits(canvas);
         Closet(canvas);
