@@ -57,7 +57,8 @@ public class PlayerDataManager : MonoSingleton<PlayerDataManager>
         }
     }
 
-    public string SchoolYear { get; set; }
+    // "0" until a login sets it, as ServerCommsManager reads a user without one (a level started directly)
+    public string SchoolYear { get; set; } = "0";
 
     public string AvatarSerializedFeatures { get; set; }
 
