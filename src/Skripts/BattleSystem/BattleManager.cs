@@ -171,6 +171,10 @@ namespace Gallanix.BattleSystem
                 else
                 {
                     yield return EnemyTurn(enemyToBattle);
+
+                    if (battleFinished)
+                        break;
+
                     yield return PlayerTurn(enemyToBattle);
 
                     if (battleFinished)
