@@ -17,7 +17,9 @@ public static partial class SceneParts
         var registry = Ui("Registry", canvas, 0f, 0f, 1280f, 720f).gameObject.AddComponent<RegistryManager>();
         var register = HiddenPanel<RegisterPanel>("RegisterPanel", canvas);
         var forgot = HiddenPanel<ForgotPasswordPanel>("ForgotPasswordPanel", canvas);
-        Label("Text", HiddenPanel<CheckInternetConnection>("NoInternet", canvas).transform, "Sin conexión a internet");
+        var noInternet = Ui("NoInternet", canvas, 0f, 320f, 600f, 60f);
+        Hidden(noInternet.gameObject.AddComponent<CanvasGroup>()).gameObject.AddComponent<CheckInternetConnection>();
+        Label("Text", noInternet, "Sin conexión a internet", 0f, 0f, 600f);
 
         Label("Title", login.transform, "Iniciar sesión", 0f, 250f);
         login.usernameField = Input("Username", login.transform, 0f, 150f);

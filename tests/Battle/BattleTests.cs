@@ -14,7 +14,7 @@ using BattleScreen = Gallanix.BattleSystem.Battle;
 using Object = UnityEngine.Object;
 using Player = Gallanix.PlatformSystem.Player;
 
-namespace Game.Tests.Battle
+namespace Game.Tests.Battles
 {
     // Battles in Level-1 as its builders make them: the level's monster (or GameManager.SwitchToBattle with another monster
     // of the data) starts them; the player picks products by clicking their emojis in the tray; the panels' buttons end them.

@@ -57,8 +57,14 @@ public class PlayerDataManager : MonoSingleton<PlayerDataManager>
         }
     }
 
-    // "0" until a login sets it, as ServerCommsManager reads a user without one (a level started directly)
-    public string SchoolYear { get; set; } = "0";
+    // "0" while none is known (a level started directly, a save without one), as ServerCommsManager reads a user without one
+    private string _schoolYear;
+
+    public string SchoolYear
+    {
+        get { return _schoolYear ?? "0"; }
+        set { _schoolYear = value; }
+    }
 
     public string AvatarSerializedFeatures { get; set; }
 
