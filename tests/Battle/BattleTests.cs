@@ -3,6 +3,7 @@ using System.Linq;
 using Gallanix;
 using Gallanix.BattleSystem;
 using Gallanix.PlatformSystem;
+using Gallanix.ServerComms;
 using NUnit.Framework;
 using TelneRen.Gameplay;
 using TelneRen.Spine;
@@ -238,6 +239,40 @@ namespace Game.Tests.Battles
             Assert.That(PlayerPrefs.HasKey("gallanix.savestate.-1"), Is.True);
             Assert.That(LocalAccountManager.Instance.PendingToServerSet.Contains(-1), Is.True);
             Assert.That(backToLevel, Is.EqualTo(1));
+        }
+
+        // Job 6 (online, the server stand-in): winning as a registered user, the battle log goes to user/battles (level 1,
+        // monster 1, the moves, won) and the state to user/alldata (the captured monster); then back to the level.
+        [Test]
+        public void OnlineTheBattleAndTheStateGoToTheServer()
+        {
+            GameServerFixture.Start();
+            var battle = Load("PR_02", "PR_02", "PR_02");
+            var server = ServerCommsManager.Instance;
+            int userId = -1, battleId = -1, saved = 0;
+            server.OnRegisterUserSuccess += (sender, args) => userId = args.UserId;
+            server.OnSaveBattleSuccess += (sender, args) => battleId = args.BattleId;
+            server.OnSaveAllSuccess += (sender, args) => saved++;
+            server.RegisterUser("battle_" + Guid.NewGuid().ToString("N").Substring(0, 8), "f", 9, "pw1", 1, "x");
+            Assert.That(GameServerFixture.RunUntil(() => userId > 0), Is.True);
+            SaveStateManager.Instance.PlayerSessionData.userId = userId;
+            Fight("M_01");
+            foreach (var move in new[] { "PR_02", "PR_02", "PR_02" })
+            {
+                Play(battle, move);
+            }
+            Assert.That(Finish(battle), Is.EqualTo("won"));
+            Continue(battle, "BattleWonPanel");
+            Assert.That(GameServerFixture.RunUntil(() => battleId > 0 && saved > 0), Is.True);
+
+            var store = (string)typeof(GameServerFixture).GetField("store", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            var root = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(store));
+            var row = root["battles"].AsArray().Single(b => (int)b["user_battle_id"] == battleId);
+            Assert.That(((int)row["user_id"], (int)row["level_id"], (int)row["monster_id"], (int)row["won"]), Is.EqualTo((userId, 1, 1, 1)));
+            Assert.That(row["json"].AsArray().Count(m => (int)m["type"] == 1 && (string)m["product_id"] == "02"), Is.EqualTo(3));
+            var user = root["users"].AsArray().Single(u => (int)u["user_data"]["user_id"] == userId);
+            Assert.That(user["monsters"].AsArray().Select(m => (int)m["monster_id"]), Does.Contain(1));
+            Assert.That(battle.gameObject.activeInHierarchy, Is.False);
         }
 
         // The ending rules: bars, special conditions, forced runs, and the decision tree of a "Gallanix starts" monster
