@@ -57,14 +57,7 @@ public class PlayerDataManager : MonoSingleton<PlayerDataManager>
         }
     }
 
-    // "0" while none is known (a level started directly, a save without one), as ServerCommsManager reads a user without one
-    private string _schoolYear;
-
-    public string SchoolYear
-    {
-        get { return _schoolYear ?? "0"; }
-        set { _schoolYear = value; }
-    }
+    public string SchoolYear { get; set; }
 
     public string AvatarSerializedFeatures { get; set; }
 
