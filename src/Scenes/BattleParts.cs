@@ -19,6 +19,7 @@ public static partial class SceneParts
     static partial void AddBattle(Transform canvas, Camera camera)
     {
         AddBattleTransitions(camera);
+        DescribeBattle();
 
         var battle = Ui("Battle", canvas, 0f, 0f, 1280f, 720f).gameObject.AddComponent<Battle>();
         var screen = Panel("BattleCanvas", battle.transform);
@@ -96,6 +97,24 @@ public static partial class SceneParts
         panel.battleLostPanel = LostPanel(panel.transform, battle);
         panel.comicImage = panel.battleLostPanel.comicImage;
         panel.ranAwayPanel = RanAwayPanel(panel.transform, battle);
+    }
+
+    // `show` names the animation each Spine character on a canvas plays: "Alux(Clone)  [spine Attack]".
+    static bool battleDescribed;
+
+    static void DescribeBattle()
+    {
+        if (battleDescribed)
+        {
+            return;
+        }
+        battleDescribed = true;
+        PlayerHooks.Describers.Add(g =>
+        {
+            var skeleton = g.GetComponent<SkeletonGraphic>();
+            var track = skeleton == null ? null : skeleton.AnimationState.GetCurrent(0);
+            return track == null ? null : "[spine " + track.Animation.Name + "]";
+        });
     }
 
     // "BATTLE" flashes and wipes into the battle, "PLATFORMING" wipes back; GameCamera picks them by id.
