@@ -204,14 +204,9 @@ public static partial class SceneParts
         gameManager.tag = "GameManager";
         gameManager.GetComponent<GameManager>().player = player;
 
-        var camera = Go("Main Camera", null, typeof(Camera), typeof(GameCamera));
-        camera.tag = "MainCamera";
+        var camera = MainCamera("FADE", "PLATFORMING", "DRAWING");
         camera.transform.position = player.transform.position + new Vector3(0f, 2f, -20f);
         camera.GetComponent<GameCamera>().target = player.transform;
-        foreach (var id in new[] { "FADE", "PLATFORMING", "DRAWING" })
-        {
-            Go(id, camera.transform).AddComponent<CameraTransitionBase>().id = id;
-        }
         var mapCamera = Go("MapCamera", Go("Map").transform).AddComponent<Camera>();
         mapCamera.transform.parent.position = new Vector3(47f, 0f, 0f);
         mapCamera.orthographic = true;

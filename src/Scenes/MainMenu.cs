@@ -30,6 +30,7 @@ public static partial class SceneParts
             button.interactable = false;
             button.onClick.AddListener(levelButton.LoadLevel);
         }
+        MainCamera("DRAWING"); // the drawing screen turns from it (Drawing.StartShowDrawingCoroutine)
         PersistentUILoader();
     }
 

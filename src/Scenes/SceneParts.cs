@@ -46,6 +46,18 @@ public static partial class SceneParts
         throw new MissingMemberException(target.GetType().Name, member);
     }
 
+    // The scene's "Main Camera" (tag MainCamera) with its GameCamera and a CameraTransitionBase child per transition id.
+    public static GameObject MainCamera(params string[] transitionIds)
+    {
+        var camera = Go("Main Camera", null, typeof(Camera), typeof(TelneRen.Gameplay.GameCamera));
+        camera.tag = "MainCamera";
+        foreach (var id in transitionIds)
+        {
+            Go(id, camera.transform).AddComponent<TelneRen.Gameplay.CameraTransitionBase>().id = id;
+        }
+        return camera;
+    }
+
     // A screen-space canvas (1280x720) as a scene root.
     public static Canvas Canvas(string name)
     {

@@ -21,9 +21,7 @@ namespace Game.Tests.Paint
         [SceneBuilder("Level-8")]
         public static void Level()
         {
-            var camera = SceneParts.Go("Main Camera", null, typeof(Camera), typeof(GameCamera));
-            camera.tag = "MainCamera";
-            SceneParts.Go("Transition", camera.transform).AddComponent<CameraTransitionBase>().id = "DRAWING";
+            SceneParts.MainCamera("DRAWING");
             SceneParts.Go("Player", null, typeof(CharacterController)).tag = "Player";
             SceneParts.PersistentUILoader();
         }
@@ -207,7 +205,8 @@ namespace Game.Tests.Paint
             Assert.That((answer, Shown("Popup")), Is.EqualTo(("no+yes", false)));
         }
         // Pause hub: the top bar's pause button stops the player and slides the hub down; its buttons raise the panels'
-        // events and open the credits; resume lets the player go; the main menu button leaves with the hub closed.
+        // events and open the credits; resume lets the player go; the main menu button leaves with the hub closed; there the
+        // drawing button opens the drawing screen.
         [Test]
         public void ThePauseHubOpensEachPanelAndGoesBackToTheMainMenu()
         {
@@ -240,6 +239,9 @@ namespace Game.Tests.Paint
             Assert.That(Until(() => SceneManager.GetActiveScene().name == "MainMenu"));
             Wait(0.6f);
             Assert.That(PlayerHooks.Hidden(Find("PausePanel")));
+            Click("DrawingButton");
+            Wait(1.2f);
+            Assert.That(Find("DrawPad").activeInHierarchy, "the main menu's drawing button opens the drawing screen");
         }
     }
 }
