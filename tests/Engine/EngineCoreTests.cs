@@ -46,6 +46,16 @@ namespace Game.Tests.Engine
             Assert.That(Probe.log, Is.EqualTo(new[] { "Awake", "OnEnable", "Start", "Update", "OnDisable", "OnDestroy" }));
         }
 
+        [Test]
+        public void QuitDisablesEverythingBeforeDestroyingAny()
+        {
+            new GameObject("A").AddComponent<Probe>();
+            new GameObject("B").AddComponent<Probe>();
+            Probe.log.Clear();
+            EngineLoop.Quit();
+            Assert.That(Probe.log, Is.EqualTo(new[] { "OnDisable", "OnDisable", "OnDestroy", "OnDestroy" }));
+        }
+
         [UnityTest]
         public IEnumerator WaitForSecondsWaitsGameTimeAndStopsWithItsObject()
         {

@@ -137,10 +137,12 @@ namespace UnityEngine.StandIn
             if (co.error != null) ExceptionDispatchInfo.Capture(co.error).Throw();
         }
 
-        // Raises OnApplicationQuit, saves PlayerPrefs, then resets.
+        // As Unity quits: OnApplicationQuit to all, then every object is disabled before any is destroyed (so OnDisable
+        // still finds the managers); saves PlayerPrefs, then resets.
         public static void Quit()
         {
             foreach (var b in Live()) if (b.go.activeInHierarchy) Messages.Send(b, "OnApplicationQuit");
+            foreach (var b in Live()) if (b.go.activeInHierarchy) Lifecycle.Deactivate(b);
             PlayerPrefs.Save();
             Reset();
         }
@@ -236,7 +238,7 @@ namespace UnityEngine.StandIn
             if (!c.onEnabled && c.isEnabled) { c.onEnabled = true; Messages.Send(c, "OnEnable"); }
         }
 
-        static void Deactivate(Component c)
+        internal static void Deactivate(Component c)
         {
             if (c.onEnabled) { c.onEnabled = false; Messages.Send(c, "OnDisable"); }
             (c as MonoBehaviour)?.StopAllCoroutines();
