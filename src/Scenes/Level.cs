@@ -76,7 +76,8 @@ public static partial class SceneParts
         cup.destination.position = new Vector3(63f, 1.5f, 0f);
         CheckPointAt(manager, second, 2, 60f);
         var spawner = Block("EnemySpawner", second, 70f, 1.5f, 2f, 3f, true, "EnemySpawner").AddComponent<PlataformerEnemySpawner>();
-        spawner.enemyPrefabs = new[] { Resources.Load<PooledObject>(MonsterPrefabPath) };
+        // The first not captured comes out: Alux, then its "Gallanix starts" version (the decision tree's battle).
+        spawner.enemyPrefabs = new[] { Resources.Load<PooledObject>(MonsterPrefabPath + "M_01"), Resources.Load<PooledObject>(MonsterPrefabPath + "M_01_CHS") };
         Set(spawner, "_mapSprite", Art("MapIcon", spawner.transform, null, LayerMask.NameToLayer("Map")));
         spawner.gallanixTeleport = Go("GallanixTeleport", spawner.transform).transform;
         spawner.gallanixTeleport.position = new Vector3(66f, 1.5f, 0f);
@@ -87,7 +88,7 @@ public static partial class SceneParts
         LevelCommon(manager);
     }
 
-    const string MonsterPrefabPath = "Platformer/Monsters/M_01";
+    const string MonsterPrefabPath = "Platformer/Monsters/";
 
     // The level's managers, first in the scene so that props and spawners find them awake.
     static LevelChunksManager LevelManager()
@@ -324,12 +325,17 @@ public static partial class SceneParts
         Set(panel, "_pteleporterButton", panel.transform.Find("TeleporterButton").GetComponent<Button>());
     }
 
-    // The prefab of the level's monster (pooled by its spawner; grows when spawned, starts the battle).
-    [PrefabBuilder(MonsterPrefabPath)]
-    public static GameObject PlatformMonster()
+    // The prefabs of the level's monsters (pooled by its spawner; grow when spawned, start the battle).
+    [PrefabBuilder(MonsterPrefabPath + "M_01")]
+    public static GameObject PlatformMonster() => PlatformMonster("M_01");
+
+    [PrefabBuilder(MonsterPrefabPath + "M_01_CHS")]
+    public static GameObject PlatformMonsterGallanixStarts() => PlatformMonster("M_01_CHS");
+
+    static GameObject PlatformMonster(string id)
     {
-        var go = Go("M_01", null, typeof(PooledObject), typeof(SpineAnimationPlayer), typeof(PlaformingCharacter));
-        go.GetComponent<PlaformingCharacter>().monsterData = Resources.Load<MonsterData>("Monsters/M_01");
+        var go = Go(id, null, typeof(PooledObject), typeof(SpineAnimationPlayer), typeof(PlaformingCharacter));
+        go.GetComponent<PlaformingCharacter>().monsterData = Resources.Load<MonsterData>("Monsters/" + id);
         Skeleton("Skeleton", go.transform, new[] { ("Idle", 1f), ("Grow", 1f) });
         return go;
     }

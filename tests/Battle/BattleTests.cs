@@ -158,7 +158,8 @@ namespace Game.Tests.Battles
         }
 
         // Job 3: Enable three times fills Alux's bar: captured, the cage, 100 coins (20 x Level1MonsterDrop 10 / 2) and 5 for
-        // two Enables in a row, 2 ingredients, its bestiary page; continuing goes back to the level, the monster gone.
+        // two Enables in a row, 2 ingredients, its bestiary page; continuing goes back to the level, the monster gone; in the
+        // level loaded again the spawner brings out M_01_CHS.
         [Test]
         public void WinningCapturesTheMonster()
         {
@@ -181,6 +182,9 @@ namespace Game.Tests.Battles
             Assert.That(battle.gameObject.activeInHierarchy, Is.False);
             Assert.That(Spawner.enemySpawned, Is.False);
             Assert.That(Player.Instance.canControl, Is.True);
+            SceneManager.LoadScene("Level-1");
+            EngineLoop.Run(0.5f);
+            Assert.That(Object.FindObjectOfType<PlaformingCharacter>().monsterData.ID, Is.EqualTo("M_01_CHS"), "next, its \"Gallanix starts\" version");
         }
 
         // Job 4: with only the level's infinite products the monster's bar fills: the lost panel with its comic; continuing
