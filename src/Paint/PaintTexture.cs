@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 // The freestyle canvas: pointer presses and drags over its RectTransform stamp the current brush
 // (or rub out back to the starting picture) in an in-memory texture, shown by the RawImage on the same object.
-public class PaintTexture : MonoBehaviour, IPointerDownHandler, IDragHandler, IPointerUpHandler
+public class PaintTexture : PaintSurface
 {
     public enum DrawMode
     {
@@ -51,17 +50,12 @@ public class PaintTexture : MonoBehaviour, IPointerDownHandler, IDragHandler, IP
     private int _eraserWidth = 32;
     private int _eraserHeight = 32;
 
-    private Texture2D _texture;
     private Color32[] _original;
-    private Color32[] _pixels;
 
     private Color32[] _stamp;
     private int _stampWidth;
     private int _stampHeight;
-    private float _spacing;
     private bool _eraseStroke;
-    private bool _pressed;
-    private Vector2 _lastPoint;
 
     public void InitializeData()
     {
@@ -123,69 +117,15 @@ public class PaintTexture : MonoBehaviour, IPointerDownHandler, IDragHandler, IP
         SetDrawMode(DrawMode.Eraser);
     }
 
-    public void OnPointerDown(PointerEventData eventData)
+    protected override bool CanPaint
     {
-        Vector2 point;
-        if (AllowDirectInput && _texture != null && ToPixel(eventData, out point))
-        {
-            BuildStamp();
-            Stamp(point);
-            _lastPoint = point;
-            _pressed = true;
-            ApplyPixels();
-        }
-    }
-
-    public void OnDrag(PointerEventData eventData)
-    {
-        StrokeTo(eventData);
-    }
-
-    public void OnPointerUp(PointerEventData eventData)
-    {
-        StrokeTo(eventData);
-        _pressed = false;
-    }
-
-    private void StrokeTo(PointerEventData eventData)
-    {
-        Vector2 point;
-        if (!_pressed || !ToPixel(eventData, out point))
-        {
-            return;
-        }
-
-        int steps = Mathf.CeilToInt(Vector2.Distance(_lastPoint, point) / _spacing);
-
-        for (int i = 1; i <= steps; i++)
-        {
-            Stamp(Vector2.Lerp(_lastPoint, point, (float)i / steps));
-        }
-
-        _lastPoint = point;
-        ApplyPixels();
-    }
-
-    // Screen point (pixels of the screen) to texture pixel through this object's RectTransform
-    private bool ToPixel(PointerEventData eventData, out Vector2 point)
-    {
-        RectTransform rectTransform = (RectTransform)transform;
-        Vector2 local;
-        point = Vector2.zero;
-
-        if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, eventData.position, eventData.pressEventCamera, out local))
-        {
-            return false;
-        }
-
-        Rect rect = rectTransform.rect;
-        point = new Vector2((local.x - rect.x) / rect.width * _texture.width, (local.y - rect.y) / rect.height * _texture.height);
-        return true;
+        get { return AllowDirectInput && _texture != null; }
     }
 
     // The stamp of this stroke: the brush texture scaled to the brush size, tinted with PaintColor or in its
     // own colours; an oval when erasing or when the brush texture has no opaque pixel. Alpha is the coverage.
-    private void BuildStamp()
+    // Stamps lie the brush's separation (a quarter of the stamp without a brush) apart.
+    protected override float BeginStroke()
     {
         bool erasing = _drawMode != DrawMode.Brush;
         Brush brush = !erasing && Brushes != null && _brushIndex >= 0 && _brushIndex < Brushes.Count ? Brushes[_brushIndex] : null;
@@ -195,7 +135,6 @@ public class PaintTexture : MonoBehaviour, IPointerDownHandler, IDragHandler, IP
         _stampWidth = Mathf.Max(1, erasing ? _eraserWidth : _brushWidth);
         _stampHeight = Mathf.Max(1, erasing ? _eraserHeight : _brushHeight);
         _stamp = new Color32[_stampWidth * _stampHeight];
-        _spacing = Mathf.Max(1f, (brush != null ? brush.Separation : 0.25f) * Mathf.Min(_stampWidth, _stampHeight));
 
         if (tip != null && tip.width > 0 && tip.height > 0)
         {
@@ -229,35 +168,21 @@ public class PaintTexture : MonoBehaviour, IPointerDownHandler, IDragHandler, IP
         }
 
         _eraseStroke = erasing;
+        return Mathf.Max(1f, (brush != null ? brush.Separation : 0.25f) * Mathf.Min(_stampWidth, _stampHeight));
     }
 
-    private void Stamp(Vector2 center)
+    protected override void Stamp(Vector2 center)
     {
-        int left = Mathf.RoundToInt(center.x - _stampWidth / 2f);
-        int bottom = Mathf.RoundToInt(center.y - _stampHeight / 2f);
-
-        for (int y = 0; y < _stampHeight; y++)
+        ForEachTexel(center, _stampWidth, _stampHeight, (stamp, pixel) =>
         {
-            for (int x = 0; x < _stampWidth; x++)
+            Color32 color = _stamp[stamp];
+
+            if (color.a > 0)
             {
-                int px = left + x;
-                int py = bottom + y;
-                Color32 color = _stamp[y * _stampWidth + x];
-
-                if (color.a > 0 && px >= 0 && py >= 0 && px < _texture.width && py < _texture.height)
-                {
-                    int index = py * _texture.width + px;
-                    Color32 target = _eraseStroke ? _original[index] : color;
-                    target.a = _eraseStroke ? target.a : (byte)255;
-                    _pixels[index] = Color32.Lerp(_pixels[index], target, color.a / 255f);
-                }
+                Color32 target = _eraseStroke ? _original[pixel] : color;
+                target.a = _eraseStroke ? target.a : (byte)255;
+                _pixels[pixel] = Color32.Lerp(_pixels[pixel], target, color.a / 255f);
             }
-        }
-    }
-
-    private void ApplyPixels()
-    {
-        _texture.SetPixels32(_pixels);
-        _texture.Apply();
+        });
     }
 }

@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using TelneRen.Utils;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 // The level drawing pad: pointer presses and drags over its RectTransform paint strokes
 // into an in-memory texture, shown by the RawImage on the same object.
-public class EP_DrawPadRT : MonoBehaviour, IPointerDownHandler, IDragHandler, IPointerUpHandler
+public class EP_DrawPadRT : PaintSurface
 {
     public int textureWidth = 800;
     public int textureHeight = 600;
@@ -23,8 +22,6 @@ public class EP_DrawPadRT : MonoBehaviour, IPointerDownHandler, IDragHandler, IP
 
     private static int _lastSaveTime;
 
-    private Texture2D _texture;
-    private Color32[] _pixels;
     private float[] _tip;
     private int _tipSize;
     private Texture2D _tipTexture;
@@ -32,8 +29,6 @@ public class EP_DrawPadRT : MonoBehaviour, IPointerDownHandler, IDragHandler, IP
     private int _size = 12;
     private bool _erasing;
     private bool _hasDrawing;
-    private bool _pressed;
-    private Vector2 _lastPoint;
 
     private void Awake()
     {
@@ -116,66 +111,11 @@ public class EP_DrawPadRT : MonoBehaviour, IPointerDownHandler, IDragHandler, IP
         return picture;
     }
 
-    public void OnPointerDown(PointerEventData eventData)
+    protected override float BeginStroke()
     {
-        Vector2 point;
-        if (ToPixel(eventData, out point))
-        {
-            BuildTip();
-            Stamp(point);
-            _lastPoint = point;
-            _pressed = true;
-            _hasDrawing = true;
-            ApplyPixels();
-        }
-    }
-
-    public void OnDrag(PointerEventData eventData)
-    {
-        StrokeTo(eventData);
-    }
-
-    public void OnPointerUp(PointerEventData eventData)
-    {
-        StrokeTo(eventData);
-        _pressed = false;
-    }
-
-    private void StrokeTo(PointerEventData eventData)
-    {
-        Vector2 point;
-        if (!_pressed || !ToPixel(eventData, out point))
-        {
-            return;
-        }
-
-        float step = Mathf.Max(1f, _tipSize / 4f);
-        int steps = Mathf.CeilToInt(Vector2.Distance(_lastPoint, point) / step);
-
-        for (int i = 1; i <= steps; i++)
-        {
-            Stamp(Vector2.Lerp(_lastPoint, point, (float)i / steps));
-        }
-
-        _lastPoint = point;
-        ApplyPixels();
-    }
-
-    // Screen point (pixels of the screen) to texture pixel through this object's RectTransform
-    private bool ToPixel(PointerEventData eventData, out Vector2 point)
-    {
-        RectTransform rectTransform = (RectTransform)transform;
-        Vector2 local;
-        point = Vector2.zero;
-
-        if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, eventData.position, eventData.pressEventCamera, out local))
-        {
-            return false;
-        }
-
-        Rect rect = rectTransform.rect;
-        point = new Vector2((local.x - rect.x) / rect.width * textureWidth, (local.y - rect.y) / rect.height * textureHeight);
-        return true;
+        BuildTip();
+        _hasDrawing = true;
+        return Mathf.Max(1f, _tipSize / 4f);
     }
 
     // Tip alpha at the current size from the tool texture; round when the texture has no opaque pixel
@@ -213,32 +153,15 @@ public class EP_DrawPadRT : MonoBehaviour, IPointerDownHandler, IDragHandler, IP
         }
     }
 
-    private void Stamp(Vector2 center)
+    protected override void Stamp(Vector2 center)
     {
         Color32 color = _erasing ? (Color32)paperColor : _inkColor;
-        int left = Mathf.RoundToInt(center.x - _tipSize / 2f);
-        int bottom = Mathf.RoundToInt(center.y - _tipSize / 2f);
-
-        for (int y = 0; y < _tipSize; y++)
+        ForEachTexel(center, _tipSize, _tipSize, (tip, pixel) =>
         {
-            for (int x = 0; x < _tipSize; x++)
+            if (_tip[tip] > 0f)
             {
-                int px = left + x;
-                int py = bottom + y;
-                float alpha = _tip[y * _tipSize + x];
-
-                if (alpha > 0f && px >= 0 && py >= 0 && px < textureWidth && py < textureHeight)
-                {
-                    int index = py * textureWidth + px;
-                    _pixels[index] = Color32.Lerp(_pixels[index], color, alpha);
-                }
+                _pixels[pixel] = Color32.Lerp(_pixels[pixel], color, _tip[tip]);
             }
-        }
-    }
-
-    private void ApplyPixels()
-    {
-        _texture.SetPixels32(_pixels);
-        _texture.Apply();
+        });
     }
 }
