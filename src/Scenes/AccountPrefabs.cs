@@ -92,22 +92,6 @@ public static partial class SceneParts
         return picker;
     }
 
-    // A panel that starts hidden: faded out, not taking input.
-    static CanvasGroup Hidden(CanvasGroup group)
-    {
-        group.alpha = 0f;
-        group.interactable = false;
-        group.blocksRaycasts = false;
-        return group;
-    }
-
-    static T HiddenPanel<T>(string name, Transform parent) where T : Component
-    {
-        var panel = Panel(name, parent);
-        Hidden(panel.GetComponent<CanvasGroup>());
-        return panel.gameObject.AddComponent<T>();
-    }
-
     static Dropdown Options(Dropdown dropdown, params string[] options)
     {
         foreach (var option in options)

@@ -100,16 +100,9 @@ public static partial class SceneParts
     }
 
     // `show` names the animation each Spine character on a canvas plays: "Alux(Clone)  [spine Attack]".
-    static bool battleDescribed;
-
     static void DescribeBattle()
     {
-        if (battleDescribed)
-        {
-            return;
-        }
-        battleDescribed = true;
-        PlayerHooks.Describers.Add(g =>
+        Describe(g =>
         {
             var skeleton = g.GetComponent<SkeletonGraphic>();
             var track = skeleton == null ? null : skeleton.AnimationState.GetCurrent(0);
@@ -234,13 +227,7 @@ public static partial class SceneParts
     static SpineAnimationPlayer SpineCharacter(string name, Transform parent, params (string name, float seconds)[] animations)
     {
         var rt = Ui(name, parent, 0f, 0f, 300f, 300f);
-        var skeleton = ScriptableObject.CreateInstance<SkeletonDataAsset>();
-        skeleton.name = name;
-        foreach (var animation in animations)
-        {
-            skeleton.animations.Add(new Spine.Animation(animation.name, animation.seconds));
-        }
-        rt.gameObject.AddComponent<SkeletonGraphic>().skeletonDataAsset = skeleton;
+        rt.gameObject.AddComponent<SkeletonGraphic>().skeletonDataAsset = SkeletonData(name, animations);
         return rt.gameObject.AddComponent<SpineAnimationPlayer>();
     }
 

@@ -265,10 +265,8 @@ public static partial class SceneParts
 
     static SkeletonAnimation Skeleton(string name, Transform parent, (string name, float seconds)[] animations)
     {
-        var data = ScriptableObject.CreateInstance<SkeletonDataAsset>();
-        data.animations = animations.Select(a => new Spine.Animation(a.name, a.seconds)).ToList();
         var skeleton = Go(name, parent).AddComponent<SkeletonAnimation>();
-        skeleton.skeletonDataAsset = data;
+        skeleton.skeletonDataAsset = SkeletonData(name, animations);
         return skeleton;
     }
 
@@ -378,16 +376,9 @@ public static partial class SceneParts
 
     // `show` in a level: the player's place and state, a moving platform's place, a map's picture (the icons its camera
     // sees), signs, dead monsters.
-    static bool levelsDescribed;
-
     static void DescribeLevels()
     {
-        if (levelsDescribed)
-        {
-            return;
-        }
-        levelsDescribed = true;
-        PlayerHooks.Describers.Add(g =>
+        Describe(g =>
         {
             var player = g.GetComponent<Player>();
             if (player != null)

@@ -66,8 +66,8 @@ public static partial class SceneParts
     // Found by name by OpenCredits; faded out until shown.
     static void Credits(Transform canvas)
     {
-        var rt = StartHidden(Panel("CreditsPanel", canvas));
-        var credits = rt.gameObject.AddComponent<PanelBase>();
+        var credits = HiddenPanel<PanelBase>("CreditsPanel", canvas);
+        var rt = credits.transform;
         Image("Background", rt, 0f, 0f, 1280f, 720f, "Sprites/UI/CreditsBackground");
         Label("Title", rt, "Créditos", 0f, 280f, 600f, 80f);
         Label("Names", rt, "Gallanix", 0f, 40f, 900f, 360f);
@@ -206,8 +206,8 @@ public static partial class SceneParts
     // the brush, size and colour chosen; the brushes and the eraser lie on the desk, raised when in use.
     static PanelBase FreestyleDesk(Transform container)
     {
-        var rt = StartHidden(Panel("FreestyleDesk", container));
-        var desk = rt.gameObject.AddComponent<PanelBase>();
+        var desk = HiddenPanel<PanelBase>("FreestyleDesk", container);
+        var rt = desk.transform;
         Image("Background", rt, 0f, 0f, 1280f, 720f, "Sprites/Freestyle/Desk");
         var surface = Ui("FreestyleCanvas", rt, 0f, 60f, 800f, 600f);
         surface.gameObject.AddComponent<RawImage>();
@@ -281,15 +281,5 @@ public static partial class SceneParts
         }
         Button("CloseDeskButton", rt, "X", null, 590f, 320f, 80f, 60f).onClick.AddListener<bool>(desk.Hide, true);
         return desk;
-    }
-
-    // A panel faded out and letting the pointer through until shown.
-    static RectTransform StartHidden(RectTransform panel)
-    {
-        var group = panel.GetComponent<CanvasGroup>();
-        group.alpha = 0f;
-        group.interactable = false;
-        group.blocksRaycasts = false;
-        return panel;
     }
 }

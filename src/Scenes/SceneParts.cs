@@ -5,6 +5,7 @@ using System;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.StandIn;
 using UnityEngine.UI;
 
 public static partial class SceneParts
@@ -84,6 +85,44 @@ public static partial class SceneParts
         var rt = Ui(name, parent, 0f, 0f, 1280f, 720f);
         rt.gameObject.AddComponent<CanvasGroup>();
         return rt;
+    }
+
+    // A panel that starts hidden: faded out, not taking input.
+    public static CanvasGroup Hidden(CanvasGroup group)
+    {
+        group.alpha = 0f;
+        group.interactable = false;
+        group.blocksRaycasts = false;
+        return group;
+    }
+
+    // A full-size panel with its component T, hidden until shown.
+    public static T HiddenPanel<T>(string name, Transform parent) where T : Component
+    {
+        var panel = Panel(name, parent);
+        Hidden(panel.GetComponent<CanvasGroup>());
+        return panel.gameObject.AddComponent<T>();
+    }
+
+    // A skeleton asset with the animations (name, seconds) a Spine character has.
+    public static Spine.Unity.SkeletonDataAsset SkeletonData(string name, params (string name, float seconds)[] animations)
+    {
+        var data = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+        data.name = name;
+        foreach (var animation in animations)
+        {
+            data.animations.Add(new Spine.Animation(animation.name, animation.seconds));
+        }
+        return data;
+    }
+
+    // Adds a `show` describer once, however often the scene that needs it is built.
+    public static void Describe(Func<GameObject, string> describer)
+    {
+        if (!PlayerHooks.Describers.Exists(d => d.Method == describer.Method))
+        {
+            PlayerHooks.Describers.Add(describer);
+        }
     }
 
     public static Image Image(string name, Transform parent, float x = 0f, float y = 0f, float w = 100f, float h = 100f, string sprite = null)
