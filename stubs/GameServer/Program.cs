@@ -54,6 +54,9 @@ void Api(string path, Func<IFormCollection, JsonObject> handle) => app.MapPost("
 });
 
 JsonObject UserOf(IFormCollection f) => I(f, "user_id") is int id ? store.User(id) : null;
+// A path that needs the user named by user_id: 601 without one.
+void UserApi(string path, Func<IFormCollection, JsonObject, JsonObject> handle) =>
+    Api(path, f => UserOf(f) is JsonObject user ? handle(f, user) : Err(601, "user not found"));
 
 // json_data / alldata: user_data fields merged, the lists replaced, mojimix combinations appended.
 void Merge(JsonObject user, JsonObject data)
@@ -210,11 +213,8 @@ Api("user/recover/end", f =>
 });
 
 // ---- saves ----
-Api("user/alldata", f =>
+UserApi("user/alldata", (f, user) =>
 {
-    var user = UserOf(f);
-    if (user == null)
-        return Err(601, "user not found");
     if (Parse(F(f, "json_data")) is not JsonObject data)
         return Err(602, "json_data is not a JSON object");
     Merge(user, data);
@@ -222,11 +222,8 @@ Api("user/alldata", f =>
     return new JsonObject { ["s"] = 0 };
 });
 
-Api("user/restartitems", f =>
+UserApi("user/restartitems", (f, user) =>
 {
-    var user = UserOf(f);
-    if (user == null)
-        return Err(601, "user not found");
     user["items"] = new JsonArray();
     user["products"] = new JsonArray();
     store.Save();
@@ -234,11 +231,8 @@ Api("user/restartitems", f =>
 });
 
 // The file is kept as <userId>_<uploaded name>: the game fetches <host>assets/files/games_files/<part before '_'>/<name>.
-Api("user/paints", f =>
+UserApi("user/paints", (f, user) =>
 {
-    var user = UserOf(f);
-    if (user == null)
-        return Err(601, "user not found");
     var file = f.Files["file"];
     if (file == null || file.Length == 0)
         return Err(602, "file required");
@@ -269,11 +263,8 @@ Api("user/paintsramdom", f =>
     return new JsonObject { ["s"] = 0, ["paints"] = ArrayOf(paints) };
 });
 
-Api("user/monsters", f =>
+UserApi("user/monsters", (f, user) =>
 {
-    var user = UserOf(f);
-    if (user == null)
-        return Err(601, "user not found");
     if (I(f, "monster_id") is not int monsterId)
         return Err(602, "monster_id required");
     var id = store.NextId("monsters", "user_monster_id");
@@ -284,11 +275,8 @@ Api("user/monsters", f =>
     return new JsonObject { ["s"] = 0, ["user_monster_id"] = id };
 });
 
-Api("user/recipes", f =>
+UserApi("user/recipes", (f, user) =>
 {
-    var user = UserOf(f);
-    if (user == null)
-        return Err(601, "user not found");
     if (I(f, "recipe_id") is not int recipeId)
         return Err(602, "recipe_id required");
     var recipe = Rows("recipes_lookup").FirstOrDefault(r => (int)r["recipe_id"] == recipeId);
@@ -303,11 +291,8 @@ Api("user/recipes", f =>
     return new JsonObject { ["s"] = 0, ["user_recipe_id"] = id };
 });
 
-Api("user/battles", f =>
+UserApi("user/battles", (f, user) =>
 {
-    var user = UserOf(f);
-    if (user == null)
-        return Err(601, "user not found");
     if (Parse(F(f, "json")) is not JsonArray moves)
         return Err(602, "json is not a JSON array");
     var id = store.NextId("battles", "user_battle_id");

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): Mathf, float maths helpers.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -33,61 +34,11 @@ namespace UnityEngine
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
 
-        public static float Min(params float[] values)
-        {
-            if (values.Length == 0)
-            {
-                return 0f;
-            }
-            float m = values[0];
-            foreach (float v in values)
-            {
-                m = v < m ? v : m;
-            }
-            return m;
-        }
-
-        public static int Min(params int[] values)
-        {
-            if (values.Length == 0)
-            {
-                return 0;
-            }
-            int m = values[0];
-            foreach (int v in values)
-            {
-                m = v < m ? v : m;
-            }
-            return m;
-        }
-
-        public static float Max(params float[] values)
-        {
-            if (values.Length == 0)
-            {
-                return 0f;
-            }
-            float m = values[0];
-            foreach (float v in values)
-            {
-                m = v > m ? v : m;
-            }
-            return m;
-        }
-
-        public static int Max(params int[] values)
-        {
-            if (values.Length == 0)
-            {
-                return 0;
-            }
-            int m = values[0];
-            foreach (int v in values)
-            {
-                m = v > m ? v : m;
-            }
-            return m;
-        }
+        // The least or greatest of a list; 0 for an empty one.
+        public static float Min(params float[] values) => values.Length == 0 ? 0f : values.Aggregate((m, v) => v < m ? v : m);
+        public static int Min(params int[] values) => values.Length == 0 ? 0 : values.Aggregate((m, v) => v < m ? v : m);
+        public static float Max(params float[] values) => values.Length == 0 ? 0f : values.Aggregate((m, v) => v > m ? v : m);
+        public static int Max(params int[] values) => values.Length == 0 ? 0 : values.Aggregate((m, v) => v > m ? v : m);
 
         public static float Floor(float f) => MathF.Floor(f);
         public static float Ceil(float f) => MathF.Ceiling(f);
