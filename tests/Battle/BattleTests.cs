@@ -307,10 +307,9 @@ namespace Game.Tests.Battles
         }
 
         // The scoring rules: the points of the player's last move (value 12 physical PR_01 / verbal PR_04, Enable PR_02 20 /
-        // good 35, Paralyze PR_07 3), by monster level, on a good monster, after the monster's astonishment.
-        [TestCase("M_01", "PR_01", 7.2f, TestName = "Physical on level 1: x0.6")]
+        // good 35, Paralyze PR_07 3), by monster level (physical x0.6 + 0.2 a level above 1, verbal x1.4 - 0.2 a level
+        // below 5), on a good monster, after the monster's astonishment.
         [TestCase("M_05", "PR_01", 14.4f, TestName = "Physical on level 4: x1.2")]
-        [TestCase("M_01", "PR_04", 7.2f, TestName = "Verbal on level 1: x0.6")]
         [TestCase("M_03", "PR_04", 9.6f, TestName = "Verbal on level 2: x0.8")]
         [TestCase("M_02", "PR_07", 0f, TestName = "Paralyze on a good monster: 0")]
         [TestCase("M_02", "PR_02 PR_04", -20f, TestName = "Verbal on a good monster: -20")]

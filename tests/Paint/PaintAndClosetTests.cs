@@ -12,13 +12,7 @@ namespace Game.Tests.Paint
         [SetUp]
         public void Clean() { EngineLoop.Reset(); }
 
-        static GameObject UI(string name, Transform parent, float width, float height)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            ((RectTransform)go.transform).sizeDelta = new Vector2(width, height);
-            return go;
-        }
+        static GameObject UI(string name, Transform parent, float width, float height) => SceneParts.Ui(name, parent, 0f, 0f, width, height).gameObject;
 
         // Freestyle: a drag paints the chosen colour along its line on the 1024x768 canvas shown in an 800x600
         // rect at the screen's centre; the eraser gives the blank canvas back.

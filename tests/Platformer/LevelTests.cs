@@ -156,10 +156,7 @@ namespace Game.Tests.Platformer
             var player = Load("Level-1");
             Hold(KeyCode.RightArrow, 2f);
             Assert.That(PlayerDataManager.Instance.CurrencyAmount, Is.EqualTo(5));
-            if (UnityEngine.Object.FindObjectOfType<TopBarPanel>() != null)   // the lab's top bar, once its panels are in
-            {
-                Assert.That(Find<Text>("TopBar/CurrencyLabel").text, Is.EqualTo("5"));
-            }
+            Assert.That(Find<Text>("TopBar/CurrencyLabel").text, Is.EqualTo("5"));
         }
 
         // The killed monster bursts into three bubbles over it; touching them sends their ingredients to the mixer.
@@ -171,7 +168,6 @@ namespace Game.Tests.Platformer
             Hold(KeyCode.X, 0.05f);
             EngineLoop.Run(0.8f);
             Assert.That(UnityEngine.Object.FindObjectsOfType<IngredientBubble>().Length, Is.EqualTo(3));
-            Assume.That(GameObject.FindWithTag("TopBar"), Is.Not.Null, "the ingredients fly to the lab's top bar");
             Put(player, 13f, 3.1f);
             EngineLoop.Run(1.5f);
             var ingredients = new[] { "IN_01", "IN_02", "IN_03" }.Select(id => PlayerDataManager.Instance.GetIngredientCount(Resources.Load<IngredientData>("Ingredients/" + id)));
@@ -242,7 +238,6 @@ namespace Game.Tests.Platformer
             using var server = Serve(posts);
             SaveStateManager.Instance.PlayerSessionData.userId = 1;
             var player = Load("Level-1");
-            Assume.That(GameObject.Find("Battle"), Is.Not.Null, "the battle area's scene part");
             var game = Find<GameManager>("GameManager");
             Put(player, 60f);
             Put(player, 69f);
