@@ -385,7 +385,7 @@ namespace Game.Tests.Account
             EngineLoop.Reset();
             Start(false);
             LogIn("lola", "pw");
-            Assert.That((PlayerPrefs.GetInt("Volume"), LocalizationManager.CurrentLanguageCode), Is.EqualTo((0, "en")));
+            Assert.That((PlayerPrefs.GetInt("Volume"), LocalizationManager.CurrentLanguageCode), Is.EqualTo((1, "en")), "the login screen turns the sound on");
         }
 
         [Test]

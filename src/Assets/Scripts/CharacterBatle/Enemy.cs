@@ -228,7 +228,13 @@ namespace Gallanix.BattleSystem
             if ( productData is EnemyProductData && emojiList.Contains( productData as EnemyProductData ) )
             {
                 int index = emojiByLevelDict[monsterData.level].IndexOf( productData as EnemyProductData );
-                foreach ( KeyValuePair<int, int> total in emojiTotalsDict ) if ( total.Key < monsterData.level ) index += total.Value;
+                foreach ( KeyValuePair<int, int> total in emojiTotalsDict )
+                {
+                    if ( total.Key < monsterData.level )
+                    {
+                        index += total.Value;
+                    }
+                }
 				emojiSelectionSequence.RemoveElement( index );          
             }
         }

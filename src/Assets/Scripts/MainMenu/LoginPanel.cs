@@ -31,7 +31,7 @@ public class LoginPanel : PanelBase
 
 		OnShowStarted += PlayMusic;
 
-		if (!PlayerPrefs.HasKey("Volume")) PlayerPrefs.SetInt("Volume", 1);
+		PlayerPrefs.SetInt("Volume", 1);
 		MonoSingleton<ConnectivityManager>.Instance.CheckConnectivity();
 	}
 

@@ -65,7 +65,10 @@ namespace Gallanix.ServerComms
 
         private string ServerUrl {
             get {
-                if (System.Environment.GetEnvironmentVariable("GAME_SERVER_URL") is string standInUrl) return standInUrl;
+                if (System.Environment.GetEnvironmentVariable("GAME_SERVER_URL") is string serverUrlEnv) {
+                    return serverUrlEnv;
+                }
+
                 if (forcePrdUrl) {
                     return serverUrlProd;
                 }
