@@ -21,7 +21,8 @@ using Player = Gallanix.PlatformSystem.Player;
 
 public static partial class SceneParts
 {
-    // The tutorial: coins and a checkpoint, a monster holding the door shut until the tongue kills it, then the end.
+    // The tutorial: the controls' sign, coins, the ingredients of the first mix and a checkpoint, a monster holding the
+    // door shut until the tongue kills it, then the end.
     [SceneBuilder("Level-0")]
     public static void Level0()
     {
@@ -29,17 +30,30 @@ public static partial class SceneParts
         var chunk = Chunk(manager, 20f, 0f);
         Block("Ground", chunk, 25f, -0.5f, 70f, 1f);
         Block("WallLeft", chunk, -10.5f, 5f, 1f, 12f);
+        var sign = Go("WallTutorial", chunk).AddComponent<WallTutorialManager>();
+        sign.transform.position = new Vector3(2f, 4f, 0f);
+        sign.movilTuto = Go("MobileHint", sign.transform).AddComponent<TextMesh>().gameObject;
+        sign.movilTuto.GetComponent<TextMesh>().text = "Slide to run, A jumps, B licks";
+        sign.keyboardTuto = Go("KeyboardHint", sign.transform).AddComponent<TextMesh>().gameObject;
+        sign.keyboardTuto.GetComponent<TextMesh>().text = "Arrows run, Space jumps, X licks";
         Coins(chunk, 3f, 3);
+        // The pick-up gives what the first recipe (IN_01 + IN_02) needs and is missing, and shows the mixer's tutorial.
+        var pickUp = Block("IngredientPickUp", chunk, 6.5f, 1f, 1f, 1f, true, "Tutorial").AddComponent<AwardMissingIngredients>();
+        pickUp.ingredientsToCheck = new List<IngredientData> { Resources.Load<IngredientData>("Ingredients/IN_01"), Resources.Load<IngredientData>("Ingredients/IN_02") };
         CheckPointAt(manager, chunk, 1, 8f);
         var tutorial = Go("TutorialDoor", chunk).AddComponent<TutorialEmotimonster>();
         tutorial.emotimonster = new List<Killable> { Monster(chunk, 14f, null) };
         tutorial.door = Block("Door", chunk, 18f, 4f, 1f, 8f).transform;
         Block("TutorialEnd", chunk, 26f, 1.5f, 2f, 3f, true).AddComponent<TutorialEnd>();
-        LevelCommon(manager);
+        var canvas = LevelCommon(manager);
+        var tip = Ui("MojiMixTutorialPanel", canvas, 0f, -250f, 800f, 100f);
+        tip.gameObject.AddComponent<MojiMixTutorialPanel>();
+        Label("Text", tip, "New ingredients! Mix two of them in the mixer", 0f, 0f, 800f, 100f);
     }
 
     // Two chunks: coins, a monster that bursts into ingredient bubbles, a one-way platform, the drawing token and a
-    // painted prop, a moving platform over a gap; a monster spawner, the end door and the cup out; a cup at the far left.
+    // painted prop, a moving platform over a pit where a monster walks, a ghost; a monster spawner, the end door and the
+    // cup out; a cup at the far left.
     [SceneBuilder("Level-1")]
     public static void Level1()
     {
@@ -68,6 +82,18 @@ public static partial class SceneParts
         Set(moving, "_pingPong", true);
         Set(moving, "_spriteRenderer", platform.AddComponent<SpriteRenderer>());
         Set(moving, "_sprites", new List<Sprite> { Resources.Load<Sprite>("Sprites/Platformer/Platform") });
+        // The pit's floor, deep enough for the player to pass under the platform, low enough to jump out of.
+        Block("Pit", first, 47.5f, -3f, 15f, 1f);
+        var paths = Go("PathManager").AddComponent<PathManager>();
+        paths.stagePaths = new List<PathManager.ActorPath> { StagePath(41.5f, 53.5f, -1.5f), StagePath(-8f, 2f, 9f) };
+        Walker(first, 0, paths.stagePaths[0].path[0]);
+        // The ghost floats on path 1 and chases the player; it passes through the player, whose ground rays do not see it.
+        var ghost = Go("Ghost", first, typeof(CharacterController)).AddComponent<GameGhost>();
+        ghost.gameObject.layer = LayerMask.NameToLayer("Ignore Raycast");
+        Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Player"), ghost.gameObject.layer);
+        ghost.transform.position = paths.stagePaths[1].path[0];
+        ghost.motionSet = new GameGhost.ActorMotionSet { speedX = 1.5f, speedY = 1.5f };
+        ghost.pathSet = new GameGhost.ActorPathSet { usePath = true, pathNumber = 1, pingPong = true, distanceToNode = 0.5f };
 
         var second = Chunk(manager, 80f, 58f);
         Block("Ground", second, 80f, -0.5f, 50f, 1f);
@@ -175,6 +201,27 @@ public static partial class SceneParts
         return killable;
     }
 
+    // A stage path from (x1, y) to (x2, y).
+    static PathManager.ActorPath StagePath(float x1, float x2, float y)
+    {
+        return new PathManager.ActorPath { path = new List<Vector3> { new Vector3(x1, y, 0f), new Vector3(x2, y, 0f) } };
+    }
+
+    // A monster (tag "Enemy", its Killable and EmotionMonster) walking back and forth on a stage path (GameActor) until
+    // the tongue kills it.
+    static void Walker(Transform parent, int path, Vector3 at)
+    {
+        var go = Go("WalkingMonster", parent, typeof(CharacterController), typeof(Killable), typeof(EmotionMonster), typeof(SpineAnimationPlayer));
+        go.tag = "Enemy";
+        go.transform.position = at;
+        go.GetComponent<Killable>().maxHealth = 1;
+        Skeleton("Skeleton", go.transform, new[] { ("Idle", 1f), ("Walk", 1f), ("Jump", 0.5f) });
+        var actor = go.AddComponent<GameActor>();
+        actor.emotimonster = go.GetComponent<EmotionMonster>();
+        actor.motionSet = new GameActor.ActorMotionSet { speed = 2f, jumpForce = 8f, Gravity = 21f, animationTarget = go.GetComponent<SpineAnimationPlayer>() };
+        actor.pathSet = new GameActor.ActorPathSet { usePath = true, pathNumber = path, pingPong = true, distanceToNode = 0.5f };
+    }
+
     // The door stays down until the wall's monsters are captured and the player walks up to it; the cup behind it
     // goes back to the main menu.
     static void EndDoor(Transform parent, MonsterData monster)
@@ -195,8 +242,8 @@ public static partial class SceneParts
     }
 
     // The player, its controls, the game manager, the cameras, the canvas with the map, powers and battle, the
-    // persistent UI and the fall zone under it all.
-    static void LevelCommon(LevelChunksManager manager)
+    // persistent UI.
+    static Transform LevelCommon(LevelChunksManager manager)
     {
         var player = PlatformPlayer(manager.levelChunks[0].entrance.position);
         manager.player = player.transform;
@@ -221,8 +268,8 @@ public static partial class SceneParts
         PowersPanel(canvas, manager);
         AddBattle(canvas, camera.GetComponent<Camera>());
         PersistentUILoader();
-        Block("FallZone", null, 50f, -20f, 300f, 4f, true).AddComponent<FallZone>();
         DescribeLevels();
+        return canvas;
     }
 
     static Player PlatformPlayer(Vector3 at)
@@ -374,8 +421,8 @@ public static partial class SceneParts
         return image.gameObject;
     }
 
-    // `show` in a level: the player's place and state, a moving platform's place, a map's picture (the icons its camera
-    // sees), signs, dead monsters.
+    // `show` in a level: the player's place and state, the place of a moving platform, a walking monster or a ghost, a
+    // map's picture (the icons its camera sees), signs, dead monsters.
     static void DescribeLevels()
     {
         Describe(g =>
@@ -400,17 +447,15 @@ public static partial class SceneParts
                     .Select(s => Invariant($"{s.r.sprite.name}{(s.r.color == Color.black ? " (black)" : "")} at ({s.r.transform.position.x:0}, {s.r.transform.position.y:0})"));
                 return "[map: " + string.Join("; ", seen) + "]";
             }
-            if (g.CompareTag("Platform"))
-            {
-                return Invariant($"at ({g.transform.position.x:0.0}, {g.transform.position.y:0.0})");
-            }
             var sign = g.GetComponent<TextMesh>();
             if (sign != null)
             {
                 return "\"" + sign.text + "\"";
             }
+            var place = g.CompareTag("Platform") || g.GetComponent<GameActor>() != null || g.GetComponent<GameGhost>() != null
+                ? Invariant($"at ({g.transform.position.x:0.0}, {g.transform.position.y:0.0}) ") : "";
             var killable = g.GetComponent<Killable>();
-            return killable != null && killable.Dead ? "[dead]" : null;
+            return (place + (killable != null && killable.Dead ? "[dead]" : "")).Trim();
         });
     }
 

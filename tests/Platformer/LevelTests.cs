@@ -150,6 +150,39 @@ namespace Game.Tests.Platformer
             Assert.That((monster.Dead, door.position.y), Is.EqualTo((true, 12f)));
         }
 
+        // The monster in the pit walks its path back and forth ("Walk"); killed by the tongue it stays where it is.
+        [Test]
+        public void TheWalkingMonsterWalksItsPathUntilTheTongueKillsIt()
+        {
+            var player = Load("Level-1");
+            var walker = Find<GameActor>("WalkingMonster");
+            var xs = new List<float>();
+            for (int i = 0; i < 14; i++, EngineLoop.Run(1f)) xs.Add(walker.transform.position.x);
+            Assert.That((xs.Min() < 43f, xs.Max() > 52f, walker.motionSet.animationTarget.currentAnimationName), Is.EqualTo((true, true, "Walk")));
+
+            EngineLoop.RunUntil(() => walker.transform.position.x < 43f, 12f);
+            Put(player, 40f);
+            Hold(KeyCode.X, 0.05f);
+            EngineLoop.Run(0.5f);
+            float x = walker.transform.position.x;
+            EngineLoop.Run(2f);
+            Assert.That((walker.GetComponent<Killable>().Dead, walker.transform.position.x), Is.EqualTo((true, x)));
+        }
+
+        // The ghost comes to the player (near from the start); once the player is more than 25 away it is back at its
+        // path's first node.
+        [Test]
+        public void TheGhostFollowsThePlayerAndGoesBackToItsPath()
+        {
+            var player = Load("Level-1");
+            var ghost = GameObject.Find("Ghost").transform;
+            float far = Vector3.Distance(ghost.position, player.transform.position);
+            EngineLoop.Run(3f);
+            Assert.That(Vector3.Distance(ghost.position, player.transform.position), Is.LessThan(far - 3f));
+            Put(player, 24f);
+            Assert.That(Vector3.Distance(ghost.position, new Vector3(-8f, 9f, 0f)), Is.LessThan(0.2f), "at the first node, coming again");
+        }
+
         [Test]
         public void RunningThroughCoinsAddsThemToTheMoney()
         {
@@ -185,24 +218,6 @@ namespace Game.Tests.Platformer
             Assert.That(SaveStateManager.Instance.PlayerSessionData.levelPicturesEnabled, Is.EqualTo("01"));
             Assert.That(GameObject.Find("DrawingToken"), Is.Null);
             Assert.That(PlayerPrefs.GetString("gallanix.savestate.-1"), Does.Contain("\"levelPicturesEnabled\":\"01\""));
-        }
-
-        // A touched checkpoint is kept for the scene; a fall into the gap brings the player back onto the ground by it,
-        // asleep for a moment, then in control again.
-        [Test]
-        public void CheckpointIsRecordedAndAFallBringsThePlayerBackToIt()
-        {
-            var player = Load("Level-1");
-            Put(player, 60f);
-            var saved = SaveStateManager.Instance.PlayerSessionData.checkPointDict["Level-1"];
-            Assert.That((saved.sceneName, saved.checkPointId), Is.EqualTo(("Level-1", 2)));
-
-            Put(player, 48f, 3f);
-            EngineLoop.RunUntil(() => player.wakingUp, 5f);
-            Assert.That((player.transform.position.x, player.transform.position.y, player.canControl), Is.EqualTo((61f, 1f, false)));
-            Assert.That(Animation(player), Is.EqualTo("Sleep"));
-            EngineLoop.Run(3.5f);
-            Assert.That((player.canControl, Animation(player)), Is.EqualTo((true, "Idle")));
         }
 
         // With no checkpoint of this scene (one of another scene does not count) the level starts at chunk 0's entrance.
@@ -266,6 +281,29 @@ namespace Game.Tests.Platformer
             saved.RestoreFromSerializable();
             Assert.That((saved.userData.totalMoney, saved.checkPointDict["Level-1"].checkPointId), Is.EqualTo((5, 1)));
             Assert.That(LocalAccountManager.Instance.PendingToServerSet, Does.Contain(-1));
+        }
+
+        // Level-0's pick-up gives one of each ingredient of the first mix the player has none of, shows the mixer's
+        // tutorial and is gone.
+        [Test]
+        public void TheTutorialPickUpGivesOnlyTheMissingIngredientsAndShowsTheMixerTutorial()
+        {
+            var player = Load("Level-0");
+            var ingredients = new[] { "IN_01", "IN_02" }.Select(id => Resources.Load<IngredientData>("Ingredients/" + id)).ToArray();
+            PlayerDataManager.Instance.AddIngredient(ingredients[0], 2);
+            Assert.That(Find<CanvasGroup>("MojiMixTutorialPanel").alpha, Is.EqualTo(0f));
+            Put(player, 6.5f);
+            EngineLoop.Run(0.5f);
+            Assert.That(ingredients.Select(PlayerDataManager.Instance.GetIngredientCount), Is.EqualTo(new[] { 2, 1 }));
+            Assert.That((Find<CanvasGroup>("MojiMixTutorialPanel").alpha, GameObject.Find("IngredientPickUp")), Is.EqualTo((1f, (GameObject)null)));
+        }
+
+        // Level-0's sign leaves the keyboard's hint on, the mobile one off.
+        [Test]
+        public void TheTutorialSignShowsTheKeyboardHint()
+        {
+            Load("Level-0");
+            Assert.That((Find<TextMesh>("KeyboardHint").text, GameObject.Find("MobileHint")), Is.EqualTo(("Arrows run, Space jumps, X licks", (GameObject)null)));
         }
 
         // The tutorial's end loads Level-1 behind the loading screen.
