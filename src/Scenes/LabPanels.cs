@@ -110,8 +110,8 @@ public static partial class SceneParts
         var toggle = Toggle("DrawerToggle", drawer.decorator, null, false, 0f, 0f);
         toggle.onValueChanged.AddListener(drawer.ToggleHideShow);
         drawer.panelArrows = Image("PanelArrows", toggle.transform, 0f, 0f, 40f, 40f, "Sprites/UI/Arrow").rectTransform;
-        drawer.emojiDisplay = Ui("EmojiDisplay", rt, 200f, -25f, 860f, 160f).gameObject;
-        drawer.platformEmojiDisplay = Ui("PlatformEmojiDisplay", rt, -450f, -25f, 360f, 160f).gameObject;
+        drawer.emojiDisplay = Ui("EmojiDisplay", rt, 200f, -25f, 860f, 160f).gameObject.AddComponent<GridLayoutGroup>().gameObject;
+        drawer.platformEmojiDisplay = Ui("PlatformEmojiDisplay", rt, -450f, -25f, 360f, 160f).gameObject.AddComponent<GridLayoutGroup>().gameObject;
         return drawer;
     }
 
@@ -203,7 +203,7 @@ public static partial class SceneParts
         var info = rt.gameObject.AddComponent<InfoPanel>();
         info.canvasGroup = rt.GetComponent<CanvasGroup>();
         info.tutorialContentHolder = Ui("TutorialContent", rt, 0f, 0f, 1024f, 600f).gameObject;
-        info.infoTotalHolder = Ui("InfoPages", info.tutorialContentHolder.transform, 0f, 0f, 1024f, 600f).gameObject;
+        info.infoTotalHolder = Ui("InfoPages", info.tutorialContentHolder.transform, 0f, 0f, 0f, 0f).gameObject; // a point the pages hang from
         for (int i = 0; i < 3; i++)
         {
             Image("InfoPage" + (i + 1), info.infoTotalHolder.transform, i * 1024f, 0f, 1024f, 600f, "Sprites/Info/Page" + (i + 1));

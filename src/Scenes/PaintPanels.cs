@@ -151,7 +151,6 @@ public static partial class SceneParts
         pen.onClick.AddListener(pad.OnClickPen, (RectTransform)pen.transform);
         eraser.onClick.AddListener(pad.OnClickPen, (RectTransform)eraser.transform);
         drawing.startingTool = (RectTransform)pen.transform;
-        drawing.startingTexture = Resources.Load<Texture2D>("Drawing/Brushes/Round");
         drawing.startintSize = 1;
         Button("SaveButton", section, "Guardar", drawing.SaveDrawing, 470f, -300f, 160f, 60f);
         Button("GalleryButton", section, "Galería", drawing.OpenGallery, -470f, -300f, 160f, 60f);

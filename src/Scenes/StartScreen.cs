@@ -11,5 +11,6 @@ public static partial class SceneParts
         Label("Title", start.transform, "Emotimonstruos", 0f, 200f);
         Button("ContinueButton", start.transform, "Continuar", start.LoadMainMenu, 0f, 0f);
         Set(start, "_newGameButton", Button("NewGameButton", start.transform, "Juego nuevo", start.ShowNewGameDialogue, 0f, -100f).gameObject);
+        start.Show(false); // as the game shows a panel: its ShowImmediate hides "new game" while nothing is captured
     }
 }

@@ -266,6 +266,31 @@ namespace Game.Tests.Account
             Assert.That(LocalAccountManager.Instance.PendingToServerRegister[-100].town, Is.EqualTo("Guadalajara"));
         }
 
+        // Online, the postal code's one municipality is the town the server gets (not the state's first, chosen before).
+        [Test]
+        public void RegisterPanelSendsThePostalCodesTown()
+        {
+            Start(true);
+            var user = NewName();
+            Click("RegisterPanelButton");
+            Assert.That(Until(() => Find("RegQuestions").GetComponent<Dropdown>().options.Count > 0));
+            Type("RegUsername", user);
+            Type("RegPassword", "abcdef");
+            Type("RegConfirm", "abcdef");
+            Type("RegAnswer", "Gato");
+            Assert.That(Until(() => Interactable("Step1Next") && Find("RegCountry").GetComponent<Dropdown>().options.Count > 1));
+            Click("Step1Next");
+            Click("Gender_f");
+            Choose("RegCountry", "México");
+            Choose("RegState", "Jalisco");
+            Assert.That(Until(() => Find("RegCity").GetComponent<Dropdown>().options.Count == 3));
+            Type("RegPostalCode", "45010");
+            Assert.That(Until(() => Find("RegCity").GetComponent<Dropdown>().options.Count == 1));
+            Click("Step2Next");
+            Assert.That(Until(() => Shown("FinalStep")));
+            Assert.That((string)GameServerFixture.StoredUser(user)["town"], Is.EqualTo("Zapopan"));
+        }
+
         [Test]
         public void LoginAlertsOnEmptyFieldsAndWrongPasswordThenLoadsTheServerSave()
         {
@@ -338,6 +363,7 @@ namespace Game.Tests.Account
             Assert.That(PlayerDataManager.Instance.CapturedMonsterSet, Is.Empty);
             Assert.That(PlayerPrefs.GetString("gallanix.savestate.7"), Does.Contain("\"monsterList\":[]"));
             EngineLoop.Run(3f);
+            Assert.That(Find("NewGameButton"), Is.Null, "nothing captured: no new game");
             Click("ContinueButton");
             Reach("MainMenu");
         }
@@ -397,6 +423,7 @@ namespace Game.Tests.Account
             Click("Play");
             Reach("StartScreen");
             PlayerDataManager.Instance.CurrencyAmount = 33;
+            SaveStateManager.Instance.PlayerSessionData.checkPointDict["Level-1"] = new SaveStateManager.CheckpointInfo("Level-1", 1, 2); // as passing checkpoint 2 does
             SaveStateManager.Instance.SaveLocally(true); // as leaving the game offline does
 
             EngineLoop.Reset();
@@ -407,6 +434,7 @@ namespace Game.Tests.Account
             Assert.That(Until(() => LocalAccountManager.Instance.PendingToServerSet.Count == 0), "save uploaded");
             LogIn(user, "abcd");
             Assert.That((PlayerDataManager.Instance.userId, PlayerDataManager.Instance.CurrencyAmount), Is.EqualTo((id, 33)));
+            Assert.That(SaveStateManager.Instance.PlayerSessionData.checkPointDict["Level-1"].checkPointId, Is.EqualTo(2), "the checkpoint reached the server");
         }
     }
 }

@@ -72,6 +72,8 @@ namespace Game.Tests.Lab
         public void MixingUsesOneOfEachAndGivesTheRecipesProductOrThePlunger()
         {
             OpenLab();
+            var shelf = lab.ingredentPanel.ingredientGrid.GetComponentsInChildren<IngredientHolder>().Where(h => !PlayerHooks.Hidden(h.gameObject));
+            Assert.That(shelf.Select(h => h.counterLabel.text), Is.EqualTo(new[] { "x4", "x2", "x3", "x0", "x0" }), "the shelf on screen");
             Click(Holder("IN_01"));
             PlayerHooks.Commands["drag"](Holder("IN_02").gameObject, new[] { "100", "300", "700", "450" });
             EngineLoop.Run(1f);
@@ -158,6 +160,7 @@ namespace Game.Tests.Lab
             Assert.That(drawer.emojiDisplay.GetComponentsInChildren<Emoji>().Select(e => e.productData.ID), Is.EqualTo(new[] { "PR_48", "PR_47", "PR_47" }));
             holders = drawer.platformEmojiDisplay.GetComponentsInChildren<PlatformProductHolder>();
             Assert.That(holders.Select(h => (h.GetIngredientData().ID, h.counterLabel.text)), Is.EquivalentTo(new[] { ("PR_11", "x3"), ("PR_10", "x99") }));
+            Assert.That(holders.Where(h => !PlayerHooks.Hidden(h.gameObject)).Count(), Is.EqualTo(2), "the holders on screen");
         }
 
         // Page 1: the captured monster in colour, the other as a silhouette; its sheet; a reveal bought with coins.
@@ -180,6 +183,19 @@ namespace Game.Tests.Lab
             player.CurrencyAmount = 5;
             UnityEngine.Object.FindObjectOfType<BestiaryPanel>().BuyItem(2);
             Assert.That((player.CurrencyAmount, player.CapturedMonsterBestiaryDict[alux]), Is.EqualTo((5, "01000")));
+            Click(GameObject.Find("MonstersRoot").transform.GetChild(1).gameObject);
+            Assert.That(GameObject.Find("BuySecretButton/Price").GetComponent<Text>().text, Is.EqualTo("15"), "Chaneque's secret has a price");
+        }
+
+        // The info carousel: the page the arrows bring in is on screen, the first gone off it.
+        [Test]
+        public void InfoArrowsBringThePagesOnScreen()
+        {
+            Click("InfoButton");
+            Click("InfoRightButton");
+            Click("InfoRightButton");
+            EngineLoop.Run(1f);
+            Assert.That(new[] { "InfoPages", "InfoPage3", "InfoPage1" }.Select(n => PlayerHooks.Hidden(GameObject.Find(n))), Is.EqualTo(new[] { false, false, true }));
         }
 
         // Offline, closing the lab or the bestiary keeps the state in PlayerPrefs and the user pending for the server.

@@ -70,7 +70,6 @@ namespace Game.Tests.Paint
             pad.OnClickSize(1);
             pad.OnClickColor(swatch);
             pad.OnClickPen(pen);
-            pad.OnClickTool(Resources.Load<Texture2D>("Drawing/Brushes/Round"));
             pad.ClearCanvasHistory();
             Assert.That(pad.HasDrawing(), Is.False);
             PlayerHooks.Commands["drag"](padObject, new[] { "340", "360", "940", "360" });

@@ -92,7 +92,7 @@ namespace Game.Tests.Paint
         {
             Play();
             OpenDrawing();
-            Assert.That(Pixel("DrawPad", 400, 260), Is.EqualTo(Red));
+            Assert.That((Pixel("DrawPad", 400, 260), Pixel("DrawPad", 148, 260), Pixel("DrawPad", 148, 248)), Is.EqualTo((Red, Red, White)), "a round tip: the first stamp's corner stays paper");
             Click("CloseDrawingButton");
             Assert.That(Until(() => Shown("PopupScreen(Clone)")));
             Assert.That(Get<PopupPanel>("PopupScreen(Clone)").popupText.text, Is.EqualTo(I2.Loc.ScriptLocalization.Get("UI/Drawing/CLOSE_WARNING")));

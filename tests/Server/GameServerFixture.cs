@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using NUnit.Framework;
@@ -82,6 +83,10 @@ namespace Game.Tests
             server.Dispose();
             server = null;
         }
+
+        // A user as the server keeps it (what it received), from its store file.
+        public static JsonNode StoredUser(string name)
+            => JsonNode.Parse(File.ReadAllText(store))["users"].AsArray().First(u => (string)u["user_data"]["username"] == name);
 
         public static bool RunUntil(Func<bool> done, double seconds = 30)
         {

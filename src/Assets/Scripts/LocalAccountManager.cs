@@ -140,6 +140,7 @@ public class LocalAccountManager : MonoSingleton<LocalAccountManager>
             if (PlayerPrefs.HasKey(SAVE_STATE_KEY + userId))
             {
                 SaveStateManager.SessionData sessionData = JsonUtility.FromJson<SaveStateManager.SessionData>(PlayerPrefs.GetString(SAVE_STATE_KEY + userId));
+                sessionData.RestoreFromSerializable();
                 sessionJson = MonoSingleton<ServerCommsManager>.Instance.GetSessionJsonObject(sessionData).ToString();
             }
 

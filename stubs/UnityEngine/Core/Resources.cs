@@ -99,7 +99,8 @@ namespace UnityEngine
                 }
                 if (type.IsAssignableFrom(typeof(TextAsset))) return new TextAsset(File.ReadAllBytes(file));
             }
-            if (type == typeof(Object) || type.IsAbstract || typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(GameObject)
+            // Art: a blank object of the type when a file of that name is there (a placeholder); a missing asset is null, as in Unity.
+            if (file == null || type == typeof(Object) || type.IsAbstract || typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(GameObject)
                 || type == typeof(TextAsset) || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null)
                 return null;
             return (Object)Activator.CreateInstance(type, true);

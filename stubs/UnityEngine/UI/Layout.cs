@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.UI): ScrollRect positions, and LayoutElement / GridLayoutGroup as plain holders of their settings.
+// Stand-in for the Unity engine (UnityEngine.UI): ScrollRect positions, LayoutElement as a plain holder of its setting, GridLayoutGroup arranging its children.
 using System.Linq;
 using UnityEngine.EventSystems;
 
@@ -55,6 +55,8 @@ namespace UnityEngine.UI
         public float preferredHeight = -1f;
     }
 
+    // Lays its active children in cells, as Unity's grid does with its default corner, axis and alignment (upper left,
+    // rows filled first), each frame before drawing.
     public class GridLayoutGroup : UIBehaviour
     {
         public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
@@ -62,5 +64,21 @@ namespace UnityEngine.UI
         public int constraintCount = 2;
         public Vector2 cellSize = new Vector2(100f, 100f), spacing;
         public RectOffset padding = new RectOffset();
+
+        void LateUpdate()
+        {
+            var cells = transform.Cast<Transform>().Where(c => c.gameObject.activeSelf).OfType<RectTransform>().ToList();
+            int columns = Mathf.Max(1, constraint == Constraint.FixedColumnCount ? constraintCount
+                : constraint == Constraint.FixedRowCount ? Mathf.CeilToInt(cells.Count / (float)constraintCount - 0.001f)
+                : Mathf.FloorToInt((((RectTransform)transform).rect.width - padding.left - padding.right + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
+            for (int i = 0; i < cells.Count; i++)
+            {
+                var cell = cells[i];
+                cell.anchorMin = cell.anchorMax = new Vector2(0f, 1f);
+                cell.sizeDelta = cellSize;
+                cell.anchoredPosition = new Vector2(padding.left + (cellSize.x + spacing.x) * (i % columns) + cellSize.x * cell.pivot.x,
+                    -padding.top - (cellSize.y + spacing.y) * (i / columns) - cellSize.y * (1f - cell.pivot.y));
+            }
+        }
     }
 }
