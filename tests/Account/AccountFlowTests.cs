@@ -258,12 +258,12 @@ namespace Game.Tests.Account
             Assert.That(Shown("SecondStep") && !Interactable("Step2Next"));
             Click("Gender_m");
             Choose("RegCountry", "México");
-            Choose("RegState", "Jalisco");
+            Choose("RegState", "Oaxaca");
             Click("Step2Next");
             EngineLoop.Run(0.5f);
             Assert.That(Shown("FinalStep"));
             Assert.That(LocalAccountManager.Instance.CheckUserLogin("eva", "abcdef"));
-            Assert.That(LocalAccountManager.Instance.PendingToServerRegister[-100].town, Is.EqualTo("Guadalajara"));
+            Assert.That(LocalAccountManager.Instance.PendingToServerRegister[-100].town, Is.EqualTo("Oaxaca de Juárez"), "the state's one town");
         }
 
         // Online, the postal code's one municipality is the town the server gets (not the state's first, chosen before).
@@ -282,10 +282,12 @@ namespace Game.Tests.Account
             Click("Step1Next");
             Click("Gender_f");
             Choose("RegCountry", "México");
+            var towns = Find("RegCity").GetComponent<Dropdown>().options;
+            Assert.That(Until(() => towns.Count == 1 && towns[0].text == "Aguascalientes"), "the first state's towns");
             Choose("RegState", "Jalisco");
-            Assert.That(Until(() => Find("RegCity").GetComponent<Dropdown>().options.Count == 3));
+            Assert.That(Until(() => towns.Count == 3));
             Type("RegPostalCode", "45010");
-            Assert.That(Until(() => Find("RegCity").GetComponent<Dropdown>().options.Count == 1));
+            Assert.That(Until(() => towns.Count == 1 && towns[0].text == "Zapopan"));
             Click("Step2Next");
             Assert.That(Until(() => Shown("FinalStep")));
             Assert.That((string)GameServerFixture.StoredUser(user)["town"], Is.EqualTo("Zapopan"));

@@ -401,6 +401,7 @@ public class RegisterPanel : PanelBase
                     int currentValue = citiesDropdown.value;
                     citiesDropdown.value += 1;
                     citiesDropdown.value = currentValue;
+                    onTownChanged(currentValue);
                     citiesDropdown.interactable = true;
                 }
                 else
