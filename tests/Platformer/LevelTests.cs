@@ -298,12 +298,12 @@ namespace Game.Tests.Platformer
             Assert.That((Find<CanvasGroup>("MojiMixTutorialPanel").alpha, GameObject.Find("IngredientPickUp")), Is.EqualTo((1f, (GameObject)null)));
         }
 
-        // Level-0's sign leaves the keyboard's hint on, the mobile one off.
+        // Level-0's sign, on a mobile player, leaves the mobile hint on, the keyboard's off.
         [Test]
-        public void TheTutorialSignShowsTheKeyboardHint()
+        public void TheTutorialSignShowsTheMobileHint()
         {
             Load("Level-0");
-            Assert.That((Find<TextMesh>("KeyboardHint").text, GameObject.Find("MobileHint")), Is.EqualTo(("Arrows run, Space jumps, X licks", (GameObject)null)));
+            Assert.That((Find<TextMesh>("MobileHint").text, GameObject.Find("KeyboardHint")), Is.EqualTo(("Slide to run, A jumps, B licks", (GameObject)null)));
         }
 
         // The tutorial's end loads Level-1 behind the loading screen.

@@ -8,10 +8,16 @@ public class WallTutorialManager : MonoBehaviour
 
     void Start()
     {
-        movilTuto.SetActive(true);
-        keyboardTuto.SetActive(false);
-        movilTuto.SetActive(false);
-        keyboardTuto.SetActive(true);
+        if (Application.isMobilePlatform)
+        {
+            movilTuto.SetActive(true);
+            keyboardTuto.SetActive(false);
+        }
+        else
+        {
+            movilTuto.SetActive(false);
+            keyboardTuto.SetActive(true);
+        }
 
     }
 
