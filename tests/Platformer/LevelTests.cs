@@ -375,6 +375,15 @@ namespace Game.Tests.Platformer
             Assert.That(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 5f), Is.True, "the cup behind the door");
         }
 
+        // The sign counts the wall's monsters only: another monster captured leaves it asking for the wall's.
+        [Test]
+        public void TheEndDoorSignCountsOnlyTheWallsMonsters()
+        {
+            PlayerDataManager.Instance.AddCapturedMonster(Resources.Load<MonsterData>("Monsters/M_02"));
+            Load("Level-1");
+            Assert.That(Find<TextMesh>("Sign").text, Does.StartWith("Capture"));
+        }
+
         // The map shows the player's and the monster's icons (black: not captured yet); all chunks are on while open.
         [Test]
         public void TheMapShowsThePlayerAndTheMonster()

@@ -107,7 +107,7 @@ namespace Gallanix.BattleSystem
 
         private void DoorFeedbackText()
         {
-            if (MonoSingleton<PlayerDataManager>.Instance.GetCapturedMonsters().Count >= _monstersToOpen)
+            if (_monstersData.FindAll(MonoSingleton<PlayerDataManager>.Instance.GetCapturedMonsters().Contains).Count >= _monstersToOpen)
             {
                 _feedbackText.text = _enoughMonsterts;
             }
