@@ -117,6 +117,17 @@ namespace Game.Tests.Platformer
             return top;
         }
 
+        // Landing without moving plays the landing sound through the "Land" animation.
+        [Test]
+        public void TheLandingSoundPlaysWhileTheLandAnimationDoes()
+        {
+            var player = Load("Level-1");
+            Hold(KeyCode.Space, 0.05f);
+            EngineLoop.RunUntil(() => Animation(player) == "Land", 3f);
+            EngineLoop.Run(0.1f);
+            Assert.That((Animation(player), player.CachedAudioSource.isPlaying), Is.EqualTo(("Land", true)));
+        }
+
         [Test]
         public void RidesTheMovingPlatformAcrossTheGap()
         {

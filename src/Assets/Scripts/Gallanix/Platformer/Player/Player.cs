@@ -329,7 +329,10 @@ namespace Gallanix.PlatformSystem
                             spineAimationPlayer.Play(0, "Idle", 1, true);
                         }
 
-                        CachedAudioSource.Stop();
+                        if (spineAimationPlayer.currentAnimationName == "Idle")
+                        {
+                            CachedAudioSource.Stop();
+                        }
                     }
 
                     if (!wasGrounded && IsGrounded)
