@@ -467,7 +467,7 @@ namespace Gallanix.PlatformSystem
             {
                 rayPos = new Vector3(transform.position.x + (i * 0.7f), transform.position.y, transform.position.z);
 
-                if (Physics.Raycast(rayPos, dir, distance)) //Ground Jump
+                if (Physics.Raycast(rayPos, dir, distance) && fallSpeed <= 0) //Ground Jump
                 {
                     fallSpeed = moveSet.jumpSpeed;
                     Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Player"), LayerMask.NameToLayer("OneWayPlatform"), true);
