@@ -530,6 +530,7 @@ namespace Gallanix.PlatformSystem
         public void WakeUp()
         {
             var hits = Physics.RaycastAll(transform.position, Vector3.down, 100);
+            System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
 
             foreach (var hit in hits)
             {
