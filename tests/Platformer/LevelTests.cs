@@ -194,6 +194,34 @@ namespace Game.Tests.Platformer
             Assert.That(Vector3.Distance(ghost.position, new Vector3(-8f, 9f, 0f)), Is.LessThan(0.2f), "at the first node, coming again");
         }
 
+        // Over 100 away from its own path the walker takes the level's general path; at the general path's exit it
+        // heads for the nearest node of its own (x 150), the ghost likewise.
+        [Test]
+        public void TheWalkingMonsterLeavesTheGeneralPathForItsOwn()
+        {
+            Load("Level-1");
+            var walker = Find<GameActor>("WalkingMonster");
+            Find<PathManager>("PathManager").stagePaths[0].path = new List<Vector3> { new Vector3(-200f, -1.5f, 0f), new Vector3(150f, -1.5f, 0f) };
+            Find<PathManager>("PathManager").generalPath = new PathManager.ActorPath { path = new List<Vector3> { new Vector3(44f, -1.5f, 0f), new Vector3(48f, -1.5f, 0f) } };
+            walker.transform.position = new Vector3(45f, -1.5f, 0f);
+            walker.followingPath = true;
+            EngineLoop.Run(5f);
+            Assert.That(walker.transform.position.x, Is.GreaterThan(50f));
+        }
+
+        [Test]
+        public void TheGhostLeavesTheGeneralPathForItsOwn()
+        {
+            Load("Level-1");
+            var ghost = Find<GameGhost>("Ghost");
+            Find<PathManager>("PathManager").stagePaths[1].path = new List<Vector3> { new Vector3(-200f, 60f, 0f), new Vector3(150f, 60f, 0f) };
+            Find<PathManager>("PathManager").generalPath = new PathManager.ActorPath { path = new List<Vector3> { new Vector3(0f, 60f, 0f), new Vector3(4f, 60f, 0f) } };
+            ghost.transform.position = new Vector3(1f, 60f, 0f);
+            ghost.followingPath = true;
+            EngineLoop.Run(6f);
+            Assert.That(ghost.transform.position.x, Is.GreaterThan(6f));
+        }
+
         [Test]
         public void RunningThroughCoinsAddsThemToTheMoney()
         {

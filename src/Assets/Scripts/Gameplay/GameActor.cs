@@ -307,7 +307,7 @@ public class GameActor : MonoBehaviour
                 }
             }
 
-            _currentNodePosition = _pathManager.generalPath.path[_targetNode];
+            _currentNodePosition = _onStagePath ? _pathManager.generalPath.path[_targetNode] : _pathManager.stagePaths[pathSet.pathNumber].path[_targetNode];
         }
     }
 

@@ -297,7 +297,7 @@ namespace Gallanix
                     }
                 }
 
-                _currentNodePosition = _pathManager.generalPath.path[_targetNode];
+                _currentNodePosition = _onStagePath ? _pathManager.generalPath.path[_targetNode] : _pathManager.stagePaths[pathSet.pathNumber].path[_targetNode];
             }
         }
 
