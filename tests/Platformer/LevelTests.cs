@@ -283,6 +283,16 @@ namespace Game.Tests.Platformer
             Assert.That(loaded.checkPointDict["Level-1"], Is.EqualTo(data.checkPointDict["Level-1"]));
         }
 
+        // Moving the player to a chunk by its id tells the listeners (the checkpoints' current chunk) that chunk.
+        [Test]
+        public void MovingThePlayerToAChunkTellsItsId()
+        {
+            Load("Level-1");
+            Find<LevelChunksManager>("LevelManager").MovePlayerToChunk(1);
+            EngineLoop.Run(0.5f);
+            Assert.That(Find<CheckPointsManager>("LevelManager").currentChunk, Is.EqualTo(1));
+        }
+
         // Touching the monster starts the battle; lost, the player is back at the last checkpoint, the monster gone,
         // and the state sent to the server.
         [Test]

@@ -69,7 +69,7 @@ namespace Gallanix.PlatformSystem
             randomSequence.RemoveElement(chunkId);
             player.position = levelChunks[chunkId].entrance.transform.position;
 
-            StartCoroutine(DelayedChunkActivation(0.1f, 0));
+            StartCoroutine(DelayedChunkActivation(0.1f, chunkId));
         }
 
         public void MovePlayerToChunk(Transform chunk)
