@@ -464,5 +464,18 @@ namespace Game.Tests.Platformer
             Assert.That(PlayerDataManager.Instance.GetProductCount(teleporter), Is.EqualTo(0));
             Assert.That(Player.Instance.transform.position.x, Is.EqualTo(66f).Within(0.5f));
         }
+
+        // With the monster away (it ran, not back yet) the teleporter has nowhere to go and keeps its charge.
+        [Test]
+        public void TheTeleporterKeepsItsChargeWhileNoMonsterIsOut()
+        {
+            var player = Load("Level-1");
+            var teleporter = Resources.Load<ProductData>("Products/PR_11");
+            PlayerDataManager.Instance.AddProduct(teleporter, 1);
+            Find<PlataformerEnemySpawner>("EnemySpawner").TimedDespawn(40f);
+            GameObject.Find("TeleporterButton").GetComponent<Button>().onClick.Invoke();
+            EngineLoop.Run(1.5f);
+            Assert.That((PlayerDataManager.Instance.GetProductCount(teleporter), player.transform.position.x), Is.EqualTo((1, 0f)));
+        }
     }
 }

@@ -307,7 +307,7 @@ namespace Gallanix.PlatformSystem
         /// </summary>
         public void ActivateTeleporter()
         {
-            if (!pTeleporterActive && PlayerDataManager.Instance.GetProductCount(_pTeleporterProductData) > 0)
+            if (!pTeleporterActive && PlayerDataManager.Instance.GetProductCount(_pTeleporterProductData) > 0 && TeleportPlayer())
             {
                 //Remove power up of the save progress 
                 PlayerDataManager.Instance.RemoveProduct(_pTeleporterProductData, 1);
@@ -321,14 +321,13 @@ namespace Gallanix.PlatformSystem
                 StartCoroutine(RunPowerUp(_pTeleporterRunTime, _pTeleporterFill));
                 _pTeleporterAmountHolder.gameObject.SetActive(false);
                 Invoke("StopTeleporter", _pTeleporterRunTime);
-                TeleportPlayer();
             }
         }
 
         /// <summary>
         /// Teleports Player to a new location
         /// </summary>
-        private void TeleportPlayer()
+        private bool TeleportPlayer()
         {
             MonsterData monsterData;
             List<Transform> posList = new List<Transform>();
@@ -344,6 +343,7 @@ namespace Gallanix.PlatformSystem
             }
             //Choose a new location from the transforms list
             if (posList.Count > 0) Player.Instance.MovePlayerToNewLocation(posList[UnityEngine.Random.Range(0, posList.Count)]);
+            return posList.Count > 0;
         }
 
         /// <summary>
