@@ -220,18 +220,18 @@ namespace Gallanix.PlatformSystem
         /// </summary>
         public void ChangeIconsPanelPos()
         {
-            StopAllCoroutines();
+            StopCoroutine("ChangePagesPanelPos");
             if (_iconsOpen)
             {
                 //Hide icon button pannel
                 _iconsOpen = false;
-                StartCoroutine(ChangePagesPanelPos(-217f));
+                StartCoroutine("ChangePagesPanelPos", -217f);
             }
             else
             {
                 //Show icon button panel
                 _iconsOpen = true;
-                StartCoroutine(ChangePagesPanelPos(0.0f));
+                StartCoroutine("ChangePagesPanelPos", 0.0f);
             }
         }
 
