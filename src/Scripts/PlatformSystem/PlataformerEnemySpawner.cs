@@ -87,10 +87,10 @@ namespace Gallanix.PlatformSystem {
 		#endregion
 
 		private void SetMapIcon() {
-			Gallanix.BattleSystem.MonsterData currentMonster = enemyPrefabs[0].GetComponent<PlaformingCharacter>().monsterData;
+			Gallanix.BattleSystem.MonsterData currentMonster = (spawnedEnemy != null ? spawnedEnemy : enemyPrefabs[0]).GetComponent<PlaformingCharacter>().monsterData;
 			if (currentMonster == null) return;
 			_mapSprite.sprite = currentMonster.bestiaryIcon;  
-			if(!spawnedEnemy) {
+			if(!enemySpawned) {
 				_mapSprite.color = Color.white;
             	return;
 			}
