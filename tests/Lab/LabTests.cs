@@ -97,6 +97,8 @@ namespace Game.Tests.Lab
             Assert.That(player.GetProductCount(lab.plungerProductData), Is.EqualTo(3));
             Assert.That(player.GetIngredientCount(Get<IngredientData>("IN_03")), Is.EqualTo(2));
             Assert.That(MonoSingleton<SaveStateManager>.Instance.PlayerSessionData.pendingCombinationsList, Is.EqualTo(new[] { "1,2,1", "3,1,9" }));
+            MonoSingleton<SaveStateManager>.Instance.OnApplicationQuitCleanup(); // as leaving the game does
+            Assert.That(PlayerPrefs.GetString("gallanix.savestate.7"), Does.Contain("\"pendingCombinationsList\":[\"1,2,1\",\"3,1,9\"]"), "kept when leaving offline");
         }
 
         // The recipe book sells a recipe for its price and shows its combinations; one too dear cannot be bought.

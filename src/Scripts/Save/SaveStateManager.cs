@@ -333,9 +333,9 @@ public class SaveStateManager : MonoSingleton<SaveStateManager>
 
     public override void OnApplicationQuitCleanup()
     {
-        SaveToServer();
         if (ConnectivityManager.Instance.IsConnected())
         {
+            SaveToServer();
             SaveLocally(false);
         }
         else
