@@ -159,7 +159,9 @@ namespace Game.Tests.Account
         [Test]
         public void StartShowsLoginPlaysIntroMusicAndShowsConnectivity()
         {
+            PlayerPrefs.SetString("gallanix.pendingDrawings", "{\"items\":[\"/gone/Drawings/7/1.png\"]}");
             Start(true);
+            Assert.That(Until(() => LocalAccountManager.Instance.PendingDrawings.Count == 0), "a drawing whose file is gone leaves the uploads");
             Assert.That(Shown("LoginPanel") && !Shown("ForgotPasswordPanel") && Find("Registry") == null);
             Assert.That(Object.FindObjectOfType<MusicManager>().IsMusicPlaying(EMusic.IntroMusic));
             Assert.That(Find("ConnectivityIcon").GetComponent<Image>().sprite.name, Is.EqualTo("Online"));

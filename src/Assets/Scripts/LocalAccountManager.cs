@@ -256,6 +256,11 @@ public class LocalAccountManager : MonoSingleton<LocalAccountManager>
 
                 MonoSingleton<ServerCommsManager>.Instance.SavePainting(drawingUserId.ToString(), "1", drawingName, fileData);
             }
+            else
+            {
+                PendingDrawings.Remove(drawingPathList[i]);
+                continue;
+            }
 
             while (!savePaintingSucces && !savePaintingFailed)
             {
