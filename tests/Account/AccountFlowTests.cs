@@ -434,6 +434,7 @@ namespace Game.Tests.Account
             Start(true);
             Assert.That(Until(() => LocalAccountManager.Instance.GetUserId(user) > 0), "registration uploaded");
             int id = LocalAccountManager.Instance.GetUserId(user);
+            Assert.That(DateTime.Parse((string)GameServerFixture.StoredUser(user)["user_data"]["register_at"]), Is.EqualTo(DateTime.Now).Within(5).Minutes, "registered offline now");
             Assert.That(PlayerPrefs.HasKey("gallanix.savestate.-100"), Is.False);
             Assert.That(Until(() => LocalAccountManager.Instance.PendingToServerSet.Count == 0), "save uploaded");
             LogIn(user, "abcd");

@@ -148,7 +148,7 @@ public class LocalAccountManager : MonoSingleton<LocalAccountManager>
 
             MonoSingleton<ServerCommsManager>.Instance.RegisterUser(data.username, data.gender, data.age, data.password,
                data.secretQuestionId, data.secretAnswer, data.countryId, data.stateId, data.lastCheckPoint, data.custom,
-               data.totalMoney, data.language, data.registrationTime, data.schoolCCT, data.town, data.emojiId, data.schoolYear, sessionJson);
+               data.totalMoney, data.language, new System.DateTime(data.registrationTime), data.schoolCCT, data.town, data.emojiId, data.schoolYear, sessionJson);
 
             Debug.Log("Sending Registration: " + data.username);
 
@@ -410,7 +410,7 @@ public class LocalAccountManager : MonoSingleton<LocalAccountManager>
             custom = custom,
             totalMoney = totalMoney,
             language = language,
-            registrationTime = System.DateTime.Now,
+            registrationTime = System.DateTime.Now.Ticks,
             schoolCCT = schoolCCT,
             town = town,
             emojiId = emojiId,
@@ -560,7 +560,7 @@ public class LocalAccountManager : MonoSingleton<LocalAccountManager>
         public string custom;
         public int totalMoney;
         public string language;
-        public System.DateTime registrationTime;
+        public long registrationTime;
         public string schoolCCT;
         public string town;
         public int emojiId;
