@@ -268,6 +268,22 @@ namespace Game.Tests.Account
             Assert.That(LocalAccountManager.Instance.PendingToServerRegister[-100].town, Is.EqualTo("Oaxaca de Juárez"), "the state's one town");
         }
 
+        [Test]
+        public void RegisterPanelRegistersWithTheCountryLeftUnchosen()
+        {
+            Start(false);
+            Click("RegisterPanelButton");
+            Assert.That(Until(() => Find("RegQuestions").GetComponent<Dropdown>().options.Count > 0));
+            Type("RegUsername", "eva");
+            Type("RegPassword", "abcdef");
+            Type("RegConfirm", "abcdef");
+            Type("RegAnswer", "Perro");
+            Click("Step1Next");
+            Click("Gender_m");
+            Click("Step2Next");
+            Assert.That(LocalAccountManager.Instance.PendingToServerRegister[-100].countryId, Is.EqualTo(-1));
+        }
+
         // Online, the postal code's one municipality is the town the server gets (not the state's first, chosen before).
         [Test]
         public void RegisterPanelSendsThePostalCodesTown()

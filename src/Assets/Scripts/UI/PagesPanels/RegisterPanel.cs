@@ -455,6 +455,7 @@ public class RegisterPanel : PanelBase
         string currentLanguageKey = LocalizationManager.CurrentLanguageCode;
 
         int schoolyearIndex = (schoolYearDropdown.value >= schoolYearDropdown.options.Count - 1) ? -1 : schoolYearDropdown.value;
+        int countryId = (countryList == null || countryIndex < 0) ? -1 : countryList[countryIndex].CountryId;
         if(ConnectivityManager.Instance.IsConnected())
         {
             ServerCommsManager.Instance.RegisterUser(
@@ -464,7 +465,7 @@ public class RegisterPanel : PanelBase
                 passwordField.text, 
                 questionList[questionIndex].QuestionId, 
                 answerField.text, 
-                countryList[countryIndex].CountryId, 
+                countryId, 
                 selectedStateId, 
                 null, 
                 null, 
@@ -486,7 +487,7 @@ public class RegisterPanel : PanelBase
                 passwordField.text, 
                 questionList[questionIndex].QuestionId, 
                 answerField.text, 
-                countryList[countryIndex].CountryId, 
+                countryId, 
                 selectedStateId, 
                 null, 
                 null, 
