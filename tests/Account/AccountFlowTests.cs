@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Gallanix.BattleSystem;
+using Gallanix.ServerComms;
 using I2.Loc;
 using NUnit.Framework;
 using UnityEngine;
@@ -201,6 +203,8 @@ namespace Game.Tests.Account
             Assert.That(LocalAccountManager.Instance.GetUserId(user), Is.EqualTo(-100));
             var queued = LocalAccountManager.Instance.PendingToServerRegister[-100];
             Assert.That((queued.username, queued.gender, queued.countryId, queued.schoolCCT), Is.EqualTo((user, "f", 24, "14DPR0001X")));
+            var postalCodes = (Delegate)typeof(ServerCommsManager).GetField("OnRequestPostalCodesSuccess", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ServerCommsManager.Instance);
+            Assert.That(postalCodes == null || !postalCodes.GetInvocationList().Any(d => d.Target is RegistryMunicipalatyStep), "the city step left hears no postal codes");
             Click("Play");
             Assert.That(Until(() => Scene == "StartScreen"));
         }

@@ -66,6 +66,17 @@ public class RegistryMunicipalatyStep : MonoBehaviour
 		}
 	}
 
+	private void OnDisable()
+	{
+		if (MonoSingleton<ServerCommsManager>.Instance != null)
+		{
+			MonoSingleton<ServerCommsManager>.Instance.OnRequestPostalCodesSuccess -=
+				OnRequestPostalCodeSuccess;
+			MonoSingleton<ServerCommsManager>.Instance.OnRequestPostalCodesFailed -=
+				GenericErrorEvent;
+		}
+	}
+
 	public void ResetStep()
 	{
 		_citiesDropdown.value = 0;
