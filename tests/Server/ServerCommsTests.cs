@@ -160,6 +160,7 @@ namespace Game.Tests.Server
             Assert.That((byCode.Code, byCode.SuburbName, byCode.MunicipalityName, byCode.StateId), Is.EqualTo((1000, "San Ángel", "Álvaro Obregón", 9)));
             var byState = Ok<PostalCodeArgs>("RequestPostalCodes", () => scm.RequestPostalCodes(-1, 9)).PostalCodeList;
             Assert.That(byState.Select(p => p.MunicipalityName), Is.Unique.And.Contains("Álvaro Obregón").And.All.Not.Empty);
+            Assert.That(Ok<PostalCodeArgs>("RequestPostalCodes", () => scm.RequestPostalCodes()).PostalCodeList.Count, Is.EqualTo(42), "all, not the state's");
             var school = Ok<SchoolTypeArgs>("RequestSchoolTypes", () => scm.RequestSchoolTypes("09DPR10")).SchoolTypeList.Single();
             Assert.That((school.Cct, school.SchoolName), Is.EqualTo(("09DPR1009Q", "BENITO JUÁREZ")));
 

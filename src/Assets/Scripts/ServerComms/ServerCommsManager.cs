@@ -1046,10 +1046,10 @@ namespace Gallanix.ServerComms
                 webRequest = CreateWebRequest(ServerUrl + "lookup/postalcode");
             }
 
-            StartCoroutine(ProcessRequest(webRequest, ProcessPostalCodes, OnRequestPostalCodesFailed, -1f));
+            StartCoroutine(ProcessRequest(webRequest, (errorCode, data) => ProcessPostalCodes(errorCode, data, code == -1 && stateId == -1), OnRequestPostalCodesFailed, -1f));
         }
 
-        private void ProcessPostalCodes (int errorCode, JSONNode data) {
+        private void ProcessPostalCodes (int errorCode, JSONNode data, bool fullList) {
             var postalCodeList = new List<DBPostalCode>();
 
             var jsonNode = data["postalcode_data"];
@@ -1065,8 +1065,10 @@ namespace Gallanix.ServerComms
                 postalCodeList.Add(new DBPostalCode(id, postalCode, district, town, stateId, state, city));
             }
 
-            DbLookup.PostalCodes = postalCodeList;
-            OnRequestPostalCodesSuccess.SafeInvoke(this, new PostalCodeArgs(DbLookup.PostalCodes));
+            if (fullList) {
+                DbLookup.PostalCodes = postalCodeList;
+            }
+            OnRequestPostalCodesSuccess.SafeInvoke(this, new PostalCodeArgs(postalCodeList));
         }
 
         public void RequestSchoolTypes(string cct) {
