@@ -60,8 +60,8 @@ namespace Gallanix.ServerComms
 
         private const string token = "YOUR_APP_TOKEN";
 
-        private const string serverUrlDev = "http://dev.game-api.example/wsmobile/v1/";
-        private const string serverUrlProd = "http://game-api.example/wsmobile/v1/";
+        private const string serverUrlDev = "https://dev.game-api.example/wsmobile/v1/";
+        private const string serverUrlProd = "https://game-api.example/wsmobile/v1/";
 
         private string ServerUrl {
             get {
