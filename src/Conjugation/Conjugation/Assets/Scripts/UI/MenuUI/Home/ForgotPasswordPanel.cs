@@ -196,7 +196,7 @@ public class ForgotPasswordPanel : PanelBase
     public void RecoverPassword()
     {
         Debug.Log("Recover Password");
-        MonoSingleton<ServerCommsManager>.Instance.RecoverEnd(usernameField.text, userQuestionId, userQuestionAnswer, passwordField.text);
+        MonoSingleton<ServerCommsManager>.Instance.RecoverEnd(usernameField.text, userQuestionId, answersDropdown.options[answersDropdown.value].text, passwordField.text);
     }
 
     private void ActivateButtonIfCorrect(Button button, bool[] correctArr)
