@@ -86,6 +86,7 @@ public class LoginPanel : PanelBase
 
 		if (MonoSingleton<ConnectivityManager>.Instance.IsConnected())
 		{
+			loggingIn = true;
 			MonoSingleton<ServerCommsManager>.Instance.GetSession(usernameField.text, passwordField.text);
 		}
 		else
@@ -191,6 +192,7 @@ public class LoginPanel : PanelBase
 	/// <param name="sender"></param>
 	/// <param name="args"></param>
 	private void GenericErrorEvent(object sender, ResponseErrorArgs args) {
+		loggingIn = false;
 		if (args.ErrorCode >= 200 && args.ErrorCode < 300) {
 			// Login Errors
 			string alertText;
