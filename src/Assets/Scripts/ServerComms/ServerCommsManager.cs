@@ -1161,7 +1161,9 @@ namespace Gallanix.ServerComms
                 var data = JSON.Parse(jsonText);
 
                 var responseCode = -1;
-                int.TryParse(data["s"], out responseCode);
+                if (!int.TryParse(data["s"], out responseCode)) {
+                    responseCode = -1;
+                }
 
                 if (responseCode >= 0 && responseCode % 100 == 0) {
                     if (OnSuccesss != null) {
