@@ -1167,7 +1167,13 @@ namespace Gallanix.ServerComms
 
                 if (responseCode >= 0 && responseCode % 100 == 0) {
                     if (OnSuccesss != null) {
-                        OnSuccesss(responseCode, data);
+                        try {
+                            OnSuccesss(responseCode, data);
+                        }
+                        catch {
+                            webRequest.Dispose();
+                            throw;
+                        }
                     }
                 }
                 else {
