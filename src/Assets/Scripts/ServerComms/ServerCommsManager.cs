@@ -512,7 +512,7 @@ namespace Gallanix.ServerComms
                 DataPair.Of("level_id", levelId),
                 DataPair.Of("monster_id", monsterId),
                 DataPair.Of("json", battleDetails),
-                DataPair.Of("time", time.ToString()),
+                DataPair.Of("time", time.ToString(CultureInfo.InvariantCulture)),
                 DataPair.Of("user_final_life", playerEnergy.ToString()),
                 DataPair.Of("monster_final_life", monsterEnergy.ToString()),
                 DataPair.Of("won", battleWon ? "1" : "0"));
