@@ -102,6 +102,7 @@ public class ConnectivityManager : MonoSingleton<ConnectivityManager>
       Debug.Log ("Check connectivity: ok");
       Connected = true;
     }
+    webRequest.Dispose ();
     checking = false;
   }
 
