@@ -15,6 +15,7 @@ namespace Gallanix.ServerComms
     public readonly JSONArray Recipes;
     public readonly JSONArray Battles;
     public readonly DateTime LastServerSaveTime;
+    public readonly string SchoolCCT;
     public SessionArgs(
       int userId,
       string userName,
@@ -51,6 +52,7 @@ namespace Gallanix.ServerComms
       Recipes = recipes;
       Battles = battles;
       LastServerSaveTime = lastSaveTime;
+      SchoolCCT = schoolCCT;
     }
     public class UserDataHolder
     {
