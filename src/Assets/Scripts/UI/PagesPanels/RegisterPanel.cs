@@ -225,6 +225,8 @@ public class RegisterPanel : PanelBase
         if(service == "username")
         {
             usernameError.SetActive(true);
+            step1CorrectArr[0] = false;
+            ActivateButtonIfCorrect(step1NextButton, step1CorrectArr);
         }
         Debug.Log("Error: " + args.ErrorCode + " Message: " + args.ErrorMessage);
     }
