@@ -416,7 +416,7 @@ public class RegisterPanel : PanelBase
 
     public void onTownChanged(int townId)
     {
-        townName = citiesDropdown.options[townId].text;
+        townName = townId < citiesDropdown.options.Count ? citiesDropdown.options[townId].text : null;
     }
 
     public void onQuestionChanged(Dropdown target)
