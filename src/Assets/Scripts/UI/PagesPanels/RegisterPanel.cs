@@ -394,7 +394,7 @@ public class RegisterPanel : PanelBase
                 citiesDropdown.ClearOptions();
                 string selectedState = countryList[countryIndex].Towns[stateIndex].Name;
 
-                if(localTownDict.ContainsKey(selectedState))
+                if(localTownDict != null && localTownDict.ContainsKey(selectedState))
                 {
                     foreach(string town in localTownDict[selectedState])
                     {
