@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Gallanix.BattleSystem;
+using Gallanix.ServerComms;
 using I2.Loc;
 using NUnit.Framework;
 using UnityEngine;
@@ -159,7 +161,9 @@ namespace Game.Tests.Account
         [Test]
         public void StartShowsLoginPlaysIntroMusicAndShowsConnectivity()
         {
+            PlayerPrefs.SetString("gallanix.pendingDrawings", "{\"items\":[\"/gone/Drawings/7/1.png\"]}");
             Start(true);
+            Assert.That(Until(() => LocalAccountManager.Instance.PendingDrawings.Count == 0), "a drawing whose file is gone leaves the uploads");
             Assert.That(Shown("LoginPanel") && !Shown("ForgotPasswordPanel") && Find("Registry") == null);
             Assert.That(Object.FindObjectOfType<MusicManager>().IsMusicPlaying(EMusic.IntroMusic));
             Assert.That(Find("ConnectivityIcon").GetComponent<Image>().sprite.name, Is.EqualTo("Online"));
@@ -199,6 +203,8 @@ namespace Game.Tests.Account
             Assert.That(LocalAccountManager.Instance.GetUserId(user), Is.EqualTo(-100));
             var queued = LocalAccountManager.Instance.PendingToServerRegister[-100];
             Assert.That((queued.username, queued.gender, queued.countryId, queued.schoolCCT), Is.EqualTo((user, "f", 24, "14DPR0001X")));
+            var postalCodes = (Delegate)typeof(ServerCommsManager).GetField("OnRequestPostalCodesSuccess", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ServerCommsManager.Instance);
+            Assert.That(postalCodes == null || !postalCodes.GetInvocationList().Any(d => d.Target is RegistryMunicipalatyStep), "the city step left hears no postal codes");
             Click("Play");
             Assert.That(Until(() => Scene == "StartScreen"));
         }
@@ -264,6 +270,22 @@ namespace Game.Tests.Account
             Assert.That(Shown("FinalStep"));
             Assert.That(LocalAccountManager.Instance.CheckUserLogin("eva", "abcdef"));
             Assert.That(LocalAccountManager.Instance.PendingToServerRegister[-100].town, Is.EqualTo("Oaxaca de Juárez"), "the state's one town");
+        }
+
+        [Test]
+        public void RegisterPanelRegistersWithTheCountryLeftUnchosen()
+        {
+            Start(false);
+            Click("RegisterPanelButton");
+            Assert.That(Until(() => Find("RegQuestions").GetComponent<Dropdown>().options.Count > 0));
+            Type("RegUsername", "eva");
+            Type("RegPassword", "abcdef");
+            Type("RegConfirm", "abcdef");
+            Type("RegAnswer", "Perro");
+            Click("Step1Next");
+            Click("Gender_m");
+            Click("Step2Next");
+            Assert.That(LocalAccountManager.Instance.PendingToServerRegister[-100].countryId, Is.EqualTo(-1));
         }
 
         // Online, the postal code's one municipality is the town the server gets (not the state's first, chosen before).
@@ -432,6 +454,7 @@ namespace Game.Tests.Account
             Start(true);
             Assert.That(Until(() => LocalAccountManager.Instance.GetUserId(user) > 0), "registration uploaded");
             int id = LocalAccountManager.Instance.GetUserId(user);
+            Assert.That(DateTime.Parse((string)GameServerFixture.StoredUser(user)["user_data"]["register_at"]), Is.EqualTo(DateTime.Now).Within(5).Minutes, "registered offline now");
             Assert.That(PlayerPrefs.HasKey("gallanix.savestate.-100"), Is.False);
             Assert.That(Until(() => LocalAccountManager.Instance.PendingToServerSet.Count == 0), "save uploaded");
             LogIn(user, "abcd");

@@ -60,8 +60,8 @@ namespace Gallanix.ServerComms
 
         private const string token = "YOUR_APP_TOKEN";
 
-        private const string serverUrlDev = "http://dev.game-api.example/wsmobile/v1/";
-        private const string serverUrlProd = "http://game-api.example/wsmobile/v1/";
+        private const string serverUrlDev = "https://dev.game-api.example/wsmobile/v1/";
+        private const string serverUrlProd = "https://game-api.example/wsmobile/v1/";
 
         private string ServerUrl {
             get {
@@ -512,7 +512,7 @@ namespace Gallanix.ServerComms
                 DataPair.Of("level_id", levelId),
                 DataPair.Of("monster_id", monsterId),
                 DataPair.Of("json", battleDetails),
-                DataPair.Of("time", time.ToString()),
+                DataPair.Of("time", time.ToString(CultureInfo.InvariantCulture)),
                 DataPair.Of("user_final_life", playerEnergy.ToString()),
                 DataPair.Of("monster_final_life", monsterEnergy.ToString()),
                 DataPair.Of("won", battleWon ? "1" : "0"));
@@ -1046,10 +1046,10 @@ namespace Gallanix.ServerComms
                 webRequest = CreateWebRequest(ServerUrl + "lookup/postalcode");
             }
 
-            StartCoroutine(ProcessRequest(webRequest, ProcessPostalCodes, OnRequestPostalCodesFailed, -1f));
+            StartCoroutine(ProcessRequest(webRequest, (errorCode, data) => ProcessPostalCodes(errorCode, data, code == -1 && stateId == -1), OnRequestPostalCodesFailed, -1f));
         }
 
-        private void ProcessPostalCodes (int errorCode, JSONNode data) {
+        private void ProcessPostalCodes (int errorCode, JSONNode data, bool fullList) {
             var postalCodeList = new List<DBPostalCode>();
 
             var jsonNode = data["postalcode_data"];
@@ -1065,8 +1065,10 @@ namespace Gallanix.ServerComms
                 postalCodeList.Add(new DBPostalCode(id, postalCode, district, town, stateId, state, city));
             }
 
-            DbLookup.PostalCodes = postalCodeList;
-            OnRequestPostalCodesSuccess.SafeInvoke(this, new PostalCodeArgs(DbLookup.PostalCodes));
+            if (fullList) {
+                DbLookup.PostalCodes = postalCodeList;
+            }
+            OnRequestPostalCodesSuccess.SafeInvoke(this, new PostalCodeArgs(postalCodeList));
         }
 
         public void RequestSchoolTypes(string cct) {
@@ -1159,11 +1161,19 @@ namespace Gallanix.ServerComms
                 var data = JSON.Parse(jsonText);
 
                 var responseCode = -1;
-                int.TryParse(data["s"], out responseCode);
+                if (!int.TryParse(data["s"], out responseCode)) {
+                    responseCode = -1;
+                }
 
                 if (responseCode >= 0 && responseCode % 100 == 0) {
                     if (OnSuccesss != null) {
-                        OnSuccesss(responseCode, data);
+                        try {
+                            OnSuccesss(responseCode, data);
+                        }
+                        catch {
+                            webRequest.Dispose();
+                            throw;
+                        }
                     }
                 }
                 else {

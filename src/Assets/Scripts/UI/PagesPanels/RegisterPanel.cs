@@ -225,6 +225,8 @@ public class RegisterPanel : PanelBase
         if(service == "username")
         {
             usernameError.SetActive(true);
+            step1CorrectArr[0] = false;
+            ActivateButtonIfCorrect(step1NextButton, step1CorrectArr);
         }
         Debug.Log("Error: " + args.ErrorCode + " Message: " + args.ErrorMessage);
     }
@@ -392,7 +394,7 @@ public class RegisterPanel : PanelBase
                 citiesDropdown.ClearOptions();
                 string selectedState = countryList[countryIndex].Towns[stateIndex].Name;
 
-                if(localTownDict.ContainsKey(selectedState))
+                if(localTownDict != null && localTownDict.ContainsKey(selectedState))
                 {
                     foreach(string town in localTownDict[selectedState])
                     {
@@ -414,7 +416,7 @@ public class RegisterPanel : PanelBase
 
     public void onTownChanged(int townId)
     {
-        townName = citiesDropdown.options[townId].text;
+        townName = townId < citiesDropdown.options.Count ? citiesDropdown.options[townId].text : null;
     }
 
     public void onQuestionChanged(Dropdown target)
@@ -455,6 +457,7 @@ public class RegisterPanel : PanelBase
         string currentLanguageKey = LocalizationManager.CurrentLanguageCode;
 
         int schoolyearIndex = (schoolYearDropdown.value >= schoolYearDropdown.options.Count - 1) ? -1 : schoolYearDropdown.value;
+        int countryId = (countryList == null || countryIndex < 0) ? -1 : countryList[countryIndex].CountryId;
         if(ConnectivityManager.Instance.IsConnected())
         {
             ServerCommsManager.Instance.RegisterUser(
@@ -464,7 +467,7 @@ public class RegisterPanel : PanelBase
                 passwordField.text, 
                 questionList[questionIndex].QuestionId, 
                 answerField.text, 
-                countryList[countryIndex].CountryId, 
+                countryId, 
                 selectedStateId, 
                 null, 
                 null, 
@@ -486,7 +489,7 @@ public class RegisterPanel : PanelBase
                 passwordField.text, 
                 questionList[questionIndex].QuestionId, 
                 answerField.text, 
-                countryList[countryIndex].CountryId, 
+                countryId, 
                 selectedStateId, 
                 null, 
                 null, 
