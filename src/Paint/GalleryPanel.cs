@@ -88,7 +88,7 @@ public class GalleryPanel : MonoBehaviour
     {
         if (updateCoroutine != null)
         {
-            StopCoroutine(updateCoroutine);
+            StopAllCoroutines();
             updatingGallery = false;
         }
     }

@@ -113,6 +113,30 @@ namespace Game.Tests.Paint
             Assert.That((Object.FindObjectOfType<Drawing>().drawingContainer.activeSelf, Find("PersistentUI(Clone)").GetComponent<Canvas>().enabled, Camera.main != null), Is.EqualTo((false, true, true)));
         }
 
+        // Gallery: the player's own (none yet) asked for as the random paintings start downloading: no random one shows.
+        [Test]
+        public void ThePlayersGalleryAskedForDuringRandomDownloadsShowsNoRandomPainting()
+        {
+            using var http = new HttpClient();
+            http.DefaultRequestHeaders.Add("X-Gallanix-App-Token", "YOUR_APP_TOKEN");
+            for (int i = 0; i < 2; i++)
+            {
+                using var form = new MultipartFormDataContent { { new StringContent(user.ToString()), "user_id" }, { new ByteArrayContent(new Texture2D(8, 8).EncodeToPNG()), "file", "9.png" } };
+                http.PostAsync(GameServerFixture.Start() + "user/paints", form).Wait();
+            }
+            Play();
+            Click("PauseDrawingButton");
+            Wait(1.2f);
+            Click("GalleryButton");
+            Wait(1.2f);
+            var asked = false;
+            MonoSingleton<Gallanix.ServerComms.ServerCommsManager>.Instance.OnGetRandomPaintingsSuccess += (sender, args) => asked = PlayerHooks.Commands["click"](Find("MyPaintingsButton"), new string[0]) == "clicked MyPaintingsButton";
+            Click("AllPaintingsButton");
+            Assert.That(Until(() => asked));
+            Wait(1f);
+            Assert.That(Frames().Select(f => f.image.sprite).ToArray(), Has.Length.EqualTo(5).And.All.Null);
+        }
+
         // Offline the painting is written under Drawings/<user>/ and shown from there (own and random galleries); with
         // the server back (the connectivity key T), it is uploaded and the file removed.
         [Test]
