@@ -417,6 +417,14 @@ namespace Game.Tests.Account
         }
 
         [Test]
+        public void MainMenuWithNoVolumeSavedKeepsTheSoundOn()
+        {
+            SceneManager.LoadScene("MainMenu");
+            EngineLoop.Run(1f);
+            Assert.That(AudioListener.volume, Is.EqualTo(1f));
+        }
+
+        [Test]
         public void OfflineAccountAndSaveSurviveARestartAndReachTheServer()
         {
             Start(false);

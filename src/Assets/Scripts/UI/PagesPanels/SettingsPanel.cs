@@ -63,12 +63,12 @@ public class SettingsPanel : PanelBase
 
     public void LateInit()
     {
-        AudioListener.volume = PlayerPrefs.GetInt("Volume");
+        AudioListener.volume = PlayerPrefs.GetInt("Volume", 1);
     }
 
     public void HandleShow()
     {
-        _soundToogle.isOn = PlayerPrefs.GetInt("Volume") == 0 ? true : false;
+        _soundToogle.isOn = PlayerPrefs.GetInt("Volume", 1) == 0 ? true : false;
 
         Show();
     }
