@@ -13,13 +13,14 @@ namespace TelneRen.Tests.Utils {
 		private GameObject go;
 
 		public void Setup() {
-			go = new GameObject();
+			go = new GameObject("DestroyOnStart");
 			go.AddComponent<DestroyOnStart>();
 		}
 
 		[UnityTest]
 		public IEnumerator ObjectIsDestroyedAfterStart() {
 			yield return new WaitForFixedUpdate();
+			go = GameObject.Find("DestroyOnStart");
 
 			Assert.That(go, Is.Null);
 		}
