@@ -68,6 +68,7 @@ public class InfoPanel : PanelBase
 
     public void HideInfo()
     {
+        CancelInvoke("HideInfo");
         if(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "MainMenu")
         {
             GameObject obj = GameObject.Find("TopBarPanel");
@@ -126,6 +127,7 @@ public class InfoPanel : PanelBase
 
     public void MoveLeft()
     {
+        CancelInvoke("HideInfo");
         currentIndex--;
         if(currentIndex == 0)
         {

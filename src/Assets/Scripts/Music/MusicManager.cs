@@ -66,6 +66,11 @@ public class MusicManager : MonoBehaviour
 
     public void StopMusic()
     {
+        if(this.stopMusicCoroutine != null)
+        {
+            StopCoroutine(this.stopMusicCoroutine);
+        }
+
         this.stopMusicCoroutine = StopMusicCoroutine(2.0f);
         StartCoroutine(this.stopMusicCoroutine);
 

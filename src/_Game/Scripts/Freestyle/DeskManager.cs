@@ -20,7 +20,7 @@ public class DeskManager : MonoBehaviour
 
     private void Start()
     {
-        if (DeskElements != null && DeskElements.Count > 1)
+        if (DeskElements != null && DeskElements.Count > 0)
             OnElementUsed(DeskElements[0]);
     }
 
