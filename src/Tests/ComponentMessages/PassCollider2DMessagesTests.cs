@@ -45,7 +45,7 @@ namespace TelneRen.Tests.ComponentMessages
 			goTest2.AddComponent<BoxCollider2D>();
 			goTest2.AddComponent<Rigidbody2D>().gravityScale = 0;
 			goTest2.GetComponent<Rigidbody2D>().mass = 1000;
-			goTest1.transform.position = new Vector3(50, -2, 0);
+			goTest2.transform.position = new Vector3(50, -2, 0);
 
 			goTest1.AddComponent<PassCollider2DMessages>().target = messageReceiverObj;
 		}

@@ -55,8 +55,10 @@ namespace TelneRen.Tests.Pooling
         [OneTimeTearDown]
         public void CleanUp()
         {
-            Object.DestroyImmediate(poolManager);
-            Object.DestroyImmediate(poolManaged);
+            Object.DestroyImmediate(poolManager.gameObject);
+            Object.DestroyImmediate(poolManaged.gameObject);
+            Object.DestroyImmediate(poolManaged2.gameObject);
+            Object.DestroyImmediate(spawnerTest);
         }
 
         [Test]

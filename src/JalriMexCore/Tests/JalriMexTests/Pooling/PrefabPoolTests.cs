@@ -33,6 +33,7 @@ namespace TelneRen.Tests.Pooling {
 		[OneTimeTearDown]
 		public void CleanUp () {
 			Object.DestroyImmediate (pooledObj.gameObject);
+			Object.DestroyImmediate (testPool.gameObject);
 		}
 
 		#region Tests

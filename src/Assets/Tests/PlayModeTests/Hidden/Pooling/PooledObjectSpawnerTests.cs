@@ -35,7 +35,7 @@ namespace TelneRen.Tests.Pooling
         [OneTimeTearDown]
         public void CleanUp()
         {
-            Object.DestroyImmediate(pooledObj);
+            Object.DestroyImmediate(pooledObj.gameObject);
             Object.DestroyImmediate(pooledObjectSpawner.gameObject);
             if(spawnedObj != null)
 			{
