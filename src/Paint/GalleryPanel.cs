@@ -99,6 +99,11 @@ public class GalleryPanel : MonoBehaviour
         {
             if (canvasList[i].enabled)
             {
+                if (canvasList[i].image.sprite != null)
+                {
+                    Destroy(canvasList[i].image.sprite.texture);
+                    Destroy(canvasList[i].image.sprite);
+                }
                 canvasList[i].image.sprite = null;
                 canvasList[i].image.color = Color.clear;
             }
@@ -275,6 +280,13 @@ public class GalleryPanel : MonoBehaviour
         Texture2D tex = new Texture2D(800, 600);
         WWW www = new WWW(drawingUrl + imagePath.Split('_')[0] + "/" + imagePath);
         yield return www;
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            Destroy(tex);
+            www.Dispose();
+            loadedImages++;
+            yield break;
+        }
         www.LoadImageIntoTexture(tex);
         www.Dispose();
 

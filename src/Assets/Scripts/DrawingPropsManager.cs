@@ -91,11 +91,12 @@ public class DrawingPropsManager : MonoBehaviour
 
         yield return www;
 
+        bool failed = !string.IsNullOrEmpty(www.error);
         www.LoadImageIntoTexture(tex);
 
         www.Dispose();
 
-        drawingSpriteList.Add(Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f)));
+        drawingSpriteList.Add(failed ? spritePH : Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f)));
 
         www = null;
     }
