@@ -74,6 +74,11 @@ public class GalleryPanel : MonoBehaviour
 
     void HandleRandomPaintingsReceived(object sender, RandomPaintingArgs args)
     {
+        if (caballete.activeSelf)
+        {
+            return;
+        }
+
         List<string> listaux = new List<string>();
         foreach (var drawing in args.PaintingList)
         {

@@ -113,9 +113,10 @@ namespace Game.Tests.Paint
             Assert.That((Object.FindObjectOfType<Drawing>().drawingContainer.activeSelf, Find("PersistentUI(Clone)").GetComponent<Canvas>().enabled, Camera.main != null), Is.EqualTo((false, true, true)));
         }
 
-        // Gallery: the player's own (none yet) asked for as the random paintings start downloading: no random one shows.
+        // Gallery: the player's own paintings (none yet) asked for before the random list comes, or as the random paintings
+        // start downloading: no random one shows.
         [Test]
-        public void ThePlayersGalleryAskedForDuringRandomDownloadsShowsNoRandomPainting()
+        public void ThePlayersGalleryAskedForWhileRandomPaintingsComeShowsNoneOfThem()
         {
             using var http = new HttpClient();
             http.DefaultRequestHeaders.Add("X-Gallanix-App-Token", "YOUR_APP_TOKEN");
@@ -129,12 +130,16 @@ namespace Game.Tests.Paint
             Wait(1.2f);
             Click("GalleryButton");
             Wait(1.2f);
+            Click("AllPaintingsButton");
+            Click("MyPaintingsButton");
+            Wait(2f);
+            Assert.That(Frames().Select(f => f.image.sprite).ToArray(), Has.Length.EqualTo(5).And.All.Null, "asked for before the list came");
             var asked = false;
             MonoSingleton<Gallanix.ServerComms.ServerCommsManager>.Instance.OnGetRandomPaintingsSuccess += (sender, args) => asked = PlayerHooks.Commands["click"](Find("MyPaintingsButton"), new string[0]) == "clicked MyPaintingsButton";
             Click("AllPaintingsButton");
             Assert.That(Until(() => asked));
             Wait(1f);
-            Assert.That(Frames().Select(f => f.image.sprite).ToArray(), Has.Length.EqualTo(5).And.All.Null);
+            Assert.That(Frames().Select(f => f.image.sprite).ToArray(), Has.Length.EqualTo(5).And.All.Null, "asked for as they download");
         }
 
         // Offline the painting is written under Drawings/<user>/ and shown from there (own and random galleries); with
