@@ -74,6 +74,11 @@ public class GalleryPanel : MonoBehaviour
 
     void HandleRandomPaintingsReceived(object sender, RandomPaintingArgs args)
     {
+        if (caballete.activeSelf)
+        {
+            return;
+        }
+
         List<string> listaux = new List<string>();
         foreach (var drawing in args.PaintingList)
         {
@@ -88,7 +93,7 @@ public class GalleryPanel : MonoBehaviour
     {
         if (updateCoroutine != null)
         {
-            StopCoroutine(updateCoroutine);
+            StopAllCoroutines();
             updatingGallery = false;
         }
     }
@@ -99,6 +104,11 @@ public class GalleryPanel : MonoBehaviour
         {
             if (canvasList[i].enabled)
             {
+                if (canvasList[i].image.sprite != null)
+                {
+                    Destroy(canvasList[i].image.sprite.texture);
+                    Destroy(canvasList[i].image.sprite);
+                }
                 canvasList[i].image.sprite = null;
                 canvasList[i].image.color = Color.clear;
             }
@@ -275,6 +285,13 @@ public class GalleryPanel : MonoBehaviour
         Texture2D tex = new Texture2D(800, 600);
         WWW www = new WWW(drawingUrl + imagePath.Split('_')[0] + "/" + imagePath);
         yield return www;
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            Destroy(tex);
+            www.Dispose();
+            loadedImages++;
+            yield break;
+        }
         www.LoadImageIntoTexture(tex);
         www.Dispose();
 
