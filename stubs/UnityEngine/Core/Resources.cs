@@ -106,10 +106,10 @@ namespace UnityEngine
             return (Object)Activator.CreateInstance(type, true);
         }
 
+        // A path names the asset without its extension, as in Unity (one given with it finds nothing).
         static string FindFile(string path)
         {
             var full = Path.Combine(RootPath, path);
-            if (File.Exists(full)) return full;
             var dir = Path.GetDirectoryName(full);
             if (!Directory.Exists(dir)) return null;
             var name = Path.GetFileName(full);

@@ -174,7 +174,7 @@ public class DecisionTreeManager : MonoSingleton<DecisionTreeManager>
 	
 	private void CreateDecisionTree()
 	{
-		TextAsset csvFile = Resources.Load<TextAsset>("DecisionTree/TreeInfo.csv");
+		TextAsset csvFile = Resources.Load<TextAsset>("DecisionTree/TreeInfo");
 		string strData = csvFile.text;
 		string[] rows = strData.Split( new string[]{ "\r\n" }, System.StringSplitOptions.None );
 	
