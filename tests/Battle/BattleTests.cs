@@ -157,6 +157,18 @@ namespace Game.Tests.Battles
             Assert.That(moves.Skip(1), Is.EquivalentTo(new[] { "PR_E_84", "PR_E_85", "PR_E_87", "PR_E_109" }));
         }
 
+        // A good monster above level 1 has no lower levels' moves: after its first, it plays its other one.
+        [Test]
+        public void AGoodMonsterAboveLevelOnePlaysItsOwnMoves()
+        {
+            var battle = Load();
+            var good = Object.Instantiate(Resources.Load<MonsterData>("Monsters/M_02"));
+            good.level = 2;
+            Game.SwitchToBattle(good, Spawner);
+            Assert.That(Play(battle, "PR_10"), Is.EqualTo("PR_E_93"));
+            Assert.That(Play(battle, "PR_10"), Is.EqualTo("PR_E_94"));
+        }
+
         // Job 3: Enable three times fills Alux's bar: captured, the cage, 100 coins (20 x Level1MonsterDrop 10 / 2) and 5 for
         // two Enables in a row, 2 ingredients, its bestiary page; continuing goes back to the level, the monster gone; in the
         // level loaded again the spawner brings out M_01_CHS.

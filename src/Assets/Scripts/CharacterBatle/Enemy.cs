@@ -247,7 +247,7 @@ namespace Gallanix.BattleSystem
 			Debug.Log( "Selected Index: " + index );
 			while( level < monsterData.level  )
 			{
-				if ( monsterData.levelsToExcludeProducts.Contains( level ) )
+				if ( monsterData.levelsToExcludeProducts.Contains( level ) || !emojiTotalsDict.ContainsKey( level ) )
 				{
 					level++;
 					continue;
