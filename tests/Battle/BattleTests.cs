@@ -318,6 +318,22 @@ namespace Game.Tests.Battles
             }
         }
 
+        // An attack switches the tree off for that battle only: the next "Gallanix starts" battle follows it again.
+        [Test]
+        public void TheNextTreeBattleFollowsTheTreeAgain()
+        {
+            var battle = Load("PR_01", "PR_06", "PR_02", "PR_02");
+            Fight("M_01_CHS");
+            Play(battle, "PR_01");
+            Play(battle, "PR_06");
+            Assert.That(Finish(battle), Is.EqualTo("player ran"));
+            Continue(battle, "RanAwayPanel");
+            Fight("M_01_CHS");
+            EngineLoop.RunUntil(() => Ended(battle) == null, 10f);
+            Play(battle, "PR_02");
+            Assert.That(Play(battle, "PR_02"), Is.EqualTo("PR_E_116"));
+        }
+
         // The scoring rules: the points of the player's last move (value 12 physical PR_01 / verbal PR_04, Enable PR_02 20 /
         // good 35, Paralyze PR_07 3), by monster level (physical x0.6 + 0.2 a level above 1, verbal x1.4 - 0.2 a level
         // below 5), on a good monster, after the monster's astonishment.

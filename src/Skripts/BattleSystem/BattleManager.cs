@@ -123,6 +123,7 @@ namespace Gallanix.BattleSystem
             forceNextEnemyRun = false;
             winNextTurn = false;
             loseNextTurn = false;
+            ignoreGallanixStarts = false;
         }
 
         public bool GetPlayerLost()
