@@ -104,6 +104,8 @@ namespace Gallanix.LabSystem
 								tempEmoji.GetComponent<RectTransform>().localPosition = Vector3.zero;
 							}
 						}
+					} else if (productHolderDict.ContainsKey(product.ID)) {
+						productHolderDict[product.ID].Counter = emojiInventory [product];
 					}
 
 				}
@@ -132,7 +134,7 @@ namespace Gallanix.LabSystem
 			DOTween.Kill(panelArrows);
 			panelArrows.DOLocalRotate(Vector3.zero + new Vector3(0, 0, 180), 0.5f).SetEase(Ease.OutExpo);
 
-			CachedAudioSource.Play(showSFX);
+			CachedAudioSource.Play(hideSFX);
 		}
 
 		public void Show() {
@@ -143,7 +145,7 @@ namespace Gallanix.LabSystem
 			DOTween.Kill(panelArrows);
 			panelArrows.DOLocalRotate(Vector3.zero + new Vector3(0, 0, 0), 0.5f).SetEase(Ease.OutExpo);
 
-			CachedAudioSource.Play(hideSFX);
+			CachedAudioSource.Play(showSFX);
 		}
 
 		private void OnProductsUpdated(Dictionary<ProductData, int> productDict) {
