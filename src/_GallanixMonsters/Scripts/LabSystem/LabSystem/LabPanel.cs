@@ -43,7 +43,7 @@ namespace Gallanix.LabSystem
         private Vector3 originalTrashcanPos;
 
         #region MONO_METHODS
-        private void Start()
+        private void Awake()
         {
             mojiMixPanel = GetComponentInParent<MojiMixPanel>();
 
@@ -228,11 +228,13 @@ namespace Gallanix.LabSystem
                 tempIngredient1 = Instantiate(flyingIngredientObj, transform);
                 tempIngredient1.transform.position = mixerSlot1.transform.position;
                 tempIngredient1.GetComponent<Image>().sprite = mixerSlot1.GetIngredientData().sprite;
+                tempIngredient1.GetComponent<FlyingIngredient>().IngredientHolder = ingredentPanel.GetIngredientHolderForID(mixerSlot1.GetIngredientData().ID);
                 tempIngredient1.transform.SetParent(mixerSlot1.transform);
 
                 tempIngredient2 = Instantiate(flyingIngredientObj, transform);
                 tempIngredient2.transform.position = mixerSlot2.transform.position;
                 tempIngredient2.GetComponent<Image>().sprite = mixerSlot2.GetIngredientData().sprite;
+                tempIngredient2.GetComponent<FlyingIngredient>().IngredientHolder = ingredentPanel.GetIngredientHolderForID(mixerSlot2.GetIngredientData().ID);
                 tempIngredient2.transform.SetParent(mixerSlot2.transform);
 
 
@@ -313,7 +315,6 @@ namespace Gallanix.LabSystem
         private IEnumerator ExchangePlungersCoroutine()
         {
             trashcan.OpenLid();
-            yield return new WaitForSeconds(0.25f);
 
             Vector3 mixLocation = trashcan.transform.position + new Vector3(0, 0.4f, 0);
 
@@ -331,6 +332,9 @@ namespace Gallanix.LabSystem
                 //yield each try so Unity doesn't lock up if no valid product is available
                 yield return null;
             }
+
+            MonoSingleton<PlayerDataManager>.Instance.AddProduct(newProduct, 1);
+            yield return new WaitForSeconds(0.25f);
             
             Debug.Log("This should be pooled");
             for (int i=0; i<plungerExchangeRate; ++i)
@@ -349,8 +353,6 @@ namespace Gallanix.LabSystem
             newProductObj.transform.position = mixLocation;
             newProductObj.GetComponent<Image>().sprite = newProduct.sprite;
             newProductObj.GetComponent<FlyingProduct>().AnimateTo(productPanel.transform.position + Vector3.up * 0.25f);
-
-            MonoSingleton<PlayerDataManager>.Instance.AddProduct(newProduct, 1);
 
         }
 
