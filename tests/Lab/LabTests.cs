@@ -137,6 +137,28 @@ namespace Game.Tests.Lab
             Assert.That(lab.trashcanButton.activeSelf, Is.False);
         }
 
+        // The trade's product comes with the click, as the plungers go: a quit during its animation saves both.
+        [Test]
+        public void TheTradeGivesItsProductAtOnce()
+        {
+            player.AddProduct(lab.plungerProductData, 1);
+            OpenLab();
+            Click(lab.trashcanButton);
+            Assert.That(player.Products.Where(p => p.Key != lab.plungerProductData).Sum(p => p.Value), Is.EqualTo(2 + 3 + 1));
+        }
+
+        // Resetting the mixers (as the lab's show and hide do) while a mix animates.
+        [Test]
+        public void ResettingTheMixersDuringAMix()
+        {
+            OpenLab();
+            Click(Holder("IN_01"));
+            Click(Holder("IN_02"));
+            EngineLoop.Run(1f);
+            Click("MixButton");
+            Assert.That(() => lab.ResetMixers(), Throws.Nothing);
+        }
+
         // The drawer shows one emoji per owned unit and a counted holder for platforming products, never the plunger;
         // in a level also those infinite there (x99 for platforming ones).
         [Test]
@@ -161,6 +183,15 @@ namespace Game.Tests.Lab
             holders = drawer.platformEmojiDisplay.GetComponentsInChildren<PlatformProductHolder>();
             Assert.That(holders.Select(h => (h.GetIngredientData().ID, h.counterLabel.text)), Is.EquivalentTo(new[] { ("PR_11", "x3"), ("PR_10", "x99") }));
             Assert.That(holders.Where(h => !PlayerHooks.Hidden(h.gameObject)).Count(), Is.EqualTo(2), "the holders on screen");
+        }
+
+        // A platforming product used up: its holder shows x0.
+        [Test]
+        public void AUsedUpPlatformingProductShowsNone()
+        {
+            OpenLab();
+            player.RemoveProduct(Get<ProductData>("PR_11"), 3);
+            Assert.That(lab.productPanel.platformEmojiDisplay.GetComponentInChildren<PlatformProductHolder>().counterLabel.text, Is.EqualTo("x0"));
         }
 
         // Page 1: the captured monster in colour, the other as a silhouette; its sheet; a reveal bought with coins.
