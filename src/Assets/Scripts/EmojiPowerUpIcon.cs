@@ -35,6 +35,7 @@ public class EmojiPowerUpIcon : MonoBehaviour
             {
                 if (refCount > 0)
                 {
+                    refManager.DeactivatePowerup(refProductData);
                     EnablePowerUp();
                 }
                 else
