@@ -751,7 +751,7 @@ namespace Gallanix.BattleSystem
                 PooledObject coin = MonoSingleton<PoolManager>.Instance.SpawnAt(uiCoin, Vector3.zero, Quaternion.identity, battlePanel.enemyArea.transform, gameObject);
                 coin.transform.localScale = Vector3.one;
 
-                coin.GetComponent<RectTransform>().DOAnchorPos(new Vector3(Mathf.Cos(Random.Range(0, 360) * Mathf.Deg2Rad) * Random.Range(50, 200), Mathf.Sin(angleSection * i * Mathf.Deg2Rad) * Random.Range(50, 200)), 1).SetEase(Ease.OutExpo);
+                coin.GetComponent<RectTransform>().DOAnchorPos(new Vector3(Mathf.Cos(angleSection * i * Mathf.Deg2Rad) * Random.Range(50, 200), Mathf.Sin(angleSection * i * Mathf.Deg2Rad) * Random.Range(50, 200)), 1).SetEase(Ease.OutExpo);
                 rectTransforms.Add(coin.GetComponent<RectTransform>());
             }
 

@@ -95,6 +95,8 @@ public class DecisionTreeManager : MonoSingleton<DecisionTreeManager>
 					return EnemyMoveCategory.FRA;
 				case "AGRA":
 					return EnemyMoveCategory.AGRA;
+				case "AGRE":
+					return EnemyMoveCategory.AGRE;
 				case "CEL":
 					return EnemyMoveCategory.CEL;
 				case "DUD":
@@ -141,9 +143,9 @@ public class DecisionTreeManager : MonoSingleton<DecisionTreeManager>
 		{
 			Debug.Log("AddChildNode | deepness: " + nodeDeepness + " moveCat: " + moveCat );
 		
+			childNode.parentNode = this;
 			if (!ChildNodes.ContainsKey(moveCat))
 			{
-				childNode.parentNode = this;
 				childNodes.Add ( moveCat, childNode );
 			}
 			else

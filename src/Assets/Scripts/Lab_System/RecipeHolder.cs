@@ -129,7 +129,7 @@ public class RecipeHolder : OptimizedPooledObject
 
         GameObject go;
 
-        Debug.Log("Total height: " + combinationHolder.sizeDelta.y + recipeInfoHolder.sizeDelta.y);
+        Debug.Log("Total height: " + (combinationHolder.sizeDelta.y + recipeInfoHolder.sizeDelta.y));
 
         // recipe data
         foreach (RecipeData.IngredientCombination ic in _cachedRecipe.combinationList)

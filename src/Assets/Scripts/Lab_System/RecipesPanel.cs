@@ -111,6 +111,7 @@ namespace Gallanix.LabSystem
             background.DOFade(0f, 0.5f);
             deactivateBgCoroutine = StartCoroutine(DeactivateBackground(0.5f));
 
+            CancelInvoke("ShowCurrency");
             currencyHolder.SetActive(false);
         }
 

@@ -100,7 +100,7 @@ public class BattleWonPanel : OptimizedGameObject
             coinCount = 10;
         }
 
-        float angleSection = 360 / coinCount;
+        float angleSection = 360f / coinCount;
 
         List<RectTransform> rectTransformList = new List<RectTransform>();
         

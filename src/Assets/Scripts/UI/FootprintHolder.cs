@@ -12,7 +12,7 @@ public class FootprintHolder : MonoBehaviour
 
     void Start()
     {
-        StartCoroutine(FootprintAnimationCoroutine());
+        loopCoroutine = StartCoroutine(FootprintAnimationCoroutine());
     }
 
     void Update()

@@ -27,7 +27,7 @@ public class PowerBarLiquidEffect : MonoBehaviour
     void Update()
     {
         image1.anchoredPosition = new Vector2(image1.anchoredPosition.x - (speed * Time.deltaTime), image1.anchoredPosition.y);
-        image2.anchoredPosition = new Vector2(image2.anchoredPosition.x - (speed * Time.deltaTime), image1.anchoredPosition.y);
+        image2.anchoredPosition = new Vector2(image2.anchoredPosition.x - (speed * Time.deltaTime), image2.anchoredPosition.y);
 
         if(image1.anchoredPosition.x < -image1.sizeDelta.x)
         {

@@ -33,7 +33,7 @@ namespace Gallanix.LabSystem
             public override bool Equals(object obj)
             {
                 IngredientCombination ingredientComination = obj as IngredientCombination;
-                if (obj == null)
+                if (ingredientComination == null)
                 {
                     return false;
                 }
@@ -50,6 +50,10 @@ namespace Gallanix.LabSystem
                 if(ingredient2 != null && ingredient1 == null)
                 {
                     return ingredient2.ID.GetHashCode();
+                }
+                if(ingredient1 == null && ingredient2 == null)
+                {
+                    return 0;
                 }
                 return ingredient1.ID.GetHashCode() ^ ingredient2.ID.GetHashCode();
             }
