@@ -71,15 +71,15 @@ public class InfoPanel : PanelBase
         CancelInvoke("HideInfo");
         if(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "MainMenu")
         {
-            GameObject obj = GameObject.Find("TopBarPanel");
+            GameObject topBarObject = GameObject.Find("TopBarPanel");
 
-            if(obj != null)
+            if(topBarObject != null)
             {
-                TopBarPanel tPanel = obj.GetComponent<TopBarPanel>();
+                TopBarPanel topBarPanel = topBarObject.GetComponent<TopBarPanel>();
 
-                if(tPanel != null)
+                if(topBarPanel != null)
                 {
-                    tPanel.DeactivatePause();
+                    topBarPanel.DeactivatePause();
                 }
             }
 
