@@ -79,13 +79,13 @@ public class GalleryPanel : MonoBehaviour
             return;
         }
 
-        List<string> listaux = new List<string>();
+        List<string> fileNames = new List<string>();
         foreach (var drawing in args.PaintingList)
         {
-            listaux.Add(drawing.FileName);
+            fileNames.Add(drawing.FileName);
         }
 
-        LoadImageGallery(listaux);
+        LoadImageGallery(fileNames);
     }
     #endregion
     #region publicMethods
