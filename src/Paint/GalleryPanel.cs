@@ -326,7 +326,7 @@ public class GalleryPanel : MonoBehaviour
         for (int i = 4; i > 0; i--)
         {
             canvasList[i].image.sprite = canvasList[i - 1].image.sprite;
-            canvasList[i].image.color = (canvasList[i - 1].image.color);
+            canvasList[i].image.color = canvasList[i - 1].image.color;
         }
         canvasList[0].image.color = Color.white;
         canvasList[0].image.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));

@@ -117,7 +117,7 @@ public class Drawing : MonoBehaviour
 
         // Start the camera transition
         mainCamera = Camera.main.GetComponent<GameCamera>();
-        mainCamera.SetTransitionById(("DRAWING"));
+        mainCamera.SetTransitionById("DRAWING");
         yield return mainCamera.cameraTransition.TransitionOut();
 
         HideLevelCanvases();
@@ -149,7 +149,7 @@ public class Drawing : MonoBehaviour
         drawPad.OnClickTool(startingTexture);
         drawPad.ClearCanvasHistory();
 
-        drawingCamera.SetTransitionById(("DRAWING"));
+        drawingCamera.SetTransitionById("DRAWING");
         drawingCamera.gameObject.SetActive(true);
         drawingCamera.cameraTransition.transitionMaterial.SetFloat("_Cutoff", 1);
         yield return drawingCamera.cameraTransition.TransitionIn();
@@ -168,7 +168,7 @@ public class Drawing : MonoBehaviour
 
     private IEnumerator StartHideDrawingCoroutine()
     {
-        drawingCamera.SetTransitionById(("DRAWING"));
+        drawingCamera.SetTransitionById("DRAWING");
         drawingCamera.gameObject.SetActive(true);
         drawingCamera.cameraTransition.transitionMaterial.SetFloat("_Cutoff", 0);
         yield return drawingCamera.cameraTransition.TransitionOut();
@@ -182,7 +182,7 @@ public class Drawing : MonoBehaviour
 
         drawingContainer.SetActive(false);
 
-        mainCamera.SetTransitionById(("DRAWING"));
+        mainCamera.SetTransitionById("DRAWING");
         mainCamera.gameObject.SetActive(true);
         yield return mainCamera.cameraTransition.TransitionIn();
         transitioning = false;
@@ -235,7 +235,7 @@ public class Drawing : MonoBehaviour
     private IEnumerator OpenGalleryCoroutine()
     {
         transitioning = true;
-        drawingCamera.SetTransitionById(("DRAWING"));
+        drawingCamera.SetTransitionById("DRAWING");
         drawingCamera.cameraTransition.transitionMaterial.SetFloat("_Cutoff", 0);
         yield return drawingCamera.cameraTransition.TransitionOut();
 
@@ -262,7 +262,7 @@ public class Drawing : MonoBehaviour
     private IEnumerator CloseGalleryCoroutine()
     {
         transitioning = true;
-        drawingCamera.SetTransitionById(("DRAWING"));
+        drawingCamera.SetTransitionById("DRAWING");
         drawingCamera.cameraTransition.transitionMaterial.SetFloat("_Cutoff", 0);
         yield return drawingCamera.cameraTransition.TransitionOut();
 
