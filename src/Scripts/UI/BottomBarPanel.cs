@@ -10,7 +10,7 @@ public class BottomBarPanel : MonoBehaviour
     private void Start()
     {
         int isMuted = PlayerPrefs.GetInt("MuteSounds", 0);
-        bool isOn = isMuted == 1 ? true : false;
+        bool isOn = isMuted == 1;
 
         soundToggle.isOn = isOn;
 
