@@ -1,5 +1,5 @@
-// They write NUnit's [Range] under `using UnityEngine;`, which also has a RangeAttribute: NUnit's is meant.
+// The framework's tests write NUnit's [Range] under `using UnityEngine;`, which also has a RangeAttribute: NUnit's is meant.
 global using RangeAttribute = NUnit.Framework.RangeAttribute;
 
-// The first commit's tests are Unity play-mode tests: IPrebuildSetup, exception checks, temporary data folder.
+// The framework's tests (src/TelneRen/Tests) are Unity play-mode tests: IPrebuildSetup, exception checks, temporary data folder.
 [assembly: UnityEngine.TestTools.PlayModeTests]
