@@ -65,7 +65,7 @@ namespace DG.Tweening
             {
                 if (k >= 1f) return s;
                 int now = (int)(k * duration * Mathf.Max(1, vibrato));
-                if (now != step) { step = now; offset = (Vector3)(Random.insideUnitCircle * strength); }
+                if (now != step) { step = now; offset = Random.insideUnitCircle * strength; }
                 Vector3 v = s + offset * (fadeOut ? 1f - k : 1f);
                 return snapping ? new Vector3(Mathf.Round(v.x), Mathf.Round(v.y), v.z) : v;
             });
