@@ -136,7 +136,7 @@ namespace UnityEngine
         class Store { public Dictionary<string, int> ints { get; set; } = new(); public Dictionary<string, float> floats { get; set; } = new(); public Dictionary<string, string> strings { get; set; } = new(); }
         static Store store;
         static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
-        static Store S
+        static Store Loaded
         {
             get
             {
@@ -150,18 +150,18 @@ namespace UnityEngine
 
         static void Set<T>(Dictionary<string, T> d, string key, T value)
         {
-            S.ints.Remove(key); S.floats.Remove(key); S.strings.Remove(key);
+            Loaded.ints.Remove(key); Loaded.floats.Remove(key); Loaded.strings.Remove(key);
             d[key] = value;
             Save();
         }
-        public static void SetInt(string key, int value) => Set(S.ints, key, value);
-        public static void SetFloat(string key, float value) => Set(S.floats, key, value);
-        public static void SetString(string key, string value) => Set(S.strings, key, value ?? "");
-        public static int GetInt(string key, int defaultValue = 0) => S.ints.TryGetValue(key, out var v) ? v : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => S.floats.TryGetValue(key, out var v) ? v : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => S.strings.TryGetValue(key, out var v) ? v : defaultValue;
-        public static bool HasKey(string key) => S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key);
-        public static void DeleteKey(string key) { S.ints.Remove(key); S.floats.Remove(key); S.strings.Remove(key); Save(); }
+        public static void SetInt(string key, int value) => Set(Loaded.ints, key, value);
+        public static void SetFloat(string key, float value) => Set(Loaded.floats, key, value);
+        public static void SetString(string key, string value) => Set(Loaded.strings, key, value ?? "");
+        public static int GetInt(string key, int defaultValue = 0) => Loaded.ints.TryGetValue(key, out var v) ? v : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0f) => Loaded.floats.TryGetValue(key, out var v) ? v : defaultValue;
+        public static string GetString(string key, string defaultValue = "") => Loaded.strings.TryGetValue(key, out var v) ? v : defaultValue;
+        public static bool HasKey(string key) => Loaded.ints.ContainsKey(key) || Loaded.floats.ContainsKey(key) || Loaded.strings.ContainsKey(key);
+        public static void DeleteKey(string key) { Loaded.ints.Remove(key); Loaded.floats.Remove(key); Loaded.strings.Remove(key); Save(); }
         public static void DeleteAll() { store = new Store(); Save(); }
         public static void Save()
         {
