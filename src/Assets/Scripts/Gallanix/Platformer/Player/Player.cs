@@ -57,8 +57,8 @@ namespace Gallanix.PlatformSystem
         Vector3 swingAnchor;
         float swingLength;
 
-        public bool stuff;
-        public bool stuff2;
+        public bool turnPegasusOn;
+        public bool turnPegasusOff;
 
         private float speedMultiplier = 1.0f;
 
@@ -138,14 +138,14 @@ namespace Gallanix.PlatformSystem
             if (wakingUp)
                 return;
 
-            if (stuff)
+            if (turnPegasusOn)
             {
-                stuff = false;
+                turnPegasusOn = false;
                 TogglePegasus(true);
             }
-            if (stuff2)
+            if (turnPegasusOff)
             {
-                stuff2 = false;
+                turnPegasusOff = false;
                 TogglePegasus(false);
             }
 
