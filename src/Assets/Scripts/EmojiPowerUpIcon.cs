@@ -12,7 +12,7 @@ public class EmojiPowerUpIcon : MonoBehaviour
 
     private bool active;
 
-    public bool doStuff;
+    public bool activateNow;
     private PlayerProductData refProductData;
     private int refCount;
 
@@ -20,9 +20,9 @@ public class EmojiPowerUpIcon : MonoBehaviour
 
     private void Update()
     {
-        if(doStuff)
+        if(activateNow)
         {
-            doStuff = false;
+            activateNow = false;
 
             ActivatePowerUp();
         }
