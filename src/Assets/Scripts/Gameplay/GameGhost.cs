@@ -158,9 +158,7 @@ namespace Gallanix
             Vector2 target = new Vector2(_player.position.x, _player.position.y);
             Vector2 me = new Vector2(myTransform.position.x, myTransform.position.y);
 
-            float distance = Vector2.Distance(me, target);
-
-            return distance;
+            return Vector2.Distance(me, target);
         }
 
         public float FollowTarget(Vector3 targetPos)
