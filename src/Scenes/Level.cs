@@ -1,4 +1,4 @@
-// The start: the platformer levels, Level-0 (the tutorial) and Level-1, and the prefabs their pools copy. The world is
+// The platformer levels, Level-0 (the tutorial) and Level-1, and the prefabs their pools copy. The world is
 // laid out in x (right) and y (up) at z = 0, ground tops at y = 0; boxes are 4 deep.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The start: the parts of the level scenes (Level-0, Level-1) that another area adds beside the platforming world.
+// The parts of the level scenes (Level-0, Level-1) that other builders add beside the platforming world.
 using UnityEngine;
 
 public static partial class SceneParts
