@@ -149,8 +149,8 @@ namespace Game.Tests.Server
         {
             var countries = Ok<CountryArgs>("RequestCountries", scm.RequestCountries).CountryList;
             var mexico = countries.Single(c => c.Name == "México");
-            Assert.That((countries.Count, mexico.Towns.Count), Is.EqualTo((34, 32)));
-            Assert.That(mexico.Towns.Any(s => s.StateId == 9 && s.Name == "Ciudad de México" && s.CountryId == mexico.CountryId));
+            Assert.That((countries.Count, mexico.States.Count), Is.EqualTo((34, 32)));
+            Assert.That(mexico.States.Any(s => s.StateId == 9 && s.Name == "Ciudad de México" && s.CountryId == mexico.CountryId));
             var questions = Ok<SecretQuestionsArgs>("RequestQuestions", scm.RequestQuestions).QuestionList;
             Assert.That((questions.Count, questions[0].QuestionId, questions[0].Text), Is.EqualTo((5, 1, "¿Cómo se llama tu mascota?")));
             var answers = Ok<SecretAnswersArgs>("RequestAnswers", scm.RequestAnswers).AnswerList;
@@ -184,7 +184,7 @@ namespace Game.Tests.Server
             Assert.That(GameServerFixture.RunUntil(() => !ConnectivityManager.Instance.IsConnected()));
 
             var countries = Ok<CountryArgs>("RequestCountries", scm.RequestCountries).CountryList;
-            Assert.That((countries.Count, countries[23].Name, countries[23].Towns.Count), Is.EqualTo((34, "México", 32)));
+            Assert.That((countries.Count, countries[23].Name, countries[23].States.Count), Is.EqualTo((34, "México", 32)));
             Assert.That(Ok<SecretQuestionsArgs>("RequestQuestions", scm.RequestQuestions).QuestionList.Select(q => q.QuestionId), Is.EqualTo(new[] { 1, 2, 3, 4, 5 }));
             Assert.That(Code("RequestPostalCodes", () => scm.RequestPostalCodes(1000)), Is.EqualTo(2));
             GameServerFixture.Start();

@@ -71,9 +71,9 @@ public class ServerCommsTest : MonoBehaviour {
         {
             Debug.Log(string.Format("{0} - {1} - {2} - {3}", country.CountryId, country.Name, country.Status, country.RegistrationTime));
 
-            foreach(var town in country.Towns)
+            foreach(var state in country.States)
             {
-                Debug.Log(string.Format("{0} - {1} - {2} - {3}", town.StateId, town.Name, town.Status, town.RegistrationTime));
+                Debug.Log(string.Format("{0} - {1} - {2} - {3}", state.StateId, state.Name, state.Status, state.RegistrationTime));
             }
             yield return null;
         }

@@ -31,7 +31,7 @@ namespace Gallanix.ServerComms
 
             // User
             public List<DBCountry> Countries { get; set; }
-            public List<DBTown> States { get; set; }
+            public List<DBState> States { get; set; }
             public List<DBSecretQuestion> Questions { get; set; }
             public List<DBSecretAnwser> Answers { get; set; }
 
@@ -968,7 +968,7 @@ namespace Gallanix.ServerComms
                 var countryName = country["country"];
                 var registrationTime = DateTime.Parse(country["register_at"]);
                 var status = country["status"].AsBool;
-                var stateList = new List<DBTown>();
+                var stateList = new List<DBState>();
                 if (DbLookup.States != null) {
                     stateList = DbLookup.States.Where(state => state.CountryId == countryId).ToList();
                 }
@@ -1006,7 +1006,7 @@ namespace Gallanix.ServerComms
         }
 
         private void ProcessStates (int errorCode, JSONNode data) {
-            var stateList = new List<DBTown>();
+            var stateList = new List<DBState>();
 
             var jsonNode = data["states_lookup"];
             foreach (JSONNode stateData in jsonNode.AsArray) {
@@ -1016,7 +1016,7 @@ namespace Gallanix.ServerComms
                 var status = stateData["status"].AsBool;
                 var registrationTime = DateTime.Parse(stateData["register_at"]);
 
-                stateList.Add(new DBTown(stateId, state, status, registrationTime, countryId));
+                stateList.Add(new DBState(stateId, state, status, registrationTime, countryId));
             }
 
 

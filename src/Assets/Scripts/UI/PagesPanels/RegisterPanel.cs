@@ -338,13 +338,13 @@ public class RegisterPanel : PanelBase
         }
 
         statesDropdown.ClearOptions();
-        if (countryList[countryIndex].Towns.Count > 0)
+        if (countryList[countryIndex].States.Count > 0)
         {
             statesDropdown.interactable = true;
 
-            foreach (DBTown town in countryList[countryIndex].Towns)
+            foreach (DBState state in countryList[countryIndex].States)
             {
-                statesDropdown.options.Add(new Dropdown.OptionData(town.Name));
+                statesDropdown.options.Add(new Dropdown.OptionData(state.Name));
             }
             statesDropdown.value = 0;
             statesDropdown.RefreshShownValue();
@@ -375,7 +375,7 @@ public class RegisterPanel : PanelBase
         bool exceptionOccurred = false;
         try
         {
-            selectedStateId = countryList[countryIndex].Towns[stateIndex].StateId;
+            selectedStateId = countryList[countryIndex].States[stateIndex].StateId;
             Debug.Log("Selected State Id: " + selectedStateId);
         }
         catch
@@ -392,7 +392,7 @@ public class RegisterPanel : PanelBase
             else
             {
                 citiesDropdown.ClearOptions();
-                string selectedState = countryList[countryIndex].Towns[stateIndex].Name;
+                string selectedState = countryList[countryIndex].States[stateIndex].Name;
 
                 if(localTownDict != null && localTownDict.ContainsKey(selectedState))
                 {

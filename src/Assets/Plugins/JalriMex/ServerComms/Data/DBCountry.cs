@@ -8,13 +8,13 @@ namespace Gallanix.ServerComms
     /// <summary>
     /// Structure for country in DB
     /// </summary>
-    public DBCountry(int countryId, string defaultName, bool status, DateTime registrationTime, List<DBTown> townList)
+    public DBCountry(int countryId, string defaultName, bool status, DateTime registrationTime, List<DBState> stateList)
     {
       CountryId = countryId;
       Name = defaultName;
       Status = status;
       RegistrationTime = registrationTime;
-      Towns = townList;
+      States = stateList;
     }
 
     public int CountryId { get; private set; }
@@ -22,6 +22,6 @@ namespace Gallanix.ServerComms
     public string LocalizationKey { get; private set; }
     public bool Status { get; private set; }
     public DateTime RegistrationTime { get; private set; }
-    public List<DBTown> Towns { get; private set; }
+    public List<DBState> States { get; private set; }
   }
 }

@@ -2,13 +2,13 @@ using System;
 
 namespace Gallanix.ServerComms
 {
-  public class DBTown
+  public class DBState
   {
 
     /// <summary>
     /// Structure for states in DB
     /// </summary>
-    public DBTown(int stateId, string defaultName, bool status, DateTime registrationTime, int countryId)
+    public DBState(int stateId, string defaultName, bool status, DateTime registrationTime, int countryId)
     {
       StateId = stateId;
       Name = defaultName;

@@ -5,8 +5,8 @@ namespace Gallanix.ServerComms
 {
   public class StateArgs : EventArgs
   {
-    public readonly List<DBTown> StateList;
-    public StateArgs(List<DBTown> stateList)
+    public readonly List<DBState> StateList;
+    public StateArgs(List<DBState> stateList)
     {
       StateList = stateList;
     }

@@ -125,7 +125,7 @@ public class RegistryMunicipalatyStep : MonoBehaviour
 		bool exceptionCatch = false;
 		try
 		{
-			stateId = _countrySteps.countryList[_countrySteps.countryIndex].Towns[_stateSteps.stateIndex].StateId;
+			stateId = _countrySteps.countryList[_countrySteps.countryIndex].States[_stateSteps.stateIndex].StateId;
 			Debug.Log("Selected State Id: " + stateId);
 		}
 		catch
@@ -142,7 +142,7 @@ public class RegistryMunicipalatyStep : MonoBehaviour
 			else
 			{
 				_citiesDropdown.ClearOptions();
-				string state = _countrySteps.countryList[_countrySteps.countryIndex].Towns[_stateSteps.stateIndex].Name;
+				string state = _countrySteps.countryList[_countrySteps.countryIndex].States[_stateSteps.stateIndex].Name;
 				if(localTownDict != null && localTownDict.ContainsKey(state)){
 					foreach (string citie in localTownDict[state])
 					{
@@ -171,7 +171,7 @@ public class RegistryMunicipalatyStep : MonoBehaviour
 
 	public string GetCity()
 	{
-		if (_countrySteps.countryList[_countrySteps.countryIndex].Towns.Count > 0)
+		if (_countrySteps.countryList[_countrySteps.countryIndex].States.Count > 0)
 		{
 			return _citiesDropdown.options[citieIndex].text;
 		}

@@ -64,10 +64,10 @@ public class RegistryStateStep : MonoBehaviour
 	{
 		_stateDropdown.ClearOptions();
 
-		if (_countrySteps.countryList[_countrySteps.countryIndex].Towns.Count > 0)
+		if (_countrySteps.countryList[_countrySteps.countryIndex].States.Count > 0)
 		{
 			_stateDropdown.interactable = true;
-			foreach (DBTown state in _countrySteps.countryList[_countrySteps.countryIndex].Towns)
+			foreach (DBState state in _countrySteps.countryList[_countrySteps.countryIndex].States)
 			{
 				_stateDropdown.options.Add(new Dropdown.OptionData()
 				{
@@ -97,9 +97,9 @@ public class RegistryStateStep : MonoBehaviour
 
 	public int GetStateID()
 	{
-		if (_countrySteps.countryList[_countrySteps.countryIndex].Towns.Count > 0)
+		if (_countrySteps.countryList[_countrySteps.countryIndex].States.Count > 0)
 		{
-			return _countrySteps.countryList[_countrySteps.countryIndex].Towns[stateIndex].StateId;
+			return _countrySteps.countryList[_countrySteps.countryIndex].States[stateIndex].StateId;
 		}
 
 		return -1;

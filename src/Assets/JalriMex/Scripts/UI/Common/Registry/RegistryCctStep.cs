@@ -23,7 +23,7 @@ public class RegistryCctStep : MonoBehaviour
 
     public void LastRegistryStep()
     {
-        if (_countrySteps.countryList[_countrySteps.countryIndex].Towns.Count > 0)
+        if (_countrySteps.countryList[_countrySteps.countryIndex].States.Count > 0)
         {
             _lastRegistryStep.SetActive(true);
         }

@@ -101,7 +101,7 @@ public class RegistryCountryStep : MonoBehaviour
 
     public void NextRegistryStep()
     {
-        if(countryList[countryIndex].Towns.Count > 0)
+        if(countryList[countryIndex].States.Count > 0)
         {
             _nextRegistryStep.SetActive(true);
         }
