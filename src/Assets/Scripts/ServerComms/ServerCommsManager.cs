@@ -481,10 +481,10 @@ namespace Gallanix.ServerComms
             OnSaveCapturedMonsterSuccess.SafeInvoke(this, new SaveCapturedMonsterArgs(userMonsterId));
         }
 
-        public void SaveRecipe (string userId, string monsterId) {
+        public void SaveRecipe (string userId, string recipeId) {
             var webRequest = CreateWebRequest(ServerUrl + "user/recipes",
                 DataPair.Of("user_id", userId),
-                DataPair.Of("recipe_id", monsterId));
+                DataPair.Of("recipe_id", recipeId));
 
             StartCoroutine(ProcessRequest(webRequest, FireOnSaveRecipeSuccess, OnSaveRecipeFailed, -1f));
         }
