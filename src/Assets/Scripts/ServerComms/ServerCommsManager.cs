@@ -1095,11 +1095,11 @@ namespace Gallanix.ServerComms
                 var educationCenter = schoolData["centro_educativo"];
                 var control = schoolData["control"];
                 var address = schoolData["domicilio"];
-                var outdoor = schoolData["no_exterior"];
+                var exteriorNumber = schoolData["no_exterior"];
                 var postalCode = schoolData["codigo_postal"];
 
                 schoolTypeList.Add(new DBSchoolType(cct, educationLevel, entity, municipal, location, shift, educationCenter, control,
-                    address, outdoor, postalCode));
+                    address, exteriorNumber, postalCode));
             }
 
             OnRequestSchoolTypesSuccess.SafeInvoke(this, new SchoolTypeArgs(schoolTypeList));
