@@ -62,7 +62,7 @@ public class RegistryMunicipalatyStep : MonoBehaviour
 		}
 		else
 		{
-			InitializeStateDropdown();
+			InitializeCitiesDropdown();
 		}
 	}
 
@@ -119,7 +119,7 @@ public class RegistryMunicipalatyStep : MonoBehaviour
 
 	#region PUBLIC METHODS
 
-	public void InitializeStateDropdown()
+	public void InitializeCitiesDropdown()
 	{
 		int stateId = -1;
 		bool exceptionCatch = false;
@@ -215,7 +215,7 @@ public class RegistryMunicipalatyStep : MonoBehaviour
 					localTownDict.Add(state, new System.Collections.Generic.List<string> { townArrJson[i]["municipio"] });
 				}
             }
-			InitializeStateDropdown();
+			InitializeCitiesDropdown();
 			yield return null;
 		}
 	#endregion // HELPER METHODS
