@@ -8,7 +8,7 @@ public class LocalAccountManagerStarter : MonoBehaviour
     // Start is called before the first frame update
     private void Start()
     {
-        LocalAccountManager acc = MonoSingleton<LocalAccountManager>.Instance;
+        LocalAccountManager localAccountManager = MonoSingleton<LocalAccountManager>.Instance;
         MonsterManager monsterManager = MonoSingleton<MonsterManager>.Instance;
         IngredientManager ingredientManager = MonoSingleton<IngredientManager>.Instance;
         ProductManager productManager = MonoSingleton<ProductManager>.Instance;

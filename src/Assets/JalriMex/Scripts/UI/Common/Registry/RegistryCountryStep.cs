@@ -69,11 +69,11 @@ public class RegistryCountryStep : MonoBehaviour
         }
 
         countryList = args.CountryList;
-        int val = _countryDropdown.value;
+        int currentValue = _countryDropdown.value;
        
         //activar el evento al pasar true -> false -> true 
         _countryDropdown.value = _countryDropdown.value + 1;
-        _countryDropdown.value = val; 
+        _countryDropdown.value = currentValue; 
 
         _countryDropdown.interactable = true;
         if(!MonoSingleton<ConnectivityManager>.Instance.IsConnected())
