@@ -698,16 +698,16 @@ public class RegisterPanel : PanelBase
         for (int i = 0; i < townArrJson.Count; i++)
         {
             // Obtain state from local file.
-            string state = (string)townArrJson[i]["d_estado"];
+            string state = townArrJson[i]["d_estado"];
             // Register if state already exists.
             if (localTownDict.ContainsKey(state))
             {
-                localTownDict[state].Add((string)townArrJson[i]["municipio"]);
+                localTownDict[state].Add(townArrJson[i]["municipio"]);
             }
             // Register new state.
             else
             {
-                localTownDict.Add(state, new List<string> { (string)townArrJson[i]["municipio"] });
+                localTownDict.Add(state, new List<string> { townArrJson[i]["municipio"] });
             }
 
             if(i%20==0)
