@@ -1,4 +1,4 @@
-// The start: the prefabs the account flow loads from Resources (popup, loading screen, music) or holds in the
+// The prefabs the account flow loads from Resources (popup, loading screen, music) or holds in the
 // inspector (the emoji picker's button), and the parts the account scenes share.
 using UnityEngine;
 using UnityEngine.Audio;

@@ -1,4 +1,4 @@
-// The start: the "Login" scene. The login panel (shown), the registration wizard (RegistryManager and its 11 steps),
+// The "Login" scene. The login panel (shown), the registration wizard (RegistryManager and its 11 steps),
 // the older two-page RegisterPanel, the password recovery panel, the no-internet notice, and the starter that wakes
 // the local accounts and the lab's managers. Music, connectivity, server comms, popups and loading come on first use.
 using UnityEngine;

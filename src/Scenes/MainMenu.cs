@@ -1,4 +1,4 @@
-// The start: the "MainMenu" scene (the apps, the level buttons, log out) with its persistent UI loader, and the
+// The "MainMenu" scene (the apps, the level buttons, log out) with its persistent UI loader, and the
 // account's panel in the persistent UI: settings (sound and language).
 using UnityEngine;
 using UnityEngine.StandIn;

@@ -1,4 +1,4 @@
-// The start: the persistent UI prefab (tag "PersinstantUI"), the panels over the main menu and the levels, made once by
+// The persistent UI prefab (tag "PersinstantUI"), the panels over the main menu and the levels, made once by
 // PersistentUILoader and kept across loads until the login screen. Each area adds its panels through its hook.
 using UnityEngine;
 using UnityEngine.StandIn;

@@ -1,4 +1,4 @@
-// The start: what the game's scene and prefab files hold, built in code. The builders of each scene and prefab are
+// What the game's scene and prefab files hold, built in code. The builders of each scene and prefab are
 // methods of this partial class ([SceneBuilder]/[PrefabBuilder]); these helpers create objects and set the
 // serialized fields the scripts read, as the inspector would.
 using System;

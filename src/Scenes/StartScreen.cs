@@ -1,4 +1,4 @@
-// The start: the "StartScreen" scene, between login and the main menu: continue, or start a new game.
+// The "StartScreen" scene, between login and the main menu: continue, or start a new game.
 using UnityEngine.StandIn;
 
 public static partial class SceneParts
