@@ -590,12 +590,12 @@ public class RegisterPanel : PanelBase
     public void GoToSecondStep()
     {
         InputField[] inputFields = firstStep.GetComponentsInChildren<InputField>();
-        bool isEmpty = true;
+        bool allFilled = true;
         for(int i = 0; i < inputFields.Length; i++)
         {
             if(inputFields[i].text.Equals(string.Empty))
             {
-                isEmpty = false;
+                allFilled = false;
                 string name = inputFields[i].transform.parent.name;
                 switch(name)
                 {
@@ -615,7 +615,7 @@ public class RegisterPanel : PanelBase
             }
         }
 
-        if(isEmpty)
+        if(allFilled)
         {
             firstStep.Hide();
             secondStep.Show();
