@@ -31,7 +31,7 @@ namespace Gallanix.ServerComms
 
             // User
             public List<DBCountry> Countries { get; set; }
-            public List<DBTown> States { get; set; }
+            public List<DBState> States { get; set; }
             public List<DBSecretQuestion> Questions { get; set; }
             public List<DBSecretAnwser> Answers { get; set; }
 
@@ -481,10 +481,10 @@ namespace Gallanix.ServerComms
             OnSaveCapturedMonsterSuccess.SafeInvoke(this, new SaveCapturedMonsterArgs(userMonsterId));
         }
 
-        public void SaveRecipe (string userId, string monsterId) {
+        public void SaveRecipe (string userId, string recipeId) {
             var webRequest = CreateWebRequest(ServerUrl + "user/recipes",
                 DataPair.Of("user_id", userId),
-                DataPair.Of("recipe_id", monsterId));
+                DataPair.Of("recipe_id", recipeId));
 
             StartCoroutine(ProcessRequest(webRequest, FireOnSaveRecipeSuccess, OnSaveRecipeFailed, -1f));
         }
@@ -968,7 +968,7 @@ namespace Gallanix.ServerComms
                 var countryName = country["country"];
                 var registrationTime = DateTime.Parse(country["register_at"]);
                 var status = country["status"].AsBool;
-                var stateList = new List<DBTown>();
+                var stateList = new List<DBState>();
                 if (DbLookup.States != null) {
                     stateList = DbLookup.States.Where(state => state.CountryId == countryId).ToList();
                 }
@@ -1006,7 +1006,7 @@ namespace Gallanix.ServerComms
         }
 
         private void ProcessStates (int errorCode, JSONNode data) {
-            var stateList = new List<DBTown>();
+            var stateList = new List<DBState>();
 
             var jsonNode = data["states_lookup"];
             foreach (JSONNode stateData in jsonNode.AsArray) {
@@ -1016,7 +1016,7 @@ namespace Gallanix.ServerComms
                 var status = stateData["status"].AsBool;
                 var registrationTime = DateTime.Parse(stateData["register_at"]);
 
-                stateList.Add(new DBTown(stateId, state, status, registrationTime, countryId));
+                stateList.Add(new DBState(stateId, state, status, registrationTime, countryId));
             }
 
 
@@ -1095,11 +1095,11 @@ namespace Gallanix.ServerComms
                 var educationCenter = schoolData["centro_educativo"];
                 var control = schoolData["control"];
                 var address = schoolData["domicilio"];
-                var outdoor = schoolData["no_exterior"];
+                var exteriorNumber = schoolData["no_exterior"];
                 var postalCode = schoolData["codigo_postal"];
 
                 schoolTypeList.Add(new DBSchoolType(cct, educationLevel, entity, municipal, location, shift, educationCenter, control,
-                    address, outdoor, postalCode));
+                    address, exteriorNumber, postalCode));
             }
 
             OnRequestSchoolTypesSuccess.SafeInvoke(this, new SchoolTypeArgs(schoolTypeList));

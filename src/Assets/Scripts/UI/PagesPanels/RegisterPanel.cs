@@ -338,13 +338,13 @@ public class RegisterPanel : PanelBase
         }
 
         statesDropdown.ClearOptions();
-        if (countryList[countryIndex].Towns.Count > 0)
+        if (countryList[countryIndex].States.Count > 0)
         {
             statesDropdown.interactable = true;
 
-            foreach (DBTown town in countryList[countryIndex].Towns)
+            foreach (DBState state in countryList[countryIndex].States)
             {
-                statesDropdown.options.Add(new Dropdown.OptionData(town.Name));
+                statesDropdown.options.Add(new Dropdown.OptionData(state.Name));
             }
             statesDropdown.value = 0;
             statesDropdown.RefreshShownValue();
@@ -375,7 +375,7 @@ public class RegisterPanel : PanelBase
         bool exceptionOccurred = false;
         try
         {
-            selectedStateId = countryList[countryIndex].Towns[stateIndex].StateId;
+            selectedStateId = countryList[countryIndex].States[stateIndex].StateId;
             Debug.Log("Selected State Id: " + selectedStateId);
         }
         catch
@@ -392,7 +392,7 @@ public class RegisterPanel : PanelBase
             else
             {
                 citiesDropdown.ClearOptions();
-                string selectedState = countryList[countryIndex].Towns[stateIndex].Name;
+                string selectedState = countryList[countryIndex].States[stateIndex].Name;
 
                 if(localTownDict != null && localTownDict.ContainsKey(selectedState))
                 {
@@ -590,12 +590,12 @@ public class RegisterPanel : PanelBase
     public void GoToSecondStep()
     {
         InputField[] inputFields = firstStep.GetComponentsInChildren<InputField>();
-        bool isEmpty = true;
+        bool allFilled = true;
         for(int i = 0; i < inputFields.Length; i++)
         {
             if(inputFields[i].text.Equals(string.Empty))
             {
-                isEmpty = false;
+                allFilled = false;
                 string name = inputFields[i].transform.parent.name;
                 switch(name)
                 {
@@ -615,7 +615,7 @@ public class RegisterPanel : PanelBase
             }
         }
 
-        if(isEmpty)
+        if(allFilled)
         {
             firstStep.Hide();
             secondStep.Show();
@@ -698,16 +698,16 @@ public class RegisterPanel : PanelBase
         for (int i = 0; i < townArrJson.Count; i++)
         {
             // Obtain state from local file.
-            string state = (string)townArrJson[i]["d_estado"];
+            string state = townArrJson[i]["d_estado"];
             // Register if state already exists.
             if (localTownDict.ContainsKey(state))
             {
-                localTownDict[state].Add((string)townArrJson[i]["municipio"]);
+                localTownDict[state].Add(townArrJson[i]["municipio"]);
             }
             // Register new state.
             else
             {
-                localTownDict.Add(state, new List<string> { (string)townArrJson[i]["municipio"] });
+                localTownDict.Add(state, new List<string> { townArrJson[i]["municipio"] });
             }
 
             if(i%20==0)
