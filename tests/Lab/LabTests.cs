@@ -172,7 +172,7 @@ namespace Game.Tests.Lab
             var drawer = lab.productPanel;
             Assert.That(drawer.emojiDisplay.GetComponentsInChildren<Emoji>().Select(e => e.productData.ID), Is.EqualTo(new[] { "PR_47", "PR_47" }));
             var holders = drawer.platformEmojiDisplay.GetComponentsInChildren<PlatformProductHolder>();
-            Assert.That(holders.Select(h => (h.GetIngredientData().ID, h.counterLabel.text)), Is.EqualTo(new[] { ("PR_11", "x3") }));
+            Assert.That(holders.Select(h => (h.GetProductData().ID, h.counterLabel.text)), Is.EqualTo(new[] { ("PR_11", "x3") }));
             Assert.That(drawer.CachedRectTransform.anchoredPosition.y, Is.EqualTo(0f).Within(0.01f));
 
             Click("CloseLabButton");
@@ -183,7 +183,7 @@ namespace Game.Tests.Lab
             EngineLoop.Run(1.5f);
             Assert.That(drawer.emojiDisplay.GetComponentsInChildren<Emoji>().Select(e => e.productData.ID), Is.EqualTo(new[] { "PR_48", "PR_47", "PR_47" }));
             holders = drawer.platformEmojiDisplay.GetComponentsInChildren<PlatformProductHolder>();
-            Assert.That(holders.Select(h => (h.GetIngredientData().ID, h.counterLabel.text)), Is.EquivalentTo(new[] { ("PR_11", "x3"), ("PR_10", "x99") }));
+            Assert.That(holders.Select(h => (h.GetProductData().ID, h.counterLabel.text)), Is.EquivalentTo(new[] { ("PR_11", "x3"), ("PR_10", "x99") }));
             Assert.That(holders.Where(h => !PlayerHooks.Hidden(h.gameObject)).Count(), Is.EqualTo(2), "the holders on screen");
         }
 

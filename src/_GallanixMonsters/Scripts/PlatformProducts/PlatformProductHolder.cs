@@ -30,7 +30,7 @@ namespace Gallanix.LabSystem
             }
         }
         
-        public PlayerProductData GetIngredientData()
+        public PlayerProductData GetProductData()
         {
             return this.productData;
         }
