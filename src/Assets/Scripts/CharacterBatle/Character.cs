@@ -21,7 +21,7 @@ namespace Gallanix.BattleSystem
 		protected float currentEnergy;
 		private float 	startingYPos;
 
-		public bool doStuff = false;
+		public bool triggerHiddenStatus = false;
 
 		public Dictionary<string, Modifier> ModifierDict 
 		{
@@ -45,10 +45,10 @@ namespace Gallanix.BattleSystem
 
 		void Update()
 		{
-			if ( doStuff )
+			if ( triggerHiddenStatus )
 			{
 				ApplyHiddenStatus(1);
-				doStuff = false;
+				triggerHiddenStatus = false;
 			}
 		}
 
