@@ -218,10 +218,10 @@ namespace Gallanix.LabSystem
 
                 MonoSingleton<PlayerDataManager>.Instance.AddProduct(newProduct, 1);
 
-                var i1 = int.Parse(mixerSlot1.GetIngredientData().ID.Split('_')[1]);
-                var i2 = int.Parse(mixerSlot2.GetIngredientData().ID.Split('_')[1]);
-                var pr = int.Parse(newProduct.ID.Split('_')[1]);
-                MonoSingleton<SaveStateManager>.Instance.AddPendingCombination(i1, i2, pr);
+                var ingredient1Id = int.Parse(mixerSlot1.GetIngredientData().ID.Split('_')[1]);
+                var ingredient2Id = int.Parse(mixerSlot2.GetIngredientData().ID.Split('_')[1]);
+                var productId = int.Parse(newProduct.ID.Split('_')[1]);
+                MonoSingleton<SaveStateManager>.Instance.AddPendingCombination(ingredient1Id, ingredient2Id, productId);
 
                 var mixLocation = mixLocationTransform.position;
 

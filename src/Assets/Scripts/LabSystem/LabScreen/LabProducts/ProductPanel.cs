@@ -63,10 +63,10 @@ namespace Gallanix.LabSystem
 
 					if ((product as PlayerProductData).category == PlayerProductData.Category.PLATFORMING) {
 						if (!productHolderDict.ContainsKey(product.ID)) {
-							var new_g = (MonoSingleton<PoolManager>.Instance.SpawnAt(productHolderObj, Vector3.zero, Quaternion.identity, platformEmojiDisplay.transform, gameObject)).gameObject;
-							new_g.GetComponent<PlatformProductHolder>().SetProductData((PlayerProductData)product);
-							new_g.GetComponent<PlatformProductHolder>().Counter = 99;
-							productHolderDict.Add(product.ID, new_g.GetComponent<PlatformProductHolder>());
+							var productHolderGO = (MonoSingleton<PoolManager>.Instance.SpawnAt(productHolderObj, Vector3.zero, Quaternion.identity, platformEmojiDisplay.transform, gameObject)).gameObject;
+							productHolderGO.GetComponent<PlatformProductHolder>().SetProductData((PlayerProductData)product);
+							productHolderGO.GetComponent<PlatformProductHolder>().Counter = 99;
+							productHolderDict.Add(product.ID, productHolderGO.GetComponent<PlatformProductHolder>());
 						} else {
 							productHolderDict[product.ID].Counter = 99;
 						}
@@ -89,10 +89,10 @@ namespace Gallanix.LabSystem
 						for (int i = 0; i < emojiInventory [product]; i++) {
 							if ((product as PlayerProductData).category == PlayerProductData.Category.PLATFORMING) {
 								if (!productHolderDict.ContainsKey(product.ID)) {
-									var new_g = (MonoSingleton<PoolManager>.Instance.SpawnAt(productHolderObj, Vector3.zero, Quaternion.identity, platformEmojiDisplay.transform, gameObject)).gameObject;
-									new_g.GetComponent<PlatformProductHolder>().SetProductData((PlayerProductData)product);
-									new_g.GetComponent<PlatformProductHolder>().Counter = MonoSingleton<PlayerDataManager>.Instance.GetProductCount(product);
-									productHolderDict.Add(product.ID, new_g.GetComponent<PlatformProductHolder>());
+									var productHolderGO = (MonoSingleton<PoolManager>.Instance.SpawnAt(productHolderObj, Vector3.zero, Quaternion.identity, platformEmojiDisplay.transform, gameObject)).gameObject;
+									productHolderGO.GetComponent<PlatformProductHolder>().SetProductData((PlayerProductData)product);
+									productHolderGO.GetComponent<PlatformProductHolder>().Counter = MonoSingleton<PlayerDataManager>.Instance.GetProductCount(product);
+									productHolderDict.Add(product.ID, productHolderGO.GetComponent<PlatformProductHolder>());
 								} else {
 									productHolderDict[product.ID].Counter = MonoSingleton<PlayerDataManager>.Instance.GetProductCount(product);
 								}
