@@ -197,7 +197,7 @@ namespace Gallanix.BattleSystem
             {
                 loggerSpecialEffect = "None";
                 loggerFinalVal = -1;
-                selection = (ProductData) enemyToBattle.GetNextProduct();
+                selection = enemyToBattle.GetNextProduct();
                 Debug.Log("Selection: " + selection.ID);
 
                 battlePanel.playerSpeechBubble.ResetValues();

@@ -96,7 +96,7 @@ namespace Gallanix.BattleSystem
                 characterStatus = character.currentStatus.ToString(), 
                 product = productData,
                 specialEffect = specialEffectName,
-                finalValue = finalProductValue < 0 ? (int)productData.GetValue() : (int)finalProductValue,
+                finalValue = finalProductValue < 0 ? productData.GetValue() : finalProductValue,
                 characterEnergy = (int)character.GetCurrentEnergy(),
                 characterEnergyProgress = character.GetEnergyProgress()
             };

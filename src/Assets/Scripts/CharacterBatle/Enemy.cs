@@ -194,7 +194,7 @@ namespace Gallanix.BattleSystem
 						selected = GetLowestPowerProduct();
                     }
 
-                    RemoveProductFromRandomList( selected as EnemyProductData );
+                    RemoveProductFromRandomList( selected );
 				}
 				else
 				{
