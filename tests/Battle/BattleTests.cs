@@ -105,7 +105,7 @@ namespace Game.Tests.Battles
 
         static string Animation(SpineAnimationPlayer player) => player.GetComponentInChildren<Spine.Unity.SkeletonGraphic>().AnimationState.GetCurrent(0).Animation.Name;
 
-        // Job 1: walking into the level's monster grows it and switches to the battle: the BATTLE transition, the battle screen
+        // Walking into the level's monster grows it and switches to the battle: the BATTLE transition, the battle screen
         // with Gallanix and Alux (names, bars at 0, idle), the monster's first move, the player's products in the tray.
         [Test]
         public void TouchingTheLevelsMonsterStartsTheBattle()
@@ -130,7 +130,7 @@ namespace Game.Tests.Battles
             Assert.That(offered, Is.EqualTo(new[] { "PR_10", "PR_48", "PR_02", "PR_02" }), "infinite in Level-1 first, then the inventory");
         }
 
-        // Job 2: a pick uses up the product (not an infinite one); the monster answers (after Enable its move is upgraded:
+        // A pick uses up the product (not an infinite one); the monster answers (after Enable its move is upgraded:
         // Alux's medium one); both bars move (shown at 90% until full).
         [Test]
         public void APickUsesTheProductAndBothBarsMove()
@@ -169,7 +169,7 @@ namespace Game.Tests.Battles
             Assert.That(Play(battle, "PR_10"), Is.EqualTo("PR_E_94"));
         }
 
-        // Job 3: Enable three times fills Alux's bar: captured, the cage, 100 coins (20 x Level1MonsterDrop 10 / 2) and 5 for
+        // Enable three times fills Alux's bar: captured, the cage, 100 coins (20 x Level1MonsterDrop 10 / 2) and 5 for
         // two Enables in a row, 2 ingredients, its bestiary page; continuing goes back to the level, the monster gone; in the
         // level loaded again the spawner brings out M_01_CHS.
         [Test]
@@ -199,7 +199,7 @@ namespace Game.Tests.Battles
             Assert.That(Object.FindObjectOfType<PlaformingCharacter>().monsterData.ID, Is.EqualTo("M_01_CHS"), "next, its \"Gallanix starts\" version");
         }
 
-        // Job 4: with only the level's infinite products the monster's bar fills: the lost panel with its comic; continuing
+        // With only the level's infinite products the monster's bar fills: the lost panel with its comic; continuing
         // puts the player back at the last checkpoint.
         [Test]
         public void LosingGoesBackToTheLastCheckpoint()
@@ -220,7 +220,7 @@ namespace Game.Tests.Battles
             Assert.That(Player.Instance.transform.position.x, Is.EqualTo(61f).Within(0.5f), "checkpoint 2, where the player wakes up");
         }
 
-        // Job 5: three physical attacks in a row make the monster run: the ran-away panel; continuing takes it off the level
+        // Three physical attacks in a row make the monster run: the ran-away panel; continuing takes it off the level
         // and it comes back 20 to 40 s later.
         [Test]
         public void TheMonsterRunsAwayAndComesBackLater()
@@ -240,7 +240,7 @@ namespace Game.Tests.Battles
             Assert.That(Spawner.enemySpawned, Is.True);
         }
 
-        // Job 6 (offline): after the battle the state is saved locally, pending for the server; 5 s later the level goes on.
+        // Offline: after the battle the state is saved locally, pending for the server; 5 s later the level goes on.
         [Test]
         public void OfflineTheStateIsSavedLocally()
         {
@@ -257,7 +257,7 @@ namespace Game.Tests.Battles
             Assert.That(backToLevel, Is.EqualTo(1));
         }
 
-        // Job 6 (online, the server stand-in): winning as a registered user, the battle log goes to user/battles (level 1,
+        // Online, against the server stand-in: winning as a registered user, the battle log goes to user/battles (level 1,
         // monster 1, the moves, won) and the state to user/alldata (the captured monster); then back to the level.
         [Test]
         public void OnlineTheBattleAndTheStateGoToTheServer()
