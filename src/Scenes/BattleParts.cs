@@ -1,4 +1,4 @@
-// Builds the battle in the level scenes (Battle, BattleManager, BattlePanel and its panels, the "BATTLE" and
+// The battle in the level scenes (Battle, BattleManager, BattlePanel and its panels, the "BATTLE" and
 // "PLATFORMING" transitions on the level's camera) and the prefabs the battle code loads or holds: Prefabs/Emoji, the
 // monsters' and Gallanix's Spine characters (Prefabs/Characters/<uiSpinePlayerName>), the flying coin and ingredient.
 using Gallanix.BattleSystem;

@@ -1,4 +1,4 @@
-// Builds the lab's part of the persistent UI (top bar, MojiMix lab with its shelf, slots, trash can, recipe book and
+// The lab's part of the persistent UI (top bar, MojiMix lab with its shelf, slots, trash can, recipe book and
 // products drawer, bestiary, info carousel) and the prefabs these panels pool or instantiate.
 using System.Collections.Generic;
 using Gallanix.BattleSystem;

@@ -1,4 +1,4 @@
-// The start: the painting and UI part of the persistent UI (its canvas's camera setter, pause hub with its bottom bar,
+// The painting and UI part of the persistent UI (its canvas's camera setter, pause hub with its bottom bar,
 // credits, the drawing screen with its gallery and the freestyle desk, the closet, a fade-in hidden after 0.5 s) and the
 // gallery frame prefab the gallery pools.
 using System.Collections.Generic;

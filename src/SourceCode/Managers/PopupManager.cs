@@ -23,10 +23,10 @@ public class PopupManager : MonoSingleton<PopupManager>
         DontDestroyOnLoad(gameObject);
     }
 
-    public bool doStuff;
+    public bool showTestAlert;
     private void Update() {
-        if(doStuff){
-            doStuff = false;
+        if(showTestAlert){
+            showTestAlert = false;
             ShowAlert("Prueba askf djsakfldsañjkfakflsñ");
         }
     }

@@ -8,7 +8,7 @@ using Gallanix.ServerComms;
 
 public class ServerCommsTest : MonoBehaviour {
 
-    public bool doStuff;
+    public bool requestQuestionsNow;
 
     private void OnEnable()
     {
@@ -42,11 +42,11 @@ public class ServerCommsTest : MonoBehaviour {
 
     private void Update()
     {
-        if (doStuff)
+        if (requestQuestionsNow)
         {
             MonoSingleton<ServerCommsManager>.Instance.RequestQuestions();
 
-            doStuff = false;
+            requestQuestionsNow = false;
         }
     }
 

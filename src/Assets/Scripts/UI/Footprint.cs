@@ -7,14 +7,14 @@ public class Footprint : MonoBehaviour
     public Image footprint;
     public Image footprintGlow;
 
-    public bool dostuff;
+    public bool glowNow;
 
     void Update()
     {
-        if(dostuff)
+        if(glowNow)
         {
             GlowFootprint();
-            dostuff = false;
+            glowNow = false;
         }
     }
 

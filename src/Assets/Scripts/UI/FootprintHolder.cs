@@ -8,7 +8,7 @@ public class FootprintHolder : MonoBehaviour
     int footprintIndex;
     float footprintWaitTime = 0.1555f;
     Coroutine loopCoroutine;
-    public bool dostuff;
+    public bool replayAnimation;
 
     void Start()
     {
@@ -17,10 +17,10 @@ public class FootprintHolder : MonoBehaviour
 
     void Update()
     {
-        if (dostuff)
+        if (replayAnimation)
         {
             StartCoroutine(FootprintAnimationCoroutine());
-            dostuff = false;
+            replayAnimation = false;
         }
     }
 

@@ -40,9 +40,9 @@ public class Drawing : MonoBehaviour
 
     private void Update()
     {
-        if (doStuff)
+        if (showScreenNow)
         {
-            doStuff = false;
+            showScreenNow = false;
             ShowDrawingScreen();
         }
     }
@@ -87,7 +87,7 @@ public class Drawing : MonoBehaviour
         galleryPanel.AddNewDrawing(args.PaintName);
     }
 
-    public bool doStuff;
+    public bool showScreenNow;
 
     // To avoid the weird delay of canvas activation on first load
     private IEnumerator DelayedDeactivation()
